@@ -129,7 +129,7 @@ namespace drvletcore
                 byte[] bytesUtf8 = Encoding.UTF8.GetBytes(m_szAbout);
                 using (Stream stream = Console.OpenStandardOutput())
                 {
-                    stream.Write(bytesUtf8);
+                    stream.Write(bytesUtf8, 0, bytesUtf8.Length);
                     stream.Flush();
                     stream.Close();
                 }

@@ -39,7 +39,7 @@ namespace drvletcore
 			//  the xml could be from the original owner, get a copy; the resulting copy is the client's responsibility
 			if (a_blMakeCopy)
 			{
-				this.Xml = new string(a_szXml);
+				this.Xml = (a_szXml ?? "");
 			}
 			else
 			{
@@ -227,7 +227,7 @@ namespace drvletcore
 		/// </summary>
 		public static CfgmgrDataConfig Clone(CfgmgrDataConfig a_cfgmgrdataconfig)
 		{
-			return new CfgmgrDataConfig(new String(a_cfgmgrdataconfig.Key), new String(a_cfgmgrdataconfig.Xml), new String(a_cfgmgrdataconfig.Name), new String(a_cfgmgrdataconfig.Graphic), a_cfgmgrdataconfig.Button, new String(a_cfgmgrdataconfig.CfgSettings), a_cfgmgrdataconfig.AppConfigType, new String(a_cfgmgrdataconfig.AppKey), new String(a_cfgmgrdataconfig.AppSettings), new String(a_cfgmgrdataconfig.AppArgs), a_cfgmgrdataconfig.IpConfigType, new String(a_cfgmgrdataconfig.IpKey), new String(a_cfgmgrdataconfig.IpSettings));
+			return new CfgmgrDataConfig((a_cfgmgrdataconfig.Key ?? ""), (a_cfgmgrdataconfig.Xml ?? ""), (a_cfgmgrdataconfig.Name ?? ""), (a_cfgmgrdataconfig.Graphic ?? ""), a_cfgmgrdataconfig.Button, (a_cfgmgrdataconfig.CfgSettings ?? ""), a_cfgmgrdataconfig.AppConfigType, (a_cfgmgrdataconfig.AppKey ?? ""), (a_cfgmgrdataconfig.AppSettings ?? ""), (a_cfgmgrdataconfig.AppArgs ?? ""), a_cfgmgrdataconfig.IpConfigType, (a_cfgmgrdataconfig.IpKey ?? ""), (a_cfgmgrdataconfig.IpSettings ?? ""));
 		}
 
 		/// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Oslibwindows;
 
 namespace drvletcore
 {
@@ -381,7 +380,7 @@ namespace drvletcore
           l_szResCur = Oslib.XmlGetContent( l_szResult, "current" );
           l_szResDef = Oslib.XmlGetContent( l_szResult, "default" );
 
-          m_szLanguageCurrentOrig = new string( l_szResCur );
+          m_szLanguageCurrentOrig = (l_szResCur ?? "");
         }
       }
 

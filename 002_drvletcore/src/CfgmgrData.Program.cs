@@ -20,7 +20,7 @@ namespace drvletcore
             // argument.
             if (a_blMakeCopy)
             {
-                this.Xml = new string(a_szXml);
+                this.Xml = (a_szXml ?? "");
             }
             else
             {
@@ -160,10 +160,10 @@ namespace drvletcore
             // Every string is copied through new string, so the clone shares no string instances
             // with the source and its properties can be reassigned independently.
             return new CfgmgrDataProgram(
-                new string(a_cfgmgrdataprogram.Key),
-                new string(a_cfgmgrdataprogram.Xml),
-                new string(a_cfgmgrdataprogram.Description),
-                new string(a_cfgmgrdataprogram.Path)
+                (a_cfgmgrdataprogram.Key ?? ""),
+                (a_cfgmgrdataprogram.Xml ?? ""),
+                (a_cfgmgrdataprogram.Description ?? ""),
+                (a_cfgmgrdataprogram.Path ?? "")
                 );
         }
 

@@ -46,7 +46,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call cfgmgrdata and pass a pointer to the parameters
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -97,7 +97,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our close function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Free up the params we sent
       Oslib.FreeIntptr(ref intptrParams);
@@ -107,7 +107,7 @@ namespace drvletcore
 
       // Clearing the handle means any request made after Close sends objectptr 0 rather than the
       // value of the released instance.
-      m_intptrCfgmgrdata = nint.Zero;
+      m_intptrCfgmgrdata = IntPtr.Zero;
 
       // Logged only after the handle is cleared, so "closed" means the instance is no longer
       // usable from this object.
@@ -127,7 +127,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -165,7 +165,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -247,7 +247,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -274,7 +274,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -301,7 +301,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -329,7 +329,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -359,7 +359,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       szXmlData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -408,7 +408,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       szXmlData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -473,7 +473,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -508,7 +508,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       szXmlData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -561,7 +561,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -590,7 +590,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -618,7 +618,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -650,7 +650,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       szXmlData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -704,7 +704,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -728,7 +728,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -754,7 +754,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -778,7 +778,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -808,7 +808,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -835,7 +835,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -876,7 +876,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -905,7 +905,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -929,7 +929,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -955,7 +955,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -984,7 +984,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -1013,7 +1013,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -1044,7 +1044,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -1071,7 +1071,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -1097,7 +1097,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -1124,7 +1124,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -1161,7 +1161,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -1187,7 +1187,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);
@@ -1215,7 +1215,7 @@ namespace drvletcore
       nint intptrParams = Oslib.GetIntPtrFromString(szParams);
 
       // Call our cfgmgrdata function
-      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? nint.Zero;
+      nint intptrRetData = Oslib.GetOslib().m_delegatecfgmgrdata?.Invoke(intptrParams) ?? IntPtr.Zero;
 
       // Retrieve the returned data from the pointer
       string szRetData = Oslib.GetStringFromIntptr(ref intptrRetData);

@@ -1,14 +1,5 @@
 namespace drvletcore
 {
-    using kacti;
-    using kaciturrent;
-    using kalangserv;
-    using kaos.exception;
-    using kaos.os;
-    using kaos.os.mce;
-    using kaos.typing;
-    using Pdn;
-    using sivLib;
     using System;
     using System.Collections.Generic;
     using System.Drawing;
@@ -31,7 +22,7 @@ namespace drvletcore
         {
             if (a_blMakeCopy)
             {
-                Xml = new string(a_szXml);
+                Xml = (a_szXml ?? "");
             }
             else
             {
@@ -141,7 +132,7 @@ namespace drvletcore
             // again, and the copy keeps any values set on the source after construction. The
             // compatible list is copied into a new list, so changes to one list do not show in the
             // other.
-            return (new CfgmgrDataDrvlet(new string(a_cfgmgrdatadrvlet.Key), new string(a_cfgmgrdatadrvlet.Xml), new string(a_cfgmgrdatadrvlet.Name), a_cfgmgrdatadrvlet.InstallCfgmgr, a_cfgmgrdatadrvlet.App, a_cfgmgrdatadrvlet.AppUi, a_cfgmgrdatadrvlet.AppUiAdmin, a_cfgmgrdatadrvlet.Ip, a_cfgmgrdatadrvlet.IpUi, a_cfgmgrdatadrvlet.IpUiAdmin, new string(a_cfgmgrdatadrvlet.Exe), new List<string>(a_cfgmgrdatadrvlet.CompatibleIps)));
+            return (new CfgmgrDataDrvlet((a_cfgmgrdatadrvlet.Key ?? ""), (a_cfgmgrdatadrvlet.Xml ?? ""), (a_cfgmgrdatadrvlet.Name ?? ""), a_cfgmgrdatadrvlet.InstallCfgmgr, a_cfgmgrdatadrvlet.App, a_cfgmgrdatadrvlet.AppUi, a_cfgmgrdatadrvlet.AppUiAdmin, a_cfgmgrdatadrvlet.Ip, a_cfgmgrdatadrvlet.IpUi, a_cfgmgrdatadrvlet.IpUiAdmin, (a_cfgmgrdatadrvlet.Exe ?? ""), new List<string>(a_cfgmgrdatadrvlet.CompatibleIps)));
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using MessageBoxCore;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -255,7 +254,7 @@ namespace drvletcore
                                    in bool a_blUseDrvletCalls = false,
                                    in bool a_blLexexeErrorReset = false)
         {
-            string szTask = new string(a_szTask);
+            string szTask = (a_szTask ?? "");
             string szReply = "";
             string szData;
             IntPtr intptrTask, intptrReply;
@@ -1573,7 +1572,7 @@ namespace drvletcore
                 return Oslib.XmlTaskGenerateReportStatus("fail");
             }
 
-            szCommand = new string(a_szCommand);
+            szCommand = (a_szCommand ?? "");
             switch (a_szCommand)
             {
                 case "interfaceopen":
@@ -1877,7 +1876,7 @@ namespace drvletcore
         private void SetScanBeginAfterUi(in string a_szScanbeginTask = "", 
                                           in Oslib.DelegateDrvletEventListPush a_delegatedrvleteventlistpush = null)
         {
-            m_szScanbeginForUi = new string(a_szScanbeginTask);
+            m_szScanbeginForUi = (a_szScanbeginTask ?? "");
             Driverext.ms_delegatedrvleteventlistpush = a_delegatedrvleteventlistpush;
         }
 
@@ -2850,8 +2849,8 @@ namespace drvletcore
                 blHadLexexeError = true;
             }
 
-            a_szTask = new string(m_szLexexeErrorTask);
-            a_szReply = new string(m_szLexexeErrorReply);
+            a_szTask = (m_szLexexeErrorTask ?? "");
+            a_szReply = (m_szLexexeErrorReply ?? "");
             a_blAdf = m_blLexexeErrorAdf;
 
             return blHadLexexeError;
@@ -2894,8 +2893,8 @@ namespace drvletcore
                 return false;
             }
 
-            m_szLexexeErrorReply = new string(a_szReply);
-            m_szLexexeErrorTask = new string(a_szTask);
+            m_szLexexeErrorReply = (a_szReply ?? "");
+            m_szLexexeErrorTask = (a_szTask ?? "");
             m_blLexexeErrorAdf = a_blAdf;
 
             return true;

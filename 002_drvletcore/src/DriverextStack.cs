@@ -59,7 +59,7 @@ namespace drvletcore {
             }
             // A copy of the wrapped task is kept so that GetReply can read its type and attributes
             // when building the reply.
-            a_objData = new string(a_szTask);
+            a_objData = (a_szTask ?? "");
             a_szTask = szDriverTask;
             return true;
         }

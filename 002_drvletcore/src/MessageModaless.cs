@@ -169,7 +169,6 @@ public class MessageModaless : FormCore
             this.Controls.Add(this.m_tablelayoutpanelMain);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
-            this.MdiChildrenMinimizedAnchorBottom = false;
             this.MinimizeBox = false;
             this.Name = "MessageModaless";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;

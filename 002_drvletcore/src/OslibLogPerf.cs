@@ -104,7 +104,7 @@ namespace drvletcore
 			if (!string.IsNullOrEmpty(a_szLabel))
 			{
 				// make copy of it so it actually persists after being returned from the function
-				Label = new(a_szLabel);
+				Label = (a_szLabel ?? "");
 			}
 			else if(a_blInit)
 			{
@@ -153,7 +153,7 @@ namespace drvletcore
 		{
 			if (a_blIncludeLabel)
 			{
-				Label = new(a_osliblogperf.Label);
+				Label = (a_osliblogperf.Label ?? "");
 			}
 			IsRunning = a_osliblogperf.IsRunning;
 			StartTime = a_osliblogperf.StartTime;

@@ -331,7 +331,7 @@ namespace drvletcore
             Oslib.MemFree(lszReply);
             // The zeroed socket is what any later Write or ReadTask on this instance will pass to
             // the transport.
-            m_intptrSocket = 0;
+            m_intptrSocket = IntPtr.Zero;
             }
         #endregion
         #region read

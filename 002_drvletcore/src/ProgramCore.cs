@@ -11,7 +11,6 @@ namespace drvletcore
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.SetHighDpiMode(HighDpiMode.SystemAware);
 
             // Passes the calling assembly, which is the host program rather than this library.
             Oslib.DrvletDelay(System.Reflection.Assembly.GetCallingAssembly());

@@ -36,7 +36,7 @@ public class SettingTypeString : ISettingType
 
     // The baseline starts as the default, so a new setting reports Changed as false until Value is
     // assigned.
-    m_szValueOriginal = new string(m_szXmlDefault);
+    m_szValueOriginal = (m_szXmlDefault ?? "");
     this.Revert();
   }
 
@@ -48,7 +48,7 @@ public class SettingTypeString : ISettingType
   {
     // The loaded text, or the default when XmlGetContent falls back to it, becomes the new
     // baseline. Revert then clears any earlier Invalid flag.
-    m_szValueOriginal = new string(Oslib.XmlGetContent(a_szXml, this.XmlId, m_szXmlDefault, true));
+    m_szValueOriginal = (Oslib.XmlGetContent(a_szXml, this.XmlId, m_szXmlDefault, true) ?? "");
     this.Revert();
   }
 

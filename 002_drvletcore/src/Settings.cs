@@ -2,17 +2,6 @@
 
 namespace drvletcore
 {
-    /// <summary>
-    /// Validation contract. When starting a scan, an implementation may apply stricter checks.
-    /// </summary>
-    public interface ISettings
-    {
-        bool Validate( bool a_blStartingScan
-                     , bool a_blWantErrors
-                     , out string a_szErrorText
-                     );
-    }
-
     public class Settings : ISettings
     {
         /// <summary>

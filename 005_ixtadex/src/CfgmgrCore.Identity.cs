@@ -18,7 +18,7 @@ public class CfgmgrCoreIdentity {
       Oslib.LogError("programmer error - no XML data", "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\CfgmgrCore.Identity.cs", 41);
       return;
     }
-    Xml = new string(a_szXml);  //V1.41 no need for Oslib.StringNullEmptyCheck()
+    Xml = (a_szXml ?? "");  //V1.41 no need for Oslib.StringNullEmptyCheck()
     // A missing modeldir tag yields an empty string, not null.
     ModelDir = Oslib.XmlGetContent(Xml, "modeldir", "");
     Oslib.LogDebug("modeldir: " + ModelDir, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\CfgmgrCore.Identity.cs", 50);

@@ -19,7 +19,7 @@ public class CfgmgrCoreModel {
       Oslib.LogError("programmer error - no XML data", "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\CfgmgrCore.Model.cs", 41);
       return;
     }
-    Xml = new string(a_szXml);  //V1.41 no need for Oslib.StringNullEmptyCheck()
+    Xml = (a_szXml ?? "");  //V1.41 no need for Oslib.StringNullEmptyCheck()
     // model info
     ModelDir = Oslib.XmlGetContent(Xml, "name", "");
     Oslib.LogDebug("modeldir: " + ModelDir, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\CfgmgrCore.Model.cs", 50);

@@ -50,7 +50,7 @@ public class Choice {
     // Null or empty settings leave Settings as the empty default, so it is never null after
     // construction.
     if (! string.IsNullOrEmpty(a_szSettings)) {
-      Settings = new string(a_szSettings);  //V1.41 no need for Oslib.StringNullEmptyCheck()
+      Settings = (a_szSettings ?? "");  //V1.41 no need for Oslib.StringNullEmptyCheck()
     }
     return;
   } // Choice

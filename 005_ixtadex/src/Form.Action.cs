@@ -1028,7 +1028,7 @@ public class FormMain : drvletcore.FormCore
             {
             // Copy the settings so the save button is available.
             m_actioninfoCur.Config.AppSettings =
-                new String(a_szSettings);
+                (a_szSettings ?? "");
             }
         SaveCancelEnabled();
         }
@@ -1134,7 +1134,7 @@ public class FormMain : drvletcore.FormCore
             {
             // Copy the settings so the save button is available.
             m_actioninfoCur.Config.IpSettings =
-                new String(a_szSettings);
+                (a_szSettings ?? "");
             }
         SaveCancelEnabled();
         }

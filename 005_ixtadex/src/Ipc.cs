@@ -529,7 +529,7 @@ namespace ixtadex
                 {
                     return (null);
                 }
-                return (new IpcData(a_ipcdata.Action, new string(a_ipcdata.Xml.AsSpan())));
+                return (new IpcData(a_ipcdata.Action, (a_ipcdata.Xml ?? "")));
             }
             public OslibIpc.Action Action { get; set; }
             public string Xml { get; set; }

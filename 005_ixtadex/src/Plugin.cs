@@ -15,7 +15,7 @@ namespace ixtadex
       CfgmgrDataDrvlet a_cfgmgrdatadrvlet, string a_szSettings);
 
     private bool m_blDisposed;
-    private nint m_intptrPlugin = nint.Zero;
+    private nint m_intptrPlugin = IntPtr.Zero;
     private FormCore? m_formcoreApp;
     private CfgmgrDataDrvlet? m_cfgmgrdatadrvlet;
     private SettingsChangedHandler? m_settingschangedhandler;

@@ -90,7 +90,6 @@ namespace ixtadex
          Application.EnableVisualStyles();
          Application.SetCompatibleTextRenderingDefault(false);
          // cfgmgr does its own DPI stuff, so system must not do it
-         Application.SetHighDpiMode(HighDpiMode.SystemAware);
 
          // update any events
          Application.DoEvents();

@@ -316,7 +316,7 @@ namespace ixtadex
 					}
 					// Holds its own string built from the model's ModelDir; a non-null value also
 					// marks a scanner form as open for CloseScannerInfo and CheckRefresh.
-					m_szModelDirForm = new String(cfgmgrcoremodelForm.ModelDir.AsSpan());
+					m_szModelDirForm = (cfgmgrcoremodelForm.ModelDir ?? "");
 					m_form = new FormMain(cfgmgrcoremodelForm, ConfigChanged, blNoHistory);
 					break;
 				}

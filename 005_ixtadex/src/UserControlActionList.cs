@@ -99,11 +99,11 @@ public class UserControlActionList : UserControl
     string szMemoryKey = "";
     if (a_actioninfoSelect != null)
     {
-      szMemoryKey = new string(a_actioninfoSelect.Config.Key); // deep copy
+      szMemoryKey = (a_actioninfoSelect.Config.Key ?? ""); // deep copy
     }
     else if (Selected != null)
     {
-      szMemoryKey = new string(Selected.Config.Key); // deep copy
+      szMemoryKey = (Selected.Config.Key ?? ""); // deep copy
     }
 
     // check for the same number of rows
