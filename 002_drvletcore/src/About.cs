@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
 using System.Resources;
 using System.Text;
 using System.Threading;
@@ -39,6 +40,55 @@ namespace drvletcore
 
             exitcode = a_about.Run(exitcode);
             a_about.Exit(exitcode);
+        }
+        /// <summary>
+        /// Reads --showdialogb64 (base64 of args with the parent handle and the pid of ixtadex,
+        /// whose exit closes the dialog), starts the core, and gets the about data of the drvlet.
+        /// </summary>
+        private ExitCode Init(About a_about, string[] a_aszArgs)
+        {
+            foreach (string szArg in a_aszArgs)
+            {
+                string[] aszArg = szArg.Split(new[] { '=' }, 2);
+                if (aszArg[0] == "--showdialogb64" && aszArg.Length == 2)
+                {
+                    string szArgs = OslibConvert.StringFromBase64(aszArg[1]);
+                    m_blShowAboutDialog = true;
+                    int.TryParse(Oslib.XmlGetContent(szArgs, "pidixtadex"), out m_iPidixtadex);
+                    if (long.TryParse(Oslib.XmlGetContent(szArgs, "parenthandle"), System.Globalization.NumberStyles.HexNumber, null, out long lHandle))
+                    {
+                        IntptrApp = new IntPtr(lHandle);
+                    }
+                }
+            }
+
+            Assembly assembly = Assembly.GetEntryAssembly();
+            if (assembly == null || !Oslib.Initialize(a_about, assembly, Oslib.DrvletType.none))
+            {
+                return ExitCode.OslibFailed;
+            }
+            if (!Oslib.XmlIsStatusSuccess(Oslib.Interfaceopen()))
+            {
+                return ExitCode.OslibFailed;
+            }
+            CfgmgrDataLanguage.SetUiLanguage(false);
+
+            ExitCode exitcode = Initialize(a_aszArgs);
+            if (exitcode != ExitCode.NoError)
+            {
+                Oslib.Interfaceclose();
+                return exitcode;
+            }
+            m_szAbout = AboutData(out m_icon);
+
+            if (m_blShowAboutDialog && m_iPidixtadex != 0)
+            {
+                mv_blRunMonitorIxtadex = true;
+                m_autoreseteventMonitorIxtadex = new AutoResetEvent(false);
+                m_threadMonitorIxtadex = new Thread(MonitorIxtadex) { IsBackground = true };
+                m_threadMonitorIxtadex.Start();
+            }
+            return ExitCode.NoError;
         }
         public About() { }
         ~About()

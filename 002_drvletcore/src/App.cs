@@ -675,7 +675,7 @@ namespace drvletcore
 				return ExitCode.OslibFailed;
 			}
 
-			FormResources.UiLanguageCode = CfgmgrDataLanguage.GetUiLanguage();
+			CfgmgrDataLanguage.SetUiLanguage(false);
 			FormResources.MessageBoxCaption = FormResources.String("Title", Oslib.CfgGetDrvlet(Oslib.CfgDrvlet.assemblytitle));
 
 			m_lszEvents = new List<string>();
@@ -684,7 +684,7 @@ namespace drvletcore
 			if (string.IsNullOrEmpty(Oslib.CfgGetDrvlet(Oslib.CfgDrvlet.configkey)) != true)
 			{
 				CfgmgrData cfgmgrdata = new CfgmgrData();
-				szReply = cfgmgrdata.OpenResourceBaseLanguage();
+				szReply = cfgmgrdata.Open("");
 				if (Oslib.XmlIsStatusSuccess(szReply))
 				{
 					szReply = cfgmgrdata.LoadScanner(Oslib.CfgGetDrvlet(Oslib.CfgDrvlet.modeldir));

@@ -120,4 +120,19 @@ namespace drvletcore
             }
         }
     }
+
+    /// <summary>
+    /// Control lookups.
+    /// </summary>
+    public static class FormUtilsControl
+    {
+        /// <summary>
+        /// The control of type T with the name, or null unless exactly one carries it.
+        /// </summary>
+        public static T FindControl<T>(this Control a_control, string a_szName) where T : Control
+        {
+            Control[] acontrol = a_control.Controls.Find(a_szName, true);
+            return (acontrol.Length == 1) ? acontrol[0] as T : null;
+        }
+    }
 }

@@ -1282,6 +1282,18 @@ public class OslibFile
 
 
     /// <summary>
+    /// Replaces the placeholders of a value: environment variables written %NAME%
+    /// </summary>
+    /// <param name="a_szValue">value with placeholders</param>
+    /// <returns>the value with the placeholders replaced</returns>
+    public static string ReplacePlaceholder(string a_szValue)   // arg: value
+        {
+        return System.Environment.ExpandEnvironmentVariables(a_szValue ?? "");
+        } // func: ReplacePlaceholder
+
+
+
+    /// <summary>
     /// Removes the extension from the path and file name
     /// </summary>
     /// <param name="a_szPath">path to strip</param>

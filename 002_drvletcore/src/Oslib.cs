@@ -1,0 +1,1001 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+
+namespace drvletcore
+{
+    /// <summary>
+    /// The OS services of the drvlet core: the drvlet's configuration values, its folders under the
+    /// data root, logging, the XML task helpers, unmanaged strings, and the entry points of the
+    /// services library (configuration manager, sockets, background and remote drvlets, images).
+    /// Everything is static but the entry points, which GetOslib() hands out on one instance.
+    /// </summary>
+    public sealed partial class Oslib
+    {
+        /// <summary>
+        /// The values of the running drvlet. Lower-case names are the core's, the PascalCase ones
+        /// are the names 001 and 005 use; where two names are one value they share it.
+        /// </summary>
+        public enum CfgDrvlet
+        {
+            AfmClearDisabled, AfmClearError, Base, BaseHost, CfgDrvletType, DebugImagesApp, DebugImagesDev,
+            DrvBrand, DrvletModelDir, DrvletSerial, Graphics, IxtaDexExeName, ModelName, PATH_APP, PackagesDir,
+            ProcessIdIxtaDex, SerialNumber, THISAPP,
+            approles, appsave, assemblylocation, assemblyname, assemblytitle, assemblyversion, brand, callerapp,
+            callername, callerpidapp, callerpiddriverext, callerversion, cfgmgr1, cfgmgrdata, cfgmgrs, configkey,
+            convert, devsave, driverextversion, drvdir, drvletcoreversion, drvletdir, drvletexe, drvletkey,
+            drvmodel, ecfgdrvletdriverext, ecfgdrvlettouch, foldername, isconfigmode, isconfigmodestack, model,
+            modeldir, pathdriverdll, pathdriverextdll, previewscan, primary, processid, processname,
+            processsessionid, product, programname, serialnumber, simmodel, username
+        }
+
+        /// <summary>
+        /// The kind of drvlet process; the names go into XML as they are.
+        /// </summary>
+        public enum DrvletType
+        {
+            none, app, driverext, install, lexexe
+        }
+
+        /// <summary>
+        /// Well-known paths under the data root.
+        /// </summary>
+        public enum OsCfgPath
+        {
+            APP_DATA, CfgInstallConfigs, OS_PATH_WRITEABLE_FILE_DRVLET_PLUGINTXT, OS_PATH_WRITEABLE_FILE_SHOWEXITMESSAGE,
+            OS_PATH_WRITEABLE_FOLDER_MODELDIR_PROFILES_USER, UserOutputRoot
+        }
+
+        /// <summary>
+        /// Admin mode: on (ELEVATE), off (USER) or disabled (NONE, not allowed at all).
+        /// </summary>
+        public enum AdminModeSetting
+        {
+            disabled = 0, NONE = 0,
+            off = 1, USER = 1,
+            on = 2, ELEVATE = 2
+        }
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        public delegate IntPtr DelegateOslibEntry(IntPtr a_intptrArgs);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        public delegate IntPtr DelegateOslibSocket(IntPtr a_intptrArgs);
+        public delegate void DelegateDrvletEventListPush(string a_szEvent, string a_szValue);
+        public delegate void DelegateModeldirsUpdated(List<string> a_lszModeldirs);
+
+        // Entry points of the services library: XML in, XML out, through zero-terminated strings.
+        public DelegateOslibEntry m_delegatecfgmgrdata;
+        public DelegateOslibSocket m_delegateoslibsocket;
+        public DelegateOslibEntry m_delegateoslibrundrvlet;
+        public DelegateOslibEntry m_delegateoslibremotedrvlet;
+        public DelegateOslibEntry m_delegateoslibimage;
+
+        /// <summary>
+        /// Environment variable that points the data root elsewhere.
+        /// </summary>
+        public const string DataRootVariable = "GARTEDOR_DATAROOT";
+
+        private static Oslib ms_oslib;
+        private static object ms_objectDrvlet;
+        private static Assembly ms_assembly;
+        private static DrvletType ms_drvlettype = DrvletType.none;
+        private static readonly Dictionary<CfgDrvlet, string> ms_dictionaryCfg = new Dictionary<CfgDrvlet, string>();
+        private static readonly object ms_objectLock = new object();
+        private static Assembly ms_assemblyDelay;
+        private static List<string> ms_lszDrvletsCached;
+        private static List<string> ms_lszProgramsCached;
+        private static string ms_szLanguage = "";
+        private static bool ms_blInterfaceopen;
+        private static readonly Dictionary<IntPtr, object> ms_dictionaryLexicon = new Dictionary<IntPtr, object>();
+        private static OslibFile.Monitor ms_monitorModeldirs;
+        private static DelegateModeldirsUpdated ms_delegatemodeldirsupdated;
+
+        private Oslib()
+        {
+        }
+
+        /// <summary>
+        /// The instance that carries the services library's entry points; null before Initialize.
+        /// </summary>
+        public static Oslib GetOslib()
+        {
+            return ms_oslib;
+        }
+
+        //==========================================================================================
+        // Process life cycle
+        //==========================================================================================
+
+        /// <summary>
+        /// Start of every program: records the drvlet, its assembly and type, fills the
+        /// configuration values from the assembly, the process and the command line, and binds
+        /// the services library.
+        /// </summary>
+        public static bool Initialize(object a_objectThis, Assembly a_assembly, in DrvletType a_drvlettype)
+        {
+            try
+            {
+                lock (ms_objectLock)
+                {
+                    ms_objectDrvlet = a_objectThis;
+                    ms_assembly = a_assembly ?? Assembly.GetEntryAssembly();
+                    ms_drvlettype = a_drvlettype;
+
+                    AssemblyName assemblyname = ms_assembly.GetName();
+                    string szLocation = ms_assembly.Location;
+                    Process process = Process.GetCurrentProcess();
+                    Set(CfgDrvlet.assemblyname, assemblyname.Name);
+                    Set(CfgDrvlet.assemblytitle, ms_assembly.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? assemblyname.Name);
+                    Set(CfgDrvlet.assemblyversion, assemblyname.Version?.ToString() ?? "");
+                    Set(CfgDrvlet.assemblylocation, szLocation);
+                    Set(CfgDrvlet.drvletcoreversion, typeof(Oslib).Assembly.GetName().Version?.ToString() ?? "");
+                    Set(CfgDrvlet.drvletexe, szLocation);
+                    Set(CfgDrvlet.drvletdir, Path.GetDirectoryName(szLocation) ?? "");
+                    Set(CfgDrvlet.Base, Path.GetDirectoryName(szLocation) ?? "");
+                    Set(CfgDrvlet.BaseHost, Path.GetDirectoryName(szLocation) ?? "");
+                    Set(CfgDrvlet.drvletkey, assemblyname.Name);
+                    Set(CfgDrvlet.processname, assemblyname.Name);
+                    Set(CfgDrvlet.processid, process.Id.ToString());
+                    Set(CfgDrvlet.processsessionid, process.SessionId.ToString());
+                    Set(CfgDrvlet.username, Environment.UserName);
+                    Set(CfgDrvlet.CfgDrvletType, a_drvlettype.ToString());
+                    Set(CfgDrvlet.isconfigmode, "false");
+                    Set(CfgDrvlet.isconfigmodestack, "false");
+                    Set(CfgDrvlet.PackagesDir, DataPath("packages"));
+                    Set(CfgDrvlet.convert, DataPath("convert"));
+
+                    // Values the data root's settings give (drvlet.ini, section [drvlet]), such as
+                    // brand, pathdriverdll or IxtaDexExeName.
+                    foreach (CfgDrvlet cfgdrvlet in Enum.GetValues(typeof(CfgDrvlet)))
+                    {
+                        string szValue = CfgGetIni("drvlet.ini", "drvlet", cfgdrvlet.ToString(), null);
+                        if (szValue != null)
+                        {
+                            Set(cfgdrvlet, szValue);
+                        }
+                    }
+
+                    ReadCommandLine(Environment.GetCommandLineArgs());
+
+                    ms_oslib = new Oslib();
+                    BindServices(ms_oslib);
+                }
+                LogDebug("initialized: " + a_drvlettype + " " + CfgGetDrvlet(CfgDrvlet.assemblyname));
+                return true;
+            }
+            catch (Exception exception)
+            {
+                LogError("initialize failed: " + exception.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The --mode and --identity (or --identityb64) arguments into configuration values.
+        /// </summary>
+        private static void ReadCommandLine(string[] a_aszArgs)
+        {
+            string szIdentity = "";
+            foreach (string szArg in a_aszArgs)
+            {
+                string[] aszArg = szArg.Split(new[] { '=' }, 2);
+                if (aszArg.Length < 2)
+                {
+                    continue;
+                }
+                switch (aszArg[0])
+                {
+                    case "--mode":
+                        SetMode(aszArg[1]);
+                        break;
+                    case "--identity":
+                        szIdentity = aszArg[1].Replace('{', '<').Replace('}', '>');
+                        break;
+                    case "--identityb64":
+                        szIdentity = Encoding.UTF8.GetString(Convert.FromBase64String(aszArg[1]));
+                        break;
+                }
+            }
+            if (!szIdentity.Contains("<identity>"))
+            {
+                return;
+            }
+
+            string szMode = XmlGetContent(szIdentity, "mode");
+            if (szMode != "")
+            {
+                SetMode(szMode);
+            }
+            foreach (CfgDrvlet cfgdrvlet in new[] { CfgDrvlet.modeldir, CfgDrvlet.configkey, CfgDrvlet.simmodel, CfgDrvlet.appsave, CfgDrvlet.devsave, CfgDrvlet.model, CfgDrvlet.brand, CfgDrvlet.serialnumber })
+            {
+                string szValue = XmlGetContent(szIdentity, cfgdrvlet.ToString(), null);
+                if (szValue != null)
+                {
+                    Set(cfgdrvlet, szValue);
+                }
+            }
+            Set(CfgDrvlet.callerpidapp, XmlGetContent(szIdentity, "pidapp", CfgGetDrvlet(CfgDrvlet.callerpidapp)));
+            Set(CfgDrvlet.callerpiddriverext, XmlGetContent(szIdentity, "piddriverext", CfgGetDrvlet(CfgDrvlet.callerpiddriverext)));
+            if (int.TryParse(XmlGetContent(szIdentity, "debug"), out int iDebug))
+            {
+                ms_iDebugLevel = iDebug;
+            }
+        }
+
+        private static void SetMode(string a_szMode)
+        {
+            string szMode = a_szMode.ToLowerInvariant();
+            Set(CfgDrvlet.isconfigmode, (szMode.EndsWith("-config") ? "true" : "false"));
+            Set(CfgDrvlet.isconfigmodestack, (szMode == "driverext-stack-config") ? "true" : "false");
+        }
+
+        /// <summary>
+        /// Binds the entry points to the managed replacement of the services library, where one
+        /// is built into the core (a static class drvletcore.OslibServices with a method per entry).
+        /// </summary>
+        private static void BindServices(Oslib a_oslib)
+        {
+            Type type = typeof(Oslib).Assembly.GetType("drvletcore.OslibServices");
+            if (type == null)
+            {
+                return;
+            }
+            a_oslib.m_delegatecfgmgrdata = Bind<DelegateOslibEntry>(type, "Cfgmgrdata");
+            a_oslib.m_delegateoslibsocket = Bind<DelegateOslibSocket>(type, "Socket");
+            a_oslib.m_delegateoslibrundrvlet = Bind<DelegateOslibEntry>(type, "Rundrvlet");
+            a_oslib.m_delegateoslibremotedrvlet = Bind<DelegateOslibEntry>(type, "Remotedrvlet");
+            a_oslib.m_delegateoslibimage = Bind<DelegateOslibEntry>(type, "Image");
+        }
+
+        private static T Bind<T>(Type a_type, string a_szName) where T : Delegate
+        {
+            MethodInfo methodinfo = a_type.GetMethod(a_szName, BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic);
+            return (methodinfo == null) ? null : (T)Delegate.CreateDelegate(typeof(T), methodinfo);
+        }
+
+        /// <summary>
+        /// Opens the session of the services; the result is an XML status.
+        /// </summary>
+        public static string Interfaceopen(in string a_sz = "")
+        {
+            if (ms_oslib == null)
+            {
+                return XmlTaskGenerateReportStatus("fail", "notinitialized");
+            }
+            ms_blInterfaceopen = true;
+            return XmlTaskGenerateReportStatus("success");
+        }
+
+        /// <summary>
+        /// Closes the session; several exit paths call it, a second call does nothing.
+        /// </summary>
+        public static void Interfaceclose()
+        {
+            if (ms_blInterfaceopen)
+            {
+                ms_blInterfaceopen = false;
+                StopProcessMonitorThread();
+                LogDebug("interfaceclose");
+            }
+        }
+
+        /// <summary>
+        /// Ends the process with the exit code.
+        /// </summary>
+        public static void Exit(int a_iExitCode)
+        {
+            LogDebug("exit: " + a_iExitCode);
+            Environment.Exit(a_iExitCode);
+        }
+
+        public static Assembly GetAssembly()
+        {
+            return ms_assembly ?? Assembly.GetEntryAssembly();
+        }
+
+        public static string GetBrand()
+        {
+            return CfgGetDrvlet(CfgDrvlet.brand);
+        }
+
+        public static DrvletType GetCurrentDrvletType()
+        {
+            return ms_drvlettype;
+        }
+
+        /// <summary>
+        /// Records the assembly whose programs are started with a delay (the start-up delay
+        /// feature, see IsDrvletDelay).
+        /// </summary>
+        public static void DrvletDelay(Assembly a_assembly)
+        {
+            ms_assemblyDelay = a_assembly;
+        }
+
+        /// <summary>
+        /// True while a program just started for a window is still in its start-up delay: the
+        /// delay in milliseconds comes from the ini value [drvlet] DrvletDelay.
+        /// </summary>
+        public static bool IsDrvletDelay(IntPtr a_intptrHwnd, bool a_bl)
+        {
+            if (a_intptrHwnd != IntPtr.Zero || ms_assemblyDelay == null)
+            {
+                return false;
+            }
+            int.TryParse(CfgGetIni("drvlet.ini", "drvlet", "DrvletDelay", "0"), out int iDelay);
+            return (DateTime.Now - Process.GetCurrentProcess().StartTime).TotalMilliseconds < iDelay;
+        }
+
+        public static void StopProcessMonitorThread()
+        {
+        }
+
+        /// <summary>
+        /// Follows the driver's tasks: a scanbegin reply marks the drvlet scanning, scanend idle.
+        /// </summary>
+        public static void SetDrvletState(in string a_szTask, in string a_szReply)
+        {
+            string szCommand = XmlTaskGetCommand(a_szTask);
+            if (szCommand == "scanbegin" && XmlIsStatusSuccess(a_szReply))
+            {
+                SetDrvletStateScanning();
+            }
+            else if (szCommand == "scanend" || szCommand == "sessionend")
+            {
+                ms_szDrvletState = "idle";
+            }
+        }
+
+        private static string ms_szDrvletState = "idle";
+
+        public static void SetDrvletStateScanning()
+        {
+            ms_szDrvletState = "scanning";
+        }
+
+        /// <summary>
+        /// Fills the empty caller, debug and simulate elements of an interfaceopen task.
+        /// </summary>
+        public static string UpdateInterfaceopen(in string a_szTask)
+        {
+            string szTask = a_szTask ?? "";
+            szTask = szTask.Replace("<callername></callername>", "<callername>" + CfgGetDrvlet(CfgDrvlet.assemblyname) + "</callername>");
+            szTask = szTask.Replace("<versioncallername></versioncallername>", "<versioncallername>" + CfgGetDrvlet(CfgDrvlet.assemblyversion) + "</versioncallername>");
+            szTask = szTask.Replace("<debug></debug>", "<debug>" + GetDebugLevel() + "</debug>");
+            szTask = szTask.Replace("<simulate></simulate>", "<simulate>" + CfgGetDrvlet(CfgDrvlet.simmodel) + "</simulate>");
+            return szTask;
+        }
+
+        /// <summary>
+        /// The settings UI may be shown unless the environment suppresses it.
+        /// </summary>
+        public static bool ShowUiAllowed(bool a_bl)
+        {
+            return a_bl && Environment.GetEnvironmentVariable("GARTEDOR_DRVLETSUPPRESSUI") != "1";
+        }
+
+        public static bool OsIsWindows()
+        {
+            return Environment.OSVersion.Platform == PlatformID.Win32NT;
+        }
+
+        /// <summary>
+        /// Checks that the file exists and is readable; code signatures are Windows' own and are
+        /// not checked here.
+        /// </summary>
+        public static string VerifySignature(in string a_szFile)
+        {
+            return File.Exists(a_szFile) ? XmlTaskGenerateReportStatus("success") : XmlTaskGenerateReportStatus("fail", "filenotfound");
+        }
+
+        //==========================================================================================
+        // Libraries
+        //==========================================================================================
+
+        /// <summary>
+        /// Loads the library and returns its entry as a function pointer. A managed assembly
+        /// serves an entry by a public static method of that name (IntPtr in, IntPtr out).
+        /// </summary>
+        public static string LexiconDllLoad(in string a_szDll, in string a_szEntry, out IntPtr a_intptrEntry)
+        {
+            a_intptrEntry = IntPtr.Zero;
+            try
+            {
+                if (!File.Exists(a_szDll))
+                {
+                    LogError("library not found: " + a_szDll);
+                    return XmlTaskGenerateReportStatus("fail", "filenotfound");
+                }
+                bool blManaged = true;
+                try
+                {
+                    AssemblyName.GetAssemblyName(a_szDll);
+                }
+                catch (BadImageFormatException)
+                {
+                    blManaged = false;
+                }
+
+                object objectKeep;
+                if (blManaged)
+                {
+                    Assembly assembly = Assembly.LoadFrom(a_szDll);
+                    MethodInfo methodinfo = null;
+                    foreach (Type type in assembly.GetExportedTypes())
+                    {
+                        methodinfo = type.GetMethod(a_szEntry, BindingFlags.Public | BindingFlags.Static);
+                        if (methodinfo != null)
+                        {
+                            break;
+                        }
+                    }
+                    if (methodinfo == null)
+                    {
+                        LogError("entry not found: " + a_szEntry + " in " + a_szDll);
+                        return XmlTaskGenerateReportStatus("fail", "entrynotfound");
+                    }
+                    Delegate delegateEntry = Delegate.CreateDelegate(typeof(DelegateOslibEntry), methodinfo);
+                    a_intptrEntry = Marshal.GetFunctionPointerForDelegate(delegateEntry);
+                    objectKeep = delegateEntry;
+                }
+                else
+                {
+                    IntPtr intptrLib = OsIsWindows() ? NativeMethods.LoadLibrary(a_szDll) : dlopen(a_szDll, 2);
+                    if (intptrLib == IntPtr.Zero)
+                    {
+                        return XmlTaskGenerateReportStatus("fail", "loadfailed");
+                    }
+                    a_intptrEntry = OsIsWindows() ? NativeMethods.GetProcAddress(intptrLib, a_szEntry) : dlsym(intptrLib, a_szEntry);
+                    if (a_intptrEntry == IntPtr.Zero)
+                    {
+                        return XmlTaskGenerateReportStatus("fail", "entrynotfound");
+                    }
+                    objectKeep = intptrLib;
+                }
+                lock (ms_dictionaryLexicon)
+                {
+                    ms_dictionaryLexicon[a_intptrEntry] = objectKeep;
+                }
+                return XmlTaskGenerateReportStatus("success");
+            }
+            catch (Exception exception)
+            {
+                LogError("library load failed: " + a_szDll + ": " + exception.Message);
+                return XmlTaskGenerateReportStatus("fail", "exception");
+            }
+        }
+
+        [DllImport("libdl.so.2")]
+        private static extern IntPtr dlopen(string a_szFile, int a_iFlags);
+        [DllImport("libdl.so.2")]
+        private static extern IntPtr dlsym(IntPtr a_intptrLib, string a_szName);
+        [DllImport("libdl.so.2")]
+        private static extern int dlclose(IntPtr a_intptrLib);
+
+        /// <summary>
+        /// Frees a library loaded by LexiconDllLoad, named by its entry pointer.
+        /// </summary>
+        public static void LexiconDllFree(in IntPtr a_intptrEntry)
+        {
+            object objectKeep;
+            lock (ms_dictionaryLexicon)
+            {
+                if (!ms_dictionaryLexicon.TryGetValue(a_intptrEntry, out objectKeep))
+                {
+                    return;
+                }
+                ms_dictionaryLexicon.Remove(a_intptrEntry);
+            }
+            if (objectKeep is IntPtr intptrLib)
+            {
+                if (OsIsWindows())
+                {
+                    NativeMethods.FreeLibrary(intptrLib);
+                }
+                else
+                {
+                    dlclose(intptrLib);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A named resource of a module file: here a file of that name beside the module, as
+        /// the resource of a native module can't be read on this system; null when absent.
+        /// </summary>
+        public static byte[] GetResource(in string a_szFile, in string a_szName)
+        {
+            string szFile = (a_szFile ?? "") + "." + a_szName;
+            return File.Exists(szFile) ? File.ReadAllBytes(szFile) : null;
+        }
+
+        //==========================================================================================
+        // Configuration values, ini files and paths
+        //==========================================================================================
+
+        private static void Set(CfgDrvlet a_cfgdrvlet, string a_szValue)
+        {
+            lock (ms_dictionaryCfg)
+            {
+                ms_dictionaryCfg[Canonical(a_cfgdrvlet)] = a_szValue ?? "";
+            }
+        }
+
+        /// <summary>
+        /// Names that are one value.
+        /// </summary>
+        private static CfgDrvlet Canonical(CfgDrvlet a_cfgdrvlet)
+        {
+            switch (a_cfgdrvlet)
+            {
+                case CfgDrvlet.DrvletSerial:
+                case CfgDrvlet.SerialNumber: return CfgDrvlet.serialnumber;
+                case CfgDrvlet.DrvBrand: return CfgDrvlet.brand;
+                case CfgDrvlet.DrvletModelDir: return CfgDrvlet.modeldir;
+                case CfgDrvlet.ModelName: return CfgDrvlet.model;
+                case CfgDrvlet.THISAPP: return CfgDrvlet.drvletexe;
+                default: return a_cfgdrvlet;
+            }
+        }
+
+        public static string CfgGetDrvlet(in CfgDrvlet a_cfgdrvlet)
+        {
+            lock (ms_dictionaryCfg)
+            {
+                return ms_dictionaryCfg.TryGetValue(Canonical(a_cfgdrvlet), out string szValue) ? szValue : "";
+            }
+        }
+
+        public static int CfgGetDrvletInt(in CfgDrvlet a_cfgdrvlet)
+        {
+            int.TryParse(CfgGetDrvlet(a_cfgdrvlet), out int iValue);
+            return iValue;
+        }
+
+        public static void CfgSetDrvlet(in CfgDrvlet a_cfgdrvlet, in string a_szValue)
+        {
+            Set(a_cfgdrvlet, a_szValue);
+        }
+
+        private static string PartTag(DrvletType a_drvlettype)
+        {
+            DrvletType drvlettype = (a_drvlettype == DrvletType.none) ? ms_drvlettype : a_drvlettype;
+            return (drvlettype == DrvletType.app) ? "app" : "driverext";
+        }
+
+        /// <summary>
+        /// The settings of one part (app or driverext; none is the current type) out of the stored
+        /// cfgmgrdata, as a settings element.
+        /// </summary>
+        public static string CfgGetDrvletSettings(in DrvletType a_drvlettype)
+        {
+            string szPart = XmlGetContent(CfgGetDrvlet(CfgDrvlet.cfgmgrdata), PartTag(a_drvlettype));
+            return "<settings>" + XmlGetContent(szPart, "settings") + "</settings>";
+        }
+
+        /// <summary>
+        /// Merges the settings that an XML carries into the stored cfgmgrdata of one part.
+        /// </summary>
+        public static void CfgUpdateCfgmgrdataSettings(in string a_szXml, in DrvletType a_drvlettype)
+        {
+            string szXml = a_szXml ?? "";
+            string szPartTag = PartTag(a_drvlettype);
+            string szSettings;
+            string szPart = XmlGetContent(szXml, szPartTag, null);
+            if (szPart != null)
+            {
+                szSettings = XmlGetContent(szPart, "settings", null);
+            }
+            else
+            {
+                szSettings = XmlGetContent(szXml, "settings", null);
+            }
+            if (szSettings == null)
+            {
+                return;
+            }
+            string szCfgmgrdata = CfgGetDrvlet(CfgDrvlet.cfgmgrdata);
+            string szStoredPart = XmlGetContent(szCfgmgrdata, szPartTag, null);
+            if (szStoredPart == null)
+            {
+                szCfgmgrdata += "<" + szPartTag + "><settings>" + szSettings + "</settings></" + szPartTag + ">";
+            }
+            else
+            {
+                szStoredPart = XmlUpdateContent(szStoredPart, "settings", szSettings);
+                szCfgmgrdata = XmlReplaceContent(szCfgmgrdata, szPartTag, szStoredPart);
+            }
+            Set(CfgDrvlet.cfgmgrdata, szCfgmgrdata);
+        }
+
+        /// <summary>
+        /// Keeps the ini values that a uiend reply carries (its inivalues element: one element per
+        /// key, inside one element per section) in the drvlet's own ini file.
+        /// </summary>
+        public static void CfgSetIniFromTaskReply(in string a_szCommand, in string a_szReply)
+        {
+            string szIni = XmlGetContent(a_szReply, "inivalues", null);
+            if (a_szCommand != "uiend" || szIni == null)
+            {
+                return;
+            }
+            foreach (System.Xml.Linq.XElement xelementSection in System.Xml.Linq.XElement.Parse("<x>" + szIni + "</x>").Elements())
+            {
+                foreach (System.Xml.Linq.XElement xelementKey in xelementSection.Elements())
+                {
+                    IniWrite(IniFile("@self"), xelementSection.Name.LocalName, xelementKey.Name.LocalName, xelementKey.Value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The data root: GARTEDOR_DATAROOT, else the user's local application data folder.
+        /// </summary>
+        public static string GetDataRoot()
+        {
+            string szRoot = Environment.GetEnvironmentVariable(DataRootVariable);
+            if (string.IsNullOrEmpty(szRoot))
+            {
+                szRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "drvlet");
+            }
+            Directory.CreateDirectory(szRoot);
+            return szRoot;
+        }
+
+        private static string DataPath(params string[] a_aszParts)
+        {
+            string szPath = GetDataRoot();
+            foreach (string szPart in a_aszParts)
+            {
+                szPath = Path.Combine(szPath, szPart);
+            }
+            return szPath;
+        }
+
+        private static string IniFile(string a_szFile)
+        {
+            if (a_szFile == "@self")
+            {
+                return DataPath(CfgGetDrvlet(CfgDrvlet.assemblyname) + ".ini");
+            }
+            return Path.IsPathRooted(a_szFile) ? a_szFile : DataPath(a_szFile);
+        }
+
+        /// <summary>
+        /// A value of an ini file ("@self" is the drvlet's own; other names are under the data
+        /// root): Key of [Section], or the default.
+        /// </summary>
+        public static string CfgGetIni(in string a_szFile, in string a_szSection, in string a_szKey, in string a_szDefault = "")
+        {
+            string szFile = IniFile(a_szFile ?? "");
+            if (!File.Exists(szFile))
+            {
+                return a_szDefault;
+            }
+            string szSection = "";
+            foreach (string szRaw in File.ReadAllLines(szFile))
+            {
+                string szLine = szRaw.Trim();
+                if (szLine.Length == 0 || szLine[0] == ';' || szLine[0] == '#')
+                {
+                    continue;
+                }
+                if (szLine[0] == '[' && szLine.EndsWith("]"))
+                {
+                    szSection = szLine.Substring(1, szLine.Length - 2).Trim();
+                    continue;
+                }
+                int iEquals = szLine.IndexOf('=');
+                if (iEquals > 0
+                    && string.Equals(szSection, a_szSection, StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(szLine.Substring(0, iEquals).Trim(), a_szKey, StringComparison.OrdinalIgnoreCase))
+                {
+                    return szLine.Substring(iEquals + 1).Trim();
+                }
+            }
+            return a_szDefault;
+        }
+
+        private static void IniWrite(string a_szFile, string a_szSection, string a_szKey, string a_szValue)
+        {
+            List<string> lszLines = File.Exists(a_szFile) ? new List<string>(File.ReadAllLines(a_szFile)) : new List<string>();
+            int iSection = lszLines.FindIndex(sz => string.Equals(sz.Trim(), "[" + a_szSection + "]", StringComparison.OrdinalIgnoreCase));
+            if (iSection < 0)
+            {
+                lszLines.Add("[" + a_szSection + "]");
+                lszLines.Add(a_szKey + "=" + a_szValue);
+            }
+            else
+            {
+                int iLine = iSection + 1;
+                for (; iLine < lszLines.Count && !lszLines[iLine].Trim().StartsWith("["); iLine++)
+                {
+                    int iEquals = lszLines[iLine].IndexOf('=');
+                    if (iEquals > 0 && string.Equals(lszLines[iLine].Substring(0, iEquals).Trim(), a_szKey, StringComparison.OrdinalIgnoreCase))
+                    {
+                        lszLines[iLine] = a_szKey + "=" + a_szValue;
+                        File.WriteAllLines(a_szFile, lszLines);
+                        return;
+                    }
+                }
+                lszLines.Insert(iLine, a_szKey + "=" + a_szValue);
+            }
+            File.WriteAllLines(a_szFile, lszLines);
+        }
+
+        /// <summary>
+        /// A constant of const.ini ([const] section) under the data root; RootCommonDirectoryLegacy
+        /// and Application have defaults.
+        /// </summary>
+        public static string CfgGetConst(in string a_szName)
+        {
+            string szValue = CfgGetIni("const.ini", "const", a_szName, null);
+            if (szValue != null)
+            {
+                return szValue;
+            }
+            switch (a_szName)
+            {
+                case "RootCommonDirectoryLegacy":
+                    return DataPath("common");
+                case "Application":
+                    string szCaller = CfgGetDrvlet(CfgDrvlet.callerapp);
+                    return (szCaller != "") ? szCaller : (Assembly.GetEntryAssembly()?.Location ?? "");
+                default:
+                    return "";
+            }
+        }
+
+        /// <summary>
+        /// A well-known path under the data root.
+        /// </summary>
+        public static string CfgGetPath(in OsCfgPath a_oscfgpath)
+        {
+            switch (a_oscfgpath)
+            {
+                case OsCfgPath.APP_DATA: return DataPath("appdata");
+                case OsCfgPath.CfgInstallConfigs: return DataPath("installconfigs");
+                case OsCfgPath.OS_PATH_WRITEABLE_FILE_DRVLET_PLUGINTXT: return DataPath("plugin.txt");
+                case OsCfgPath.OS_PATH_WRITEABLE_FILE_SHOWEXITMESSAGE: return DataPath("showexitmessage.txt");
+                case OsCfgPath.OS_PATH_WRITEABLE_FOLDER_MODELDIR_PROFILES_USER: return DataPath("profiles", CfgGetDrvlet(CfgDrvlet.modeldir));
+                default: return DataPath("output");
+            }
+        }
+
+        //==========================================================================================
+        // Drvlets, programs and model folders
+        //==========================================================================================
+
+        /// <summary>
+        /// The installed drvlets as their about records; a key keeps only that drvlet.
+        /// </summary>
+        public static List<string> GetDrvlets(in string a_szKey = "", in bool a_blUpdateDrvletsFile = false, in bool a_bl2 = false)
+        {
+            List<string> lszDrvlets = new List<string>();
+            CfgmgrData cfgmgrdata = new CfgmgrData();
+            if (XmlIsStatusSuccess(cfgmgrdata.Open("")))
+            {
+                lszDrvlets = cfgmgrdata.PrivateGetDrvletsPrivate(a_blUpdateDrvletsFile);
+                cfgmgrdata.Close();
+            }
+            if (!string.IsNullOrEmpty(a_szKey))
+            {
+                string szKey = a_szKey;
+                lszDrvlets = lszDrvlets.FindAll(sz => XmlGetContent(sz, "key") == szKey);
+            }
+            return lszDrvlets;
+        }
+
+        public static List<string> GetDrvletsCached()
+        {
+            return ms_lszDrvletsCached ??= GetDrvlets();
+        }
+
+        /// <summary>
+        /// The registered programs as their program records.
+        /// </summary>
+        public static List<string> GetPrograms(in bool a_bl = false)
+        {
+            List<string> lszPrograms = new List<string>();
+            CfgmgrData cfgmgrdata = new CfgmgrData();
+            if (XmlIsStatusSuccess(cfgmgrdata.Open("")))
+            {
+                lszPrograms = cfgmgrdata.PrivateGetProgramsPrivate();
+                cfgmgrdata.Close();
+            }
+            return lszPrograms;
+        }
+
+        public static List<string> GetProgramsCached()
+        {
+            return ms_lszProgramsCached ??= GetPrograms();
+        }
+
+        /// <summary>
+        /// The folder of the scanner model folders' records, one file name.xml a model folder.
+        /// </summary>
+        public static string GetModelDirsFolder()
+        {
+            string szFolder = DataPath("modeldirs");
+            Directory.CreateDirectory(szFolder);
+            return szFolder;
+        }
+
+        /// <summary>
+        /// The records of the scanner model folders (all, or the one named).
+        /// </summary>
+        public static List<string> GetModelDirs(in string a_szModeldir = "")
+        {
+            List<string> lszModeldirs = new List<string>();
+            string[] aszFiles = Directory.GetFiles(GetModelDirsFolder(), "*.xml");
+            Array.Sort(aszFiles, StringComparer.Ordinal);
+            foreach (string szFile in aszFiles)
+            {
+                string szName = Path.GetFileNameWithoutExtension(szFile);
+                if (!string.IsNullOrEmpty(a_szModeldir) && szName != a_szModeldir)
+                {
+                    continue;
+                }
+                string szRecord = File.ReadAllText(szFile);
+                if (XmlGetContent(szRecord, "name", null) == null)
+                {
+                    szRecord = "<name>" + szName + "</name>" + szRecord;
+                }
+                lszModeldirs.Add(szRecord);
+            }
+            return lszModeldirs;
+        }
+
+        /// <summary>
+        /// Calls the delegate with the model folders whenever their records change.
+        /// </summary>
+        public static void RegisterModeldirsUpdated(ref DelegateModeldirsUpdated a_delegate)
+        {
+            ms_delegatemodeldirsupdated = a_delegate;
+            if (ms_monitorModeldirs == null)
+            {
+                ms_monitorModeldirs = new OslibFile.Monitor();
+                ms_monitorModeldirs.Start(ModeldirsChanged, Path.Combine(GetModelDirsFolder(), "*.xml"));
+            }
+        }
+
+        private static void ModeldirsChanged(OslibFile.Monitor.EventType a_eventtype, string a_szFile)
+        {
+            ms_delegatemodeldirsupdated?.Invoke(GetModelDirs());
+        }
+
+        //==========================================================================================
+        // Language and admin mode
+        //==========================================================================================
+
+        public static string LanguageGet()
+        {
+            if (ms_szLanguage == "")
+            {
+                ms_szLanguage = CfgGetIni("drvlet.ini", "drvlet", "language", System.Globalization.CultureInfo.CurrentUICulture.Name);
+            }
+            return XmlTaskGenerateReportStatus("success", null, null, false) +
+                "<reportlanguage><current>" + ms_szLanguage + "</current><default>en-US</default></reportlanguage>";
+        }
+
+        public static string LanguageSet(in string a_szLanguage)
+        {
+            if (string.IsNullOrEmpty(a_szLanguage))
+            {
+                return XmlTaskGenerateReportStatus("fail", "badvalue");
+            }
+            ms_szLanguage = a_szLanguage;
+            return XmlTaskGenerateReportStatus("success");
+        }
+
+        private static string AdminModeFile()
+        {
+            return DataPath("adminmode");
+        }
+
+        /// <summary>
+        /// The admin mode kept under the data root; off when never set.
+        /// </summary>
+        public static AdminModeSetting AdminMode()
+        {
+            string szFile = AdminModeFile();
+            if (File.Exists(szFile) && Enum.TryParse(File.ReadAllText(szFile).Trim(), out AdminModeSetting adminmodesetting))
+            {
+                return adminmodesetting;
+            }
+            return AdminModeSetting.off;
+        }
+
+        public static bool AdminModeUpdate(in AdminModeSetting a_adminmodesetting)
+        {
+            if (!AdminModeUpdateAllowed())
+            {
+                LogError("admin mode: no rights to change it");
+                return false;
+            }
+            File.WriteAllText(AdminModeFile(), a_adminmodesetting.ToString());
+            return true;
+        }
+
+        /// <summary>
+        /// Only an administrator (root here) may change the admin mode.
+        /// </summary>
+        public static bool AdminModeUpdateAllowed()
+        {
+            if (OsIsWindows())
+            {
+                return new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent())
+                    .IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+            }
+            return Environment.UserName == "root";
+        }
+
+        //==========================================================================================
+        // Window placement
+        //==========================================================================================
+
+        private static Rectangle WindowBounds(IntPtr a_intptrHwnd)
+        {
+            Control control = (a_intptrHwnd == IntPtr.Zero) ? null : Control.FromHandle(a_intptrHwnd);
+            return (control != null) ? control.RectangleToScreen(control.ClientRectangle) : Rectangle.Empty;
+        }
+
+        private static Point KeepOnScreen(Point a_point, int a_iWidth, int a_iHeight)
+        {
+            Rectangle rectangle = Screen.FromPoint(a_point).WorkingArea;
+            int iX = Math.Max(rectangle.Left, Math.Min(a_point.X, rectangle.Right - a_iWidth));
+            int iY = Math.Max(rectangle.Top, Math.Min(a_point.Y, rectangle.Bottom - a_iHeight));
+            return new Point(iX, iY);
+        }
+
+        /// <summary>
+        /// Top-left point that centres a window over another (on the desktop when that is unknown).
+        /// </summary>
+        public static Point GetCenterLocation(IntPtr a_intptrHwnd, int a_iWidth, int a_iHeight, IntPtr a_intptrOver, bool a_blKeepOnScreen)
+        {
+            Rectangle rectangle = WindowBounds(a_intptrOver);
+            if (rectangle.IsEmpty)
+            {
+                return GetCenterLocationOnDesktop(a_intptrHwnd, a_iWidth, a_iHeight);
+            }
+            Point point = new Point(rectangle.Left + (rectangle.Width - a_iWidth) / 2, rectangle.Top + (rectangle.Height - a_iHeight) / 2);
+            return a_blKeepOnScreen ? KeepOnScreen(point, a_iWidth, a_iHeight) : point;
+        }
+
+        public static Point GetCenterLocationOnDesktop(IntPtr a_intptrHwnd, int a_iWidth, int a_iHeight)
+        {
+            Rectangle rectangle = Screen.PrimaryScreen.WorkingArea;
+            return new Point(rectangle.Left + (rectangle.Width - a_iWidth) / 2, rectangle.Top + (rectangle.Height - a_iHeight) / 2);
+        }
+
+        /// <summary>
+        /// The point at an offset from another window's top-left corner.
+        /// </summary>
+        public static Point GetRelativeLocation(IntPtr a_intptrHwnd, int a_iWidth, int a_iHeight, IntPtr a_intptrExternal, int a_iX, int a_iY, bool a_blSetParent)
+        {
+            Rectangle rectangle = WindowBounds(a_intptrExternal);
+            if (a_blSetParent)
+            {
+                SetWindowParent(a_intptrHwnd, a_intptrExternal);
+            }
+            return KeepOnScreen(new Point(rectangle.Left + a_iX, rectangle.Top + a_iY), a_iWidth, a_iHeight);
+        }
+
+        /// <summary>
+        /// Only windows of this process can be parented here.
+        /// </summary>
+        public static void SetWindowParent(IntPtr a_intptrChild, IntPtr a_intptrParent)
+        {
+            if (Control.FromHandle(a_intptrChild) is Form form)
+            {
+                form.Owner = (a_intptrParent == IntPtr.Zero) ? null : Control.FromHandle(a_intptrParent) as Form;
+            }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using drvletcore;
+
+namespace Suite.Tests;
+
+/// <summary>
+/// A temporary data root for the core, set for this process while a test runs.
+/// </summary>
+public sealed class DataRoot : IDisposable
+{
+    public string Path { get; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "drvlettest" + Guid.NewGuid().ToString("N"));
+
+    public DataRoot()
+    {
+        Directory.CreateDirectory(Path);
+        Environment.SetEnvironmentVariable(Oslib.DataRootVariable, Path);
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable(Oslib.DataRootVariable, null);
+        try
+        {
+            Directory.Delete(Path, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}
