@@ -1,0 +1,9 @@
+namespace drvletcore
+{
+    /// <summary>
+    /// The name of one setting, beside its control.
+    /// </summary>
+    public class CoreControlLabelSetting : CoreControlLabel
+    {
+    }
+}
