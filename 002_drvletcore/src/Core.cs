@@ -33,7 +33,31 @@ namespace drvletcore
             /// <summary>
             /// drivlet setup.
             /// </summary>
-            DriverSetup
+            DriverSetup,
+            /// <summary>
+            /// scan service.
+            /// </summary>
+            ScanService,
+            /// <summary>
+            /// oem.
+            /// </summary>
+            Oem,
+            /// <summary>
+            /// start, before a caller set a mode.
+            /// </summary>
+            Start,
+            /// <summary>
+            /// preview.
+            /// </summary>
+            Preview,
+            /// <summary>
+            /// lexexe.
+            /// </summary>
+            LexExe,
+            /// <summary>
+            /// undefined: the drvlets' name of unknown.
+            /// </summary>
+            Undefined = Unknown
         };
 
         /// <summary>

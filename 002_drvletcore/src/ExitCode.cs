@@ -8,6 +8,12 @@ namespace drvletcore
     {
         NoError = 0,
         /// <summary>
+        /// The drvlets' names of NoError.
+        /// </summary>
+        Success = NoError,
+        success = NoError,
+        CoreError_Success = NoError,
+        /// <summary>
         /// Cancellation is reported as a negative value, so any nonzero code alone does not
         /// distinguish a user cancel from a failure.
         /// </summary>

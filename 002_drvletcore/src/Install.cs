@@ -101,7 +101,7 @@ namespace drvletcore
 				{
 				return ExitCode.Unexpected;
 				}
-			if (Oslib.Initialize(a_objectDrvletThis, assembly, Oslib.DrvletType.install) == false)
+			if (Oslib.Initialize(a_objectDrvletThis, assembly, DrvletType) == false)
 				{
 				return ExitCode.Unexpected;
 				}
@@ -162,6 +162,12 @@ namespace drvletcore
 			// exit with the correct code
 			Oslib.Exit((int)a_exitcode);
 			}
+
+
+		/// <summary>
+		/// the drvlet type given to Oslib
+		/// </summary>
+		protected virtual Oslib.DrvletType DrvletType => Oslib.DrvletType.install;
 
 
 		/// <summary>

@@ -186,30 +186,34 @@ namespace drvletcore
         }
 
         /// <summary>
-        /// A memory map (named a_szName, or a new name) holding a_lSize bytes of the stream from
-        /// a_lOffset; the map stays open for the process, the view is handed out.
+        /// Writes a_lSize bytes of the stream from a_lOffset (0: all that follows) to the file
+        /// a_szName (a new file with a_blCreateNew) and maps it; the map stays open for the
+        /// process, its view and the file name are handed out.
         /// </summary>
-        public static string MemmapCreateFromStream(Stream a_stream, string a_szName, long a_lOffset, long a_lSize, bool a_blCreateNew, out IntPtr a_intptrMem, out string a_szMemName, int a_iX)
+        public static string MemmapCreateFromStream(Stream a_stream, string a_szName, long a_lOffset, long a_lSize, bool a_blCreateNew, out IntPtr a_intptrMem, out string a_szMemName, int a_iReserved)
         {
             a_intptrMem = IntPtr.Zero;
-            a_szMemName = string.IsNullOrEmpty(a_szName) || a_blCreateNew ? "drvletmem" + Environment.ProcessId + "_" + Guid.NewGuid().ToString("N") : a_szName;
+            a_szMemName = a_szName;
             try
             {
-                MemoryMappedFile memorymappedfile = MemoryMappedFile.CreateNew(null, Math.Max(a_lSize, 1));
-                MemoryMappedViewAccessor accessor = memorymappedfile.CreateViewAccessor();
-                byte[] abBuffer = new byte[81920];
-                a_stream.Seek(a_lOffset, SeekOrigin.Begin);
-                long lDone = 0;
-                while (lDone < a_lSize)
+                long lSize = (a_lSize > 0) ? a_lSize : a_stream.Length - a_lOffset;
+                using (FileStream filestream = new FileStream(a_szName, a_blCreateNew ? FileMode.Create : FileMode.OpenOrCreate, FileAccess.Write))
                 {
-                    int iRead = a_stream.Read(abBuffer, 0, (int)Math.Min(abBuffer.Length, a_lSize - lDone));
-                    if (iRead <= 0)
+                    a_stream.Seek(a_lOffset, SeekOrigin.Begin);
+                    byte[] abBuffer = new byte[81920];
+                    for (long lDone = 0; lDone < lSize;)
                     {
-                        break;
+                        int iRead = a_stream.Read(abBuffer, 0, (int)Math.Min(abBuffer.Length, lSize - lDone));
+                        if (iRead <= 0)
+                        {
+                            break;
+                        }
+                        filestream.Write(abBuffer, 0, iRead);
+                        lDone += iRead;
                     }
-                    accessor.WriteArray(lDone, abBuffer, 0, iRead);
-                    lDone += iRead;
                 }
+                MemoryMappedFile memorymappedfile = MemoryMappedFile.CreateFromFile(a_szName, FileMode.Open, null, 0, MemoryMappedFileAccess.Read);
+                MemoryMappedViewAccessor accessor = memorymappedfile.CreateViewAccessor(0, 0, MemoryMappedFileAccess.Read);
                 unsafe
                 {
                     byte* pb = null;
@@ -224,7 +228,7 @@ namespace drvletcore
             }
             catch (Exception exception)
             {
-                LogError("memmap failed: " + exception.Message);
+                LogError("memmap failed: " + a_szName + ": " + exception.Message);
                 return XmlTaskGenerateReportStatus("fail", "memmap");
             }
         }

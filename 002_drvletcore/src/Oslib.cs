@@ -40,7 +40,7 @@ namespace drvletcore
         /// </summary>
         public enum DrvletType
         {
-            none, app, driverext, install, lexexe
+            none, app, driverext, install, uninstall, lexexe
         }
 
         /// <summary>
@@ -440,7 +440,10 @@ namespace drvletcore
                         LogError("entry not found: " + a_szEntry + " in " + a_szDll);
                         return XmlTaskGenerateReportStatus("fail", "entrynotfound");
                     }
-                    Delegate delegateEntry = Delegate.CreateDelegate(typeof(DelegateOslibEntry), methodinfo);
+                    // XML entries take and give a string pointer; a probe such as GpuSupportedEntry
+                    // takes nothing and gives an int.
+                    Type typeDelegate = (methodinfo.GetParameters().Length == 0) ? typeof(DelegateIntEntry) : typeof(DelegateOslibEntry);
+                    Delegate delegateEntry = Delegate.CreateDelegate(typeDelegate, methodinfo);
                     a_intptrEntry = Marshal.GetFunctionPointerForDelegate(delegateEntry);
                     objectKeep = delegateEntry;
                 }
@@ -470,6 +473,9 @@ namespace drvletcore
                 return XmlTaskGenerateReportStatus("fail", "exception");
             }
         }
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private delegate int DelegateIntEntry();
 
         [DllImport("libdl.so.2")]
         private static extern IntPtr dlopen(string a_szFile, int a_iFlags);
