@@ -17,6 +17,32 @@ namespace drvletcore
         private static readonly Dictionary<long, object> ms_dictionaryObjects = new Dictionary<long, object>();
         private static long ms_lNextObject = 0x1000;
 
+        /// <summary>
+        /// The library's start: the stand-in scanners (stubs/modeldirs) are plugged in, their
+        /// records copied into the data root's model folders when it has none.
+        /// </summary>
+        private static void Start()
+        {
+            string szFolder = Oslib.GetModelDirsFolder();
+            if (Directory.GetFiles(szFolder, "*.xml").Length > 0)
+            {
+                return;
+            }
+            System.Reflection.Assembly assembly = typeof(OslibServices).Assembly;
+            foreach (string szResource in assembly.GetManifestResourceNames())
+            {
+                const string szPrefix = "stubs.modeldirs.";
+                if (szResource.StartsWith(szPrefix, StringComparison.Ordinal))
+                {
+                    using (Stream stream = assembly.GetManifestResourceStream(szResource))
+                    using (FileStream filestream = File.Create(Path.Combine(szFolder, szResource.Substring(szPrefix.Length))))
+                    {
+                        stream.CopyTo(filestream);
+                    }
+                }
+            }
+        }
+
         private static string Args(IntPtr a_intptrArgs)
         {
             return Oslib.GetStringFromIntptr(ref a_intptrArgs);

@@ -156,7 +156,8 @@ namespace drvletcore
     public static string DefaultUiLanguage { get; set; }
     public static string ForceUiLanguage { get; set; }
 
-    public static List<string> SupportedUiLanguages { get; set; }
+    // English is built in; a program that ships more languages sets the list.
+    public static List<string> SupportedUiLanguages { get; set; } = new List<string> { "en" };
 
     public static List<string> SupportedCoreLanguages
     {

@@ -237,7 +237,8 @@ namespace drvletcore
 
         /// <summary>
         /// Binds the entry points to the managed replacement of the services library, where one
-        /// is built into the core (a static class drvletcore.OslibServices with a method per entry).
+        /// is built into the core (a static class drvletcore.OslibServices with a method per entry),
+        /// and runs its Start.
         /// </summary>
         private static void BindServices(Oslib a_oslib)
         {
@@ -251,6 +252,7 @@ namespace drvletcore
             a_oslib.m_delegateoslibrundrvlet = Bind<DelegateOslibEntry>(type, "Rundrvlet");
             a_oslib.m_delegateoslibremotedrvlet = Bind<DelegateOslibEntry>(type, "Remotedrvlet");
             a_oslib.m_delegateoslibimage = Bind<DelegateOslibEntry>(type, "Image");
+            type.GetMethod("Start", BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic)?.Invoke(null, null);
         }
 
         private static T Bind<T>(Type a_type, string a_szName) where T : Delegate

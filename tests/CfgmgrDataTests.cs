@@ -1,0 +1,87 @@
+using drvletcore;
+using Xunit;
+
+namespace Suite.Tests;
+
+/// <summary>
+/// 002's configuration data (CfgmgrData, CfgmgrDataConfig) against the configuration store.
+/// </summary>
+public class CfgmgrDataTests
+{
+    private const string ModelDir = "kds_s3000";
+
+    private static CfgmgrData Open()
+    {
+        Assert.True(Oslib.Initialize(null, typeof(CfgmgrDataTests).Assembly, Oslib.DrvletType.none));
+        CfgmgrData cfgmgrdata = new CfgmgrData();
+        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.Open("")));
+        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.LoadScanners()));
+        return cfgmgrdata;
+    }
+
+    private static List<CfgmgrDataConfig> Configs(CfgmgrData a_cfgmgrdata)
+    {
+        return a_cfgmgrdata.GetScannerConfigs(ModelDir, "").Select(sz => new CfgmgrDataConfig(sz, false)).ToList();
+    }
+
+    private static CfgmgrDataConfig Config(string a_szName, int a_iButton)
+    {
+        return new CfgmgrDataConfig("", "", a_szName, "", a_iButton, "<cfg/>", CfgmgrDataConfig.ConfigType.Program, "scanapp.exe", "", "-pdf", CfgmgrDataConfig.ConfigType.None);
+    }
+
+    [Fact]
+    public void ConfigurationsAreAddedChangedMovedDeletedAndKept()
+    {
+        using DataRoot dataroot = new DataRoot();
+        CfgmgrData cfgmgrdata = Open();
+        Assert.Equal(Core.Status.Success, Config("Scan to PDF", 1).Add(cfgmgrdata, ModelDir, "s3000"));
+        Assert.Equal(Core.Status.Success, Config("Scan to mail", 1).Add(cfgmgrdata, ModelDir, "s3000"));
+        CfgmgrDataConfig cfgmgrdataconfig = Config("Scan only", 0);
+        Assert.Equal(Core.Status.Success, cfgmgrdataconfig.Add(cfgmgrdata, ModelDir, "s3000"));
+
+        cfgmgrdataconfig.Name = "Scan, no button";
+        cfgmgrdataconfig.CfgSettings = "<resolution>300</resolution>";
+        Assert.Equal(Core.Status.Success, cfgmgrdataconfig.Update(cfgmgrdata, ModelDir, "s3000"));
+        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.MoveScannerConfig(ModelDir, "2", "0")));
+        Assert.Equal(Core.Status.Success, Configs(cfgmgrdata).Single(c => c.Name == "Scan to mail").Delete(cfgmgrdata, ModelDir));
+        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.SaveScanner(ModelDir, "", "")));
+        cfgmgrdata.Close();
+
+        cfgmgrdata = Open();
+        List<CfgmgrDataConfig> lcfgmgrdataconfig = Configs(cfgmgrdata);
+        Assert.Equal(new[] { "Scan, no button", "Scan to PDF" }, lcfgmgrdataconfig.Select(c => c.Name));
+        Assert.Equal("<resolution>300</resolution>", lcfgmgrdataconfig[0].CfgSettings);
+        // Buttons are numbered in order among the button configurations only.
+        Assert.Equal(new[] { CfgmgrDataConfig.NonButtonNumber, 1 }, lcfgmgrdataconfig.Select(c => c.Button));
+        Assert.False(Oslib.XmlIsStatusSuccess(cfgmgrdata.MoveScannerConfig(ModelDir, "0", "5")));
+        Assert.Equal("scannernotfound", Oslib.XmlGetStatusInfo(cfgmgrdata.LoadScanner("nosuchscanner")));
+
+        // A read-only scanner refuses changes.
+        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.SetScannerReadonly(ModelDir, true)));
+        Assert.Equal(Core.Status.Failure, Config("Refused", 0).Add(cfgmgrdata, ModelDir, "s3000"));
+        cfgmgrdata.Close();
+    }
+
+    [Fact]
+    public void ScannerIsExportedAndImported()
+    {
+        using DataRoot dataroot = new DataRoot();
+        CfgmgrData cfgmgrdata = Open();
+        Assert.Equal(Core.Status.Success, Config("Exported", 1).Add(cfgmgrdata, ModelDir, "s3000"));
+        string szExport = Path.Combine(dataroot.Path, "scanner.demcfg");
+        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.ExportScanner(ModelDir, szExport)));
+        Assert.Equal(Core.Status.Success, Configs(cfgmgrdata).Single().Delete(cfgmgrdata, ModelDir));
+        Assert.Empty(Configs(cfgmgrdata));
+
+        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.ImportScanner(true, szExport)));
+        Assert.Equal("Exported", Configs(cfgmgrdata).Single().Name);
+        // Merging the same export again replaces the configuration of the same key.
+        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.ImportScanner(true, szExport)));
+        Assert.Single(Configs(cfgmgrdata));
+
+        Assert.Equal("unsupportedmodeldir", Oslib.XmlGetStatusInfo(cfgmgrdata.ImportScanner(true, szExport, "s5000")));
+        File.WriteAllText(szExport, File.ReadAllText(szExport).Replace(ModelDir, "kds_gone"));
+        Assert.Equal("scannernotfound", Oslib.XmlGetStatusInfo(cfgmgrdata.ImportScanner(true, szExport)));
+        cfgmgrdata.Close();
+    }
+}
