@@ -46,7 +46,7 @@ namespace drvlet
             IntPtr hippoEntry = IntPtr.Zero;
 
             Oslib.LogDebug($"hipgpu load begin: {a_szDll}");
-            string szError = Oslib.LexiconDllLoad(ref a_szDll, "GpuSupportedEntry", ref hippoEntry);
+            string szError = Oslib.LexiconDllLoad(ref a_szDll, "GpuSupportedEntry", out hippoEntry);
             // A null entry point is checked before the status string because a failed load may
             // still return a status.
             if(hippoEntry == IntPtr.Zero)

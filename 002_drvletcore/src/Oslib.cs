@@ -882,14 +882,18 @@ namespace drvletcore
         // Language and admin mode
         //==========================================================================================
 
+        /// <summary>
+        /// The core language (a core id such as en_usa): the one set, else [drvlet] language of
+        /// drvlet.ini, else English.
+        /// </summary>
         public static string LanguageGet()
         {
             if (ms_szLanguage == "")
             {
-                ms_szLanguage = CfgGetIni("drvlet.ini", "drvlet", "language", System.Globalization.CultureInfo.CurrentUICulture.Name);
+                ms_szLanguage = CfgGetIni("drvlet.ini", "drvlet", "language", "en_usa");
             }
             return XmlTaskGenerateReportStatus("success", null, null, false) +
-                "<reportlanguage><current>" + ms_szLanguage + "</current><default>en-US</default></reportlanguage>";
+                "<reportlanguage><current>" + ms_szLanguage + "</current><default>en_usa</default></reportlanguage>";
         }
 
         public static string LanguageSet(in string a_szLanguage)

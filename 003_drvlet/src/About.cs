@@ -21,7 +21,7 @@ namespace drvlet
             return
                 AboutDataBegin(drvlet.Properties.Resources.AppPng) +
                 AboutDataVersions() +
-                AboutDataLanguages(Resources.Strings.ResourceManager) +
+                AboutDataLanguages(Resources.Strings.ResourceManager, "Title", "Description") +
                 AboutDataModesBegin() +
                     AboutDataModesApp(false, true, true, true) +
                     AboutDataModesDriverext(true, true, true, true) +

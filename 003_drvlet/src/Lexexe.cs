@@ -346,7 +346,7 @@ Oslib.LogDebug (ref(szInfo), ref(szModule), ref(iLine));
 			}
 
 			EncoderParameters encoderparameters = new EncoderParameters(2);
-			encoderparameters.Param[0] = new EncoderParameter (Encoder.ColorSpace, lBitdepth);
+			encoderparameters.Param[0] = new EncoderParameter (new Encoder(new Guid("ae7a62a0-ee2c-49d8-9d07-1ba8a927596e")), lBitdepth);
 			encoderparameters.Param[1] = new EncoderParameter (Encoder.Compression, (long)EncoderValue.CompressionLZW);
 
 
