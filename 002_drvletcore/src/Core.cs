@@ -84,7 +84,11 @@ namespace drvletcore
             /// <summary>
             /// invalid.
             /// </summary>
-            Invalid
+            Invalid,
+            /// <summary>
+            /// disabled: the store does not allow it here.
+            /// </summary>
+            Disabled
         };
 
         /// <summary>
@@ -117,6 +121,12 @@ namespace drvletcore
             if (Oslib.XmlGetContent(a_szReply, "statusinfo", "", true, "") == "alreadyexists")
             {
                 return Status.AlreadyExists;
+            }
+
+            // Disabled is carried in the statusinfo element too.
+            if (Oslib.XmlGetContent(a_szReply, "statusinfo", "", true, "") == "disabled")
+            {
+                return Status.Disabled;
             }
 
             // Any other failed reply, including an unrecognised status, becomes Failure; Invalid

@@ -53,13 +53,13 @@ namespace drvletcore
         }
 
         /// <summary>
-        /// Admin mode: on (ELEVATE), off (USER) or disabled (NONE, not allowed at all).
+        /// Admin mode: on, off, or disabled (not allowed at all).
         /// </summary>
         public enum AdminModeSetting
         {
-            disabled = 0, NONE = 0,
-            off = 1, USER = 1,
-            on = 2, ELEVATE = 2
+            disabled,
+            off,
+            on
         }
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -148,6 +148,11 @@ namespace drvletcore
                     Set(CfgDrvlet.isconfigmode, "false");
                     Set(CfgDrvlet.isconfigmodestack, "false");
                     Set(CfgDrvlet.PackagesDir, DataPath("packages"));
+                    // The configuration manager program (ixtadex) is this program unless the
+                    // settings name another, and the brand's programs run from the folder of the
+                    // program that runs this process.
+                    Set(CfgDrvlet.cfgmgr1, szLocation);
+                    Set(CfgDrvlet.DrvBrand, Path.GetDirectoryName(process.MainModule?.FileName ?? szLocation) ?? "");
                     Set(CfgDrvlet.convert, DataPath("convert"));
 
                     // Values the data root's settings give (drvlet.ini, section [drvlet]), such as
@@ -159,6 +164,11 @@ namespace drvletcore
                         {
                             Set(cfgdrvlet, szValue);
                         }
+                    }
+
+                    if (CfgGetDrvlet(CfgDrvlet.IxtaDexExeName) == "")
+                    {
+                        Set(CfgDrvlet.IxtaDexExeName, Path.GetFileNameWithoutExtension(CfgGetDrvlet(CfgDrvlet.cfgmgr1)));
                     }
 
                     ReadCommandLine(Environment.GetCommandLineArgs());
@@ -544,10 +554,11 @@ namespace drvletcore
             {
                 case CfgDrvlet.DrvletSerial:
                 case CfgDrvlet.SerialNumber: return CfgDrvlet.serialnumber;
-                case CfgDrvlet.DrvBrand: return CfgDrvlet.brand;
                 case CfgDrvlet.DrvletModelDir: return CfgDrvlet.modeldir;
                 case CfgDrvlet.ModelName: return CfgDrvlet.model;
-                case CfgDrvlet.THISAPP: return CfgDrvlet.drvletexe;
+                case CfgDrvlet.THISAPP:
+                case CfgDrvlet.PATH_APP: return CfgDrvlet.drvletexe;
+                case CfgDrvlet.ProcessIdIxtaDex: return CfgDrvlet.processid;
                 default: return a_cfgdrvlet;
             }
         }

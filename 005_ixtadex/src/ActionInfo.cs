@@ -24,19 +24,19 @@ namespace ixtadex
             {
                 default:
                     Oslib.LogError("unsupported app type: " + a_cfgmgrdataconfig.AppConfigType, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 41);
-                    a_cfgmgrdataconfig.AppConfigType = CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE;
+                    a_cfgmgrdataconfig.AppConfigType = CfgmgrDataConfig.ConfigType.Undefined;
                     break;
-                case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCANNERDRVLET:
+                case CfgmgrDataConfig.ConfigType.Drvlet:
                     cfgmgrdatadrvletApp = CfgmgrCore.ScannerDrvletGet(a_szModelDir, a_cfgmgrdataconfig.AppKey);
                     if (cfgmgrdatadrvletApp == null)
                         Oslib.LogError("drvlet not found: " + a_cfgmgrdataconfig.AppKey, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 50);
                     break;
-                case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_PROGRAM:
+                case CfgmgrDataConfig.ConfigType.Program:
                     cfgmgrdataprogramApp = CfgmgrCore.ProgramFind(a_cfgmgrdataconfig.AppKey);
                     if (cfgmgrdataprogramApp == null)
                         Oslib.LogError("program not found: " + a_cfgmgrdataconfig.AppKey, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 59);
                     break;
-                case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCRIPT:
+                case CfgmgrDataConfig.ConfigType.Default:
                     cfgmgrdataprogramApp = CfgmgrCore.ProgramFind(a_cfgmgrdataconfig.AppKey);
                     if (cfgmgrdataprogramApp == null)
                         Oslib.LogError("program not found: " + a_cfgmgrdataconfig.AppKey, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 68);
@@ -46,16 +46,16 @@ namespace ixtadex
             // and become NONE.
             switch (a_cfgmgrdataconfig.IpConfigType)
             {
-                case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_FILLINDRVLET:
+                case CfgmgrDataConfig.ConfigType.None:
                     break;
-                case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCANNERDRVLET:
+                case CfgmgrDataConfig.ConfigType.Drvlet:
                     cfgmgrdatadrvletIp = CfgmgrCore.ScannerDrvletGet(a_szModelDir, a_cfgmgrdataconfig.IpKey);
                     if (cfgmgrdatadrvletIp == null)
                         Oslib.LogError("drvlet not found: " + a_cfgmgrdataconfig.IpKey, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 87);
                     break;
                 default:
                     Oslib.LogError("unsupported ip type: " + a_cfgmgrdataconfig.IpConfigType, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 78);
-                    a_cfgmgrdataconfig.IpConfigType = CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE;
+                    a_cfgmgrdataconfig.IpConfigType = CfgmgrDataConfig.ConfigType.Undefined;
                     break;
             }
             // Assigned after both switches so Config carries any type reset above.
@@ -72,7 +72,7 @@ namespace ixtadex
         /// </summary>
         public ActionInfo()
         {
-            Config = new CfgmgrDataConfig("", "", "", "", 0, "", CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE, "", "", "", CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE, "", "");
+            Config = new CfgmgrDataConfig("", "", "", "", 0, "", CfgmgrDataConfig.ConfigType.Undefined, "", "", "", CfgmgrDataConfig.ConfigType.Undefined, "", "");
             GetCfgSettings();
         }
 
@@ -169,12 +169,12 @@ namespace ixtadex
             {
                 switch (Config.AppConfigType)
                 {
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_FILLINDRVLET:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_PROGRAM:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCRIPT:
+                    case CfgmgrDataConfig.ConfigType.Undefined:
+                    case CfgmgrDataConfig.ConfigType.None:
+                    case CfgmgrDataConfig.ConfigType.Program:
+                    case CfgmgrDataConfig.ConfigType.Default:
                         return false;
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCANNERDRVLET:
+                    case CfgmgrDataConfig.ConfigType.Drvlet:
                         return true;
                     default:
                         Oslib.LogError("unsupported app config type: " + Config.AppConfigType, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 263);
@@ -194,13 +194,13 @@ namespace ixtadex
             {
                 switch (Config.AppConfigType)
                 {
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_FILLINDRVLET:
+                    case CfgmgrDataConfig.ConfigType.Undefined:
+                    case CfgmgrDataConfig.ConfigType.None:
                         return false;
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCANNERDRVLET:
+                    case CfgmgrDataConfig.ConfigType.Drvlet:
                         return false;
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_PROGRAM:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCRIPT:
+                    case CfgmgrDataConfig.ConfigType.Program:
+                    case CfgmgrDataConfig.ConfigType.Default:
                         return true;
                     default:
                         Oslib.LogError("unsupported app config type: " + Config.AppConfigType, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 295);
@@ -219,13 +219,13 @@ namespace ixtadex
             {
                 switch (Config.AppConfigType)
                 {
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_FILLINDRVLET:
+                    case CfgmgrDataConfig.ConfigType.Undefined:
+                    case CfgmgrDataConfig.ConfigType.None:
                         return "";
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCANNERDRVLET:
+                    case CfgmgrDataConfig.ConfigType.Drvlet:
                         return AppSelectedDrvlet != null ? AppSelectedDrvlet.Key : "";
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_PROGRAM:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCRIPT:
+                    case CfgmgrDataConfig.ConfigType.Program:
+                    case CfgmgrDataConfig.ConfigType.Default:
                         return AppSelectedProgram != null ? AppSelectedProgram.Key : "";
                     default:
                         Oslib.LogError("unsupported app config type: " + Config.AppConfigType, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 322);
@@ -242,13 +242,13 @@ namespace ixtadex
             {
                 switch (Config.IpConfigType)
                 {
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_FILLINDRVLET:
+                    case CfgmgrDataConfig.ConfigType.Undefined:
+                    case CfgmgrDataConfig.ConfigType.None:
                         return false;
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCANNERDRVLET:
+                    case CfgmgrDataConfig.ConfigType.Drvlet:
                         return true;
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_PROGRAM:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCRIPT:
+                    case CfgmgrDataConfig.ConfigType.Program:
+                    case CfgmgrDataConfig.ConfigType.Default:
                         return false;
                     default:
                         Oslib.LogError("unsupported ip config type: " + Config.AppConfigType, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 354);
@@ -282,12 +282,12 @@ namespace ixtadex
             {
                 switch (Config.AppConfigType)
                 {
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_FILLINDRVLET:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCRIPT:
+                    case CfgmgrDataConfig.ConfigType.Undefined:
+                    case CfgmgrDataConfig.ConfigType.None:
+                    case CfgmgrDataConfig.ConfigType.Default:
                         return false;
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCANNERDRVLET:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_PROGRAM:
+                    case CfgmgrDataConfig.ConfigType.Drvlet:
+                    case CfgmgrDataConfig.ConfigType.Program:
                         return true;
                     default:
                         Oslib.LogError("*** app type not implmented ***: " + Config.AppConfigType, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 407);
@@ -306,12 +306,12 @@ namespace ixtadex
             {
                 switch (Config.AppConfigType)
                 {
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_FILLINDRVLET:
+                    case CfgmgrDataConfig.ConfigType.Undefined:
+                    case CfgmgrDataConfig.ConfigType.None:
                         return false;
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCANNERDRVLET:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_PROGRAM:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCRIPT:
+                    case CfgmgrDataConfig.ConfigType.Drvlet:
+                    case CfgmgrDataConfig.ConfigType.Program:
+                    case CfgmgrDataConfig.ConfigType.Default:
                         // && binds tighter than ||, so each type is checked only against its own
                         // selection.
                         if (AppDrvletRequired && AppSelectedDrvlet == null || AppProgramRequired && AppSelectedProgram == null)
@@ -334,15 +334,15 @@ namespace ixtadex
             {
                 switch (Config.IpConfigType)
                 {
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE:
+                    case CfgmgrDataConfig.ConfigType.Undefined:
                         return false;
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_FILLINDRVLET:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCANNERDRVLET:
+                    case CfgmgrDataConfig.ConfigType.None:
+                    case CfgmgrDataConfig.ConfigType.Drvlet:
                         if (IpDrvletRequired && IpSelectedDrvlet == null)
                             return false;
                         return true;
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_PROGRAM:
-                    case CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCRIPT:
+                    case CfgmgrDataConfig.ConfigType.Program:
+                    case CfgmgrDataConfig.ConfigType.Default:
                         return false;
                     default:
                         Oslib.LogError("unsupported ip config type: " + Config.AppConfigType, "U:\\P4Build\\sw-host_w_dev\\ixtadex\\source\\ActionInfo.cs", 484);

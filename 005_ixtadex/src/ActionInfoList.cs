@@ -26,7 +26,7 @@ namespace ixtadex
             // Clearing first keeps a repeated refresh from adding each action twice.
             m_lactioninfo.Clear();
             Buttons = 0;
-            CfgmgrDataConfig[] atycfgmgrdataconfigs = CfgmgrCore.ScannerConfigs(a_szModelDir);
+            CfgmgrDataConfig[] atycfgmgrdataconfigs = CfgmgrCore.ScannerConfigs(a_szModelDir).ToArray();
             foreach (CfgmgrDataConfig tyCfgmgrDataConfig in atycfgmgrdataconfigs) {
                 m_lactioninfo.Add(new ActionInfo(a_szModelDir, tyCfgmgrDataConfig));
                 // Counts only actions that may take a button and whose button differs from

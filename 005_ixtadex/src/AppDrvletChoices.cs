@@ -55,7 +55,7 @@ namespace ixtadex
         {
             if (m_corecontrolcombobox == null)
                 return true;
-            if (a_actioninfo.Config.AppConfigType != CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCANNERDRVLET)
+            if (a_actioninfo.Config.AppConfigType != CfgmgrDataConfig.ConfigType.Drvlet)
             {
                 string str = string.Format("this is not a drvlet config: " + a_actioninfo.Config.AppConfigType);
                 if (a_blOkIfNotProgram)
@@ -113,7 +113,7 @@ namespace ixtadex
         {
             foreach (var choice in m_lchoice)
                 choice.Settings = "";
-            if (a_cfgmgrdataconfig.AppConfigType != CfgmgrDataConfig.ConfigType.CONFIG_TYPE_SCANNERDRVLET)
+            if (a_cfgmgrdataconfig.AppConfigType != CfgmgrDataConfig.ConfigType.Drvlet)
             {
                 if (m_corecontrolcombobox != null && m_corecontrolcombobox.Items.Count > 0)
                 {

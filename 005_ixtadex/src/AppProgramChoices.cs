@@ -173,7 +173,7 @@ namespace ixtadex
             }
 
             if ((a_actioninfo.Config.AppConfigType != drvletcore.CfgmgrDataConfig.ConfigType.Program) &&
-                (a_actioninfo.Config.AppConfigType != drvletcore.CfgmgrDataConfig.ConfigType.Report))
+                (a_actioninfo.Config.AppConfigType != drvletcore.CfgmgrDataConfig.ConfigType.Default))
             {
                 string szMessage = "this is not a program config: " + a_actioninfo.Config.AppConfigType.ToString();
                 // A count of 1 or less means only the browse entry exists.
@@ -239,7 +239,7 @@ namespace ixtadex
                 choice.Settings = "";
             }
             if ((a_cfgmgrdataconfig.AppConfigType != drvletcore.CfgmgrDataConfig.ConfigType.Program) &&
-                (a_cfgmgrdataconfig.AppConfigType != drvletcore.CfgmgrDataConfig.ConfigType.Report))
+                (a_cfgmgrdataconfig.AppConfigType != drvletcore.CfgmgrDataConfig.ConfigType.Default))
             {
                 Choice? choice = null;
                 if ((m_corecontrolcombobox != null) && (m_corecontrolcombobox.Items.Count > 0))

@@ -217,7 +217,7 @@ public class CfgmgrCore
       foreach (string l_szConfig in l_cfgmgrdata2.GetScannerConfigs(
         ref a_szModelDir, ref l_szFunction))
       {
-        l_lcfgmgrdataconfig.Add(new CfgmgrDataConfig(l_szConfig));
+        l_lcfgmgrdataconfig.Add(new CfgmgrDataConfig(l_szConfig, false));
       }
     }
 
@@ -354,7 +354,7 @@ public class CfgmgrCore
     if (s_cfgmgrdata == null)
     {
       Oslib.LogError("Init() not called");
-      return Core.Status.Fail;
+      return Core.Status.Failure;
     }
 
     CfgmgrCoreModel? l_cfgmgrcoremodel = ModelGet(a_szModelDir);
@@ -362,7 +362,7 @@ public class CfgmgrCore
     {
       Oslib.LogError(
           "model info was not found");
-      return Core.Status.Fail;
+      return Core.Status.Failure;
     }
 
     Core.Status l_statusAdd = a_cfgmgrdataconfig.Add(
@@ -823,7 +823,7 @@ public class CfgmgrCore
       if (s_cfgmgrdata == null)
       {
         Oslib.LogError("CfgmgrData has not been opened yet");
-        return Core.Status.Fail;
+        return Core.Status.Failure;
       }
 
       Core.Status l_status = CfgmgrDataProgram.Unregister(
@@ -831,7 +831,7 @@ public class CfgmgrCore
       {
         // The list is reloaded unless the status is Failed, so any other non-success status still
         // triggers a reload.
-        if (l_status != Core.Status.Failed)
+        if (l_status != Core.Status.Failure)
         {
           s_lcfgmgrdataprogram.Clear();
           bool l_blProgram = false;
@@ -960,7 +960,7 @@ public class CfgmgrCore
           continue;
         }
 
-        CfgmgrDataDrvlet l_cfgmgrdatadrvlet = new(l_szXmlDrvlet);
+        CfgmgrDataDrvlet l_cfgmgrdatadrvlet = new(l_szXmlDrvlet, false);
 
         // A repeated drvlet key empties the whole list and stops, so the model ends up with no
         // drvlets at all rather than a partial list.
@@ -1010,7 +1010,7 @@ public class CfgmgrCore
       foreach (string l_szConfig in l_cfgmgrdata.GetScannerConfigs(
         ref a_szModelDir, ref l_szFunction))
       {
-        s_lcfgmgrdataconfigModel.Add(new CfgmgrDataConfig(l_szConfig));
+        s_lcfgmgrdataconfigModel.Add(new CfgmgrDataConfig(l_szConfig, false));
       }
     }
   }

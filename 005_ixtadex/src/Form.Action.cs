@@ -682,7 +682,7 @@ public class FormMain : drvletcore.FormCore
                 CfgmgrCore.ScannerConfigAdd(m_szModelDir,
                                             m_actioninfoCur.Config);
             // blError records the failure so the refresh below still runs before returning.
-            if (coreStatus != drvletcore.Core.Status.Okay)
+            if (coreStatus != drvletcore.Core.Status.Success)
                 {
                 blError = true;
                 

@@ -174,7 +174,7 @@ namespace ixtadex
         // Init.
         m_blAdminModeOn=m_corecontroltoggleAdminMode.Checked;
         Oslib.LogInfo("Admin: "+m_blAdminModeOn.ToString());
-        if (Oslib.AdminModeUpdate(m_blAdminModeOn ? Oslib.AdminModeSetting.ELEVATE : Oslib.AdminModeSetting.USER)==false)
+        if (Oslib.AdminModeUpdate(m_blAdminModeOn ? Oslib.AdminModeSetting.on : Oslib.AdminModeSetting.off)==false)
           {
           Oslib.LogError("Admin not saved: "+m_blAdminModeOn.ToString());
           drvletcore.MessageBox.ShowErrorUi(string.Format(Strings.ErrorAdminSave,Strings.AdminModeLabel));
@@ -217,9 +217,9 @@ namespace ixtadex
       m_blInit=true;
 
       // user set?
-      m_blAdminModeOn=Oslib.AdminMode()==Oslib.AdminModeSetting.ELEVATE;
+      m_blAdminModeOn=Oslib.AdminMode()==Oslib.AdminModeSetting.on;
       // The menu stays available for both ELEVATE and USER; only NONE hides it.
-      m_blAdminModeAllowed=Oslib.AdminMode()!=Oslib.AdminModeSetting.NONE;
+      m_blAdminModeAllowed=Oslib.AdminMode()!=Oslib.AdminModeSetting.disabled;
 
       // you are an admin?
       m_blAdminModeChangable=Oslib.AdminModeUpdateAllowed();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using drvletcore;
+using MessageBox = drvletcore.MessageBox;
 
 namespace ixtadex
 {
@@ -208,7 +209,7 @@ namespace ixtadex
 				return;
 
 			string szMessage = string.Format( ixtadex.Resources.Strings.DiagImagesPrompt, ixtadex.Resources.Strings.DiagImages );
-			if ( DialogResult.OK != MessageBox.ShowOkCancelWarning( szMessage, MessageBox.ExitButton.NoButton ) )
+			if ( DialogResult.OK != MessageBox.ShowOkCancelWarning( szMessage, MessageBox.ExitButton.None ) )
 				m_corecontrolcomboboxImages.SelectedIndex = 0;
 		}
 

@@ -98,11 +98,9 @@ namespace ixtadex
                 if ( OslibDirectory.Exists( ref path ) )
                 {
                     dlg.SelectedPath     = m_corecontroltextboxFolder.Text;
-                    dlg.InitialDirectory = m_corecontroltextboxFolder.Text;
                 }
                 dlg.Description          = Strings.ExportFolderDlgTitle;
                 dlg.ShowNewFolderButton  = true;
-                dlg.UseDescriptionForTitle = true;
                 if ( dlg.ShowDialog() == DialogResult.OK )
                 {
                     path = dlg.SelectedPath;
@@ -160,7 +158,7 @@ namespace ixtadex
             bool blExists = false;
             // The path is passed by ref, so validation may hand back an altered version of the
             // text.
-            if ( OslibValidate.IsPath( ref path, true, 6, 128, ref blExists ) )
+            if ( OslibValidate.IsPath( ref path, true, 6, 128, out blExists ) )
             {
                 return true;
             }

@@ -281,7 +281,7 @@ namespace ixtadex
 			a_iCurrent = -1;
 			a_iDefault = -1;
 
-			foreach (CfgmgrDataDrvlet data in CfgmgrCore.ScannerDrvlets())
+			foreach (CfgmgrDataDrvlet data in CfgmgrCore.ScannerDrvlets(null))
 			{
 				// Entries without a picture, or whose picture fails to scale or encode, are left
 				// out of the list.

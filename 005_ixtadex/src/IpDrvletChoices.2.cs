@@ -244,7 +244,7 @@ namespace ixtadex
       AppChanged(a_actioninfo, ref a_blLoading);
 
       // If the configtype is not configured then set default for all the drvlets
-      if (dataConfig.IpConfigType == ConfigType.Unconfigured && m_lchoice.Count > 0)
+      if (dataConfig.IpConfigType == ConfigType.Undefined && m_lchoice.Count > 0)
       {
         // An unconfigured config takes the type of the first app choice: None when that is the
         // "none" entry, otherwise Drvlet.

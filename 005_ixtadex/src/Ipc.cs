@@ -116,7 +116,7 @@ namespace ixtadex
         static public bool IssueShowConfig(string a_szModelDir, int a_iStale = 0)
         {
             string szData = CreateCustom("sc", a_szModelDir);
-            if (!OslibIpc.Send(OslibIpc.Action.Msg, szData, OslibIpc.AffectedUser.CurrentUser, a_iStale))
+            if (!OslibIpc.Send(OslibIpc.Action.Custom, szData, OslibIpc.AffectedUser.SpecificUser, a_iStale))
             {
                 LogDebug("unable to issue show config command");
                 return (false);
@@ -131,7 +131,7 @@ namespace ixtadex
         static public bool IssueDebugGet(string a_szFile, int a_iStale = 0)
         {
             string szData = CreateCustom("dbgget", OslibConvert.StringToBase64(a_szFile));
-            if (!OslibIpc.Send(OslibIpc.Action.Msg, szData, OslibIpc.AffectedUser.CurrentUser, a_iStale))
+            if (!OslibIpc.Send(OslibIpc.Action.Custom, szData, OslibIpc.AffectedUser.SpecificUser, a_iStale))
             {
                 LogDebug("unable to issue get debug command");
                 return (false);
@@ -146,7 +146,7 @@ namespace ixtadex
         static public bool IssueDebugSet(int a_iDebug, int a_iStale = 0)
         {
             string szData = CreateCustom("dbgset", a_iDebug.ToString());
-            if (!OslibIpc.Send(OslibIpc.Action.Msg, szData, OslibIpc.AffectedUser.CurrentUser, a_iStale))
+            if (!OslibIpc.Send(OslibIpc.Action.Custom, szData, OslibIpc.AffectedUser.SpecificUser, a_iStale))
             {
                 LogDebug("unable to issue set debug command");
                 return (false);
@@ -171,7 +171,7 @@ namespace ixtadex
             }
 
             // send command to any other instances to kill themselves
-            if (!OslibIpc.Send(OslibIpc.Action.Quit, "", OslibIpc.AffectedUser.AllUsers, 0))
+            if (!OslibIpc.Send(OslibIpc.Action.Stop, "", OslibIpc.AffectedUser.All, 0))
             {
                 LogDebug("unable to issue stop command to apps");
                 return (false);
@@ -280,14 +280,14 @@ namespace ixtadex
         // --------------------------------------------------------------
         private void ProcessIpc(OslibIpc.Action a_action, string a_szXml)
         {
-            if (a_action == OslibIpc.Action.Quit)
+            if (a_action == OslibIpc.Action.Stop)
             {
                 LogInfo("ipc said to stop");
                 Stop();
                 Program.Exit();
                 return;
             }
-            if (a_action == OslibIpc.Action.Msg)
+            if (a_action == OslibIpc.Action.Custom)
             {
                 string szXml = GetCustom(a_szXml, out string szData, out _);
                 if (szXml == "sc")

@@ -46,11 +46,11 @@ namespace ixtadex
 			Clear();
 			m_corecontrolcombobox = a_corecontrolcombobox;
 			m_lapptype.Add(new AppType(ixtadex.Resources.Strings.AppTypeChoiceDrvlet,
-					drvletcore.CfgmgrDataConfig.ConfigType.CONFIG_TYPE_DRVLET));
+					drvletcore.CfgmgrDataConfig.ConfigType.Drvlet));
 			m_lapptype.Add(new AppType(ixtadex.Resources.Strings.AppTypeChoiceProgram,
-					drvletcore.CfgmgrDataConfig.ConfigType.CONFIG_TYPE_PROGRAM));
+					drvletcore.CfgmgrDataConfig.ConfigType.Program));
 			m_lapptype.Add(new AppType(ixtadex.Resources.Strings.AppTypeChoiceDefault,
-					drvletcore.CfgmgrDataConfig.ConfigType.CONFIG_TYPE_NONE));
+					drvletcore.CfgmgrDataConfig.ConfigType.Default));
 			// These strings must match the AppType property names Name and ConfigType, or binding
 			// falls back to ToString and loses the value.
 			m_corecontrolcombobox.DisplayMember = "Name";

@@ -228,8 +228,8 @@ namespace ixtadex
       {
         // Status and settings must be read before Stop ends the remote process.
         m_oslibremotedrvlet.Uiend(
-          ref szStatus,
-          ref szSettings);
+          out szStatus,
+          out szSettings);
 
         m_oslibremotedrvlet.Stop();
 

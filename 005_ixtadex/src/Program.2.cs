@@ -143,7 +143,7 @@ namespace ixtadex
             // default one (see LoadOslib) so this error can still be shown.
             if (!LoadOslib(szCustomInfo))
             {
-               MessageBox.ShowErrorUi(Strings.ErrorAppStart, MessageBox.ExitButton.none);
+               MessageBox.ShowErrorUi(Strings.ErrorAppStart, MessageBox.ExitButton.None);
                Close();
                return (int)ExitCode.ErrorCfgMgr;
             }
@@ -1103,7 +1103,7 @@ namespace ixtadex
             {
                // in this mode, no tray
                ms_ipc.Ready(100);
-               MessageBox.ShowErrorUi(Strings.ErrorAppStart, MessageBox.ExitButton.none);
+               MessageBox.ShowErrorUi(Strings.ErrorAppStart, MessageBox.ExitButton.None);
                return (ExitCode.ErrorCfgMgr);
             } else
             {
@@ -1441,14 +1441,14 @@ namespace ixtadex
                // The IPC is marked ready before the modal box so that a waiting caller is not
                // blocked.
                ms_ipc.Ready(100);
-               MessageBox.ShowErrorUi(Strings.ErrorActionLaunch, MessageBox.ExitButton.none);
+               MessageBox.ShowErrorUi(Strings.ErrorActionLaunch, MessageBox.ExitButton.None);
                return ExitCode.ErrorCfgMgr;
             }
 
             default:
             {
                ms_ipc.Ready(100);
-               MessageBox.ShowErrorUi(Strings.ErrorActionLaunch, MessageBox.ExitButton.none);
+               MessageBox.ShowErrorUi(Strings.ErrorActionLaunch, MessageBox.ExitButton.None);
                return (ExitCode.ErrorCfgMgr);
             }
          }
@@ -1489,7 +1489,7 @@ namespace ixtadex
             Oslib.LogError("***Unable to issue show config command");
 
             ms_ipc.Ready(100);
-            MessageBox.ShowErrorUi(Strings.ErrorAppStart, MessageBox.ExitButton.none);
+            MessageBox.ShowErrorUi(Strings.ErrorAppStart, MessageBox.ExitButton.None);
 
             return (ExitCode.ErrorCfgMgr);
          }
@@ -1617,7 +1617,7 @@ namespace ixtadex
          // The button the user pressed becomes the process exit code through the DialogResult
          // cast.
          return ((int)MessageBox.Show(szText,
-                                      MessageBox.ExitButton.none,
+                                      MessageBox.ExitButton.None,
                                       "",
                                       mbb,
                                       mbi,
@@ -1680,7 +1680,7 @@ namespace ixtadex
             if (a_blShowError)
             {
                ms_ipc.Ready(100);
-               MessageBox.ShowErrorUi(Strings.ErrorAppStart, MessageBox.ExitButton.none);
+               MessageBox.ShowErrorUi(Strings.ErrorAppStart, MessageBox.ExitButton.None);
             }
 
             return (eRet);
