@@ -173,6 +173,7 @@ namespace drvletcore
 
                     ReadCommandLine(Environment.GetCommandLineArgs());
 
+                    RegisterProcess(process);
                     ms_oslib = new Oslib();
                     BindServices(ms_oslib);
                 }
@@ -390,6 +391,64 @@ namespace drvletcore
         public static bool ShowUiAllowed(bool a_bl)
         {
             return a_bl && Environment.GetEnvironmentVariable("GARTEDOR_DRVLETSUPPRESSUI") != "1";
+        }
+
+        private static string ProcessesFolder(string a_szName)
+        {
+            return DataPath("processes", a_szName);
+        }
+
+        /// <summary>
+        /// Records the running program under its name (processes/&lt;name&gt;/&lt;pid&gt; under the
+        /// data root, holding its start time), so that other programs find it by name where the
+        /// system names it after its runtime.
+        /// </summary>
+        private static void RegisterProcess(Process a_process)
+        {
+            string szFolder = ProcessesFolder(CfgGetDrvlet(CfgDrvlet.assemblyname));
+            Directory.CreateDirectory(szFolder);
+            File.WriteAllText(Path.Combine(szFolder, a_process.Id.ToString()), a_process.StartTime.Ticks.ToString());
+        }
+
+        /// <summary>
+        /// The running processes of a program: those the system names so, and those registered
+        /// under that name that still run.
+        /// </summary>
+        public static Process[] GetProcessesByName(in string a_szName)
+        {
+            List<Process> lprocess = new List<Process>(Process.GetProcessesByName(a_szName));
+            string szFolder = ProcessesFolder(a_szName);
+            if (!Directory.Exists(szFolder))
+            {
+                return lprocess.ToArray();
+            }
+            foreach (string szFile in Directory.GetFiles(szFolder))
+            {
+                Process process = null;
+                try
+                {
+                    process = Process.GetProcessById(int.Parse(Path.GetFileName(szFile)));
+                    // The start time tells a reused pid apart; the system gives it only to about a
+                    // second.
+                    if (process.HasExited || Math.Abs(process.StartTime.Ticks - long.Parse(File.ReadAllText(szFile).Trim())) > TimeSpan.TicksPerSecond * 2)
+                    {
+                        process = null;
+                    }
+                }
+                catch (Exception exception) when (exception is ArgumentException || exception is FormatException || exception is InvalidOperationException || exception is IOException)
+                {
+                    process = null;
+                }
+                if (process == null)
+                {
+                    File.Delete(szFile);
+                }
+                else if (!lprocess.Exists(p => p.Id == process.Id))
+                {
+                    lprocess.Add(process);
+                }
+            }
+            return lprocess.ToArray();
         }
 
         public static bool OsIsWindows()

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 
 namespace drvletcore
@@ -14,9 +15,17 @@ namespace drvletcore
         private string m_szFolder;
         private bool m_blCreated;
 
+        /// <summary>
+        /// The event's folder; characters a file name can't hold become '_'.
+        /// </summary>
         private static string Folder(string a_szName)
         {
-            return Path.Combine(Oslib.GetDataRoot(), "events", a_szName);
+            string szName = a_szName;
+            foreach (char ch in Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':' }))
+            {
+                szName = szName.Replace(ch, '_');
+            }
+            return Path.Combine(Oslib.GetDataRoot(), "events", szName);
         }
 
         private string Signal()
@@ -25,19 +34,38 @@ namespace drvletcore
         }
 
         /// <summary>
-        /// Makes a new event of that name.
+        /// Makes a new event of that name; while the program that made one runs, another Create of
+        /// the name fails with alreadyexists (and the event is opened).
         /// </summary>
         public string Create(in string a_szName)
         {
-            if (string.IsNullOrEmpty(a_szName) || a_szName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            if (string.IsNullOrEmpty(a_szName))
             {
                 return Oslib.XmlTaskGenerateReportStatus("fail", "badname");
             }
             m_szFolder = Folder(a_szName);
+            string szOwner = Path.Combine(m_szFolder, "owner");
+            if (File.Exists(szOwner) && int.TryParse(File.ReadAllText(szOwner), out int iOwner) && iOwner != Environment.ProcessId && Running(iOwner))
+            {
+                return Oslib.XmlTaskGenerateReportStatus("fail", "alreadyexists");
+            }
             Directory.CreateDirectory(m_szFolder);
-            File.Delete(Path.Combine(m_szFolder, "signal"));
+            File.Delete(Signal());
+            File.WriteAllText(szOwner, Environment.ProcessId.ToString());
             m_blCreated = true;
             return Oslib.XmlTaskGenerateReportStatus("success");
+        }
+
+        private static bool Running(int a_iPid)
+        {
+            try
+            {
+                return !System.Diagnostics.Process.GetProcessById(a_iPid).HasExited;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
         }
 
         /// <summary>
@@ -45,7 +73,7 @@ namespace drvletcore
         /// </summary>
         public string Open(in string a_szName)
         {
-            if (string.IsNullOrEmpty(a_szName) || a_szName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || !Directory.Exists(Folder(a_szName)))
+            if (string.IsNullOrEmpty(a_szName) || !Directory.Exists(Folder(a_szName)))
             {
                 return Oslib.XmlTaskGenerateReportStatus("fail", "notfound");
             }

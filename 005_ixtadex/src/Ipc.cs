@@ -392,7 +392,7 @@ namespace ixtadex
             }
             int iID = Oslib.CfgGetDrvletInt(Oslib.CfgDrvlet.ProcessIdIxtaDex);
 
-            Process[] local = Process.GetProcessesByName(a_szProcessName);
+            Process[] local = Oslib.GetProcessesByName(a_szProcessName);
             for (int i = 0; i < local.Length; i++)
             {
                 Process process = local[i];

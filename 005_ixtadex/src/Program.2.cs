@@ -20,7 +20,7 @@ namespace ixtadex
    {
       //
       // Support a separate instance for this role
-      private static EventWaitHandle ms_eventForSingleInstance = null;
+      private static OslibEvent ms_eventForSingleInstance = null;
 
       private static bool ms_blAlreadyRunningIsOk = false;
 
@@ -407,10 +407,8 @@ namespace ixtadex
             // start but prior to login, even if the user has logged in,
             // you can start the app for later.  Note that only one user
             // can be logged in on one computer, so this is a safe assumption.
-            ms_eventForSingleInstance = new EventWaitHandle(false, // not signalled
-                                                            EventResetMode.AutoReset,
-                                                            szEventName,
-                                                            out blFirstInstance);
+            ms_eventForSingleInstance = new OslibEvent();
+            blFirstInstance = Oslib.XmlIsStatusSuccess(ms_eventForSingleInstance.Create(szEventName));
 
             // see if we are the first instance
             if (!blFirstInstance && !ms_blAlreadyRunningIsOk)
