@@ -108,9 +108,19 @@ namespace drvletcore
             }
         }
 
+        /// <summary>
+        /// The configuration of the key; the key button-&lt;n&gt; names the configuration of
+        /// button n.
+        /// </summary>
         private static int ConfigIndex(Scanner a_scanner, string a_szKey)
         {
-            return a_scanner.Configs.FindIndex(sz => Oslib.XmlGetContent(sz, "key") == a_szKey);
+            int iConfig = a_scanner.Configs.FindIndex(sz => Oslib.XmlGetContent(sz, "key") == a_szKey);
+            if (iConfig < 0 && a_szKey.StartsWith("button-", StringComparison.Ordinal))
+            {
+                string szButton = a_szKey.Substring("button-".Length);
+                iConfig = a_scanner.Configs.FindIndex(sz => Oslib.XmlGetContent(sz, "button") == "true" && Oslib.XmlGetContent(sz, "index") == szButton);
+            }
+            return iConfig;
         }
 
         /// <summary>
@@ -188,7 +198,8 @@ namespace drvletcore
         private static IntPtr CfgmgrdataScanner(Session a_session, string a_szAction, string a_szArgs)
         {
             string szLookup = Oslib.XmlGetContent(a_szArgs, "lookup");
-            string szKey = Oslib.XmlGetContent(a_szArgs, "configkey");
+            // getscannerconfig and runscannerconfig name the configuration in configkeyprogram.
+            string szKey = Oslib.XmlGetContent(a_szArgs, "configkey", Oslib.XmlGetContent(a_szArgs, "configkeyprogram"));
             Scanner scanner;
             switch (a_szAction)
             {

@@ -15,11 +15,11 @@ public class OslibTests
     public void XmlHelpersReadAndEditTheTaskFormat()
     {
         string szTask = Oslib.XmlTaskBegin() +
-            "\t<windowadd>\n\t\t<windowid>1</windowid>\n\t\t<compressionmode>jpeg</compressionmode>\n\t\t<data><![CDATA[<windowid>9</windowid>]]></data>\n\t</windowadd>\n" +
+            "\t<windowadd>\n\t\t<windowid>1</windowid>\n\t\t<compressionmode>jpeg</compressionmode>\n\t\t<data><![CDATA[<b>9</b>]]></data>\n\t</windowadd>\n" +
             Oslib.XmlTaskEnd();
         Assert.Equal("windowadd", Oslib.XmlTaskGetCommand(szTask));
         Assert.Equal("1", Oslib.XmlGetContent(szTask, "windowid"));
-        Assert.Equal("<windowid>9</windowid>", Oslib.XmlGetContent(szTask, "data"));
+        Assert.Equal("<b>9</b>", Oslib.XmlGetContent(szTask, "data"));
         Assert.Equal("none", Oslib.XmlGetContent(szTask, "missing", "none"));
         Assert.Equal("none", Oslib.XmlGetContent("<a></a>", "a", "none", true));
 
@@ -45,8 +45,8 @@ public class OslibTests
         string szXml = "<list><item><item>inner</item></item><item>b</item></list>";
         Assert.Equal(new[] { "<item>inner</item>", "b" }, Oslib.XmlGetListItems(szXml, "list", "item"));
         Assert.Empty(Oslib.XmlGetListItems(szXml, "nolist", "item"));
-        // 005's IPC payload numbers its fields.
-        Assert.Equal("msg", Oslib.XmlGetContent("<args><1>msg</1><10>x</10></args>", "1"));
+        // 005's IPC payload numbers its fields, and reads them through the CDATA that carries them.
+        Assert.Equal("msg", Oslib.XmlGetContent("<oslibipc><data><![CDATA[<a>sc</a><1>msg</1><10>x</10>]]></data></oslibipc>", "1"));
         Assert.Equal("<a/>x", Oslib.XmlInsertAfterClosingTag("<a/>", "a", "x"));
         Assert.Equal("<a><b>2</b></a>", Oslib.XmlReplaceContent("<a><b>1</b></a>", "b", "2"));
         Assert.Equal("<v>2</v><v>2</v>", Oslib.XmlReplaceContent("<v>1</v><v>0</v>", "v", "2", true));

@@ -14,8 +14,9 @@ namespace drvletcore
         private const string CdataEnd = "]]>";
 
         /// <summary>
-        /// Finds the first element a_szTag at or after a_iFrom, outside CDATA; nested elements of
-        /// the same name are counted. Returns false when there is none.
+        /// Finds the first element a_szTag at or after a_iFrom, by its text: a tag inside a CDATA
+        /// section counts too (005's IPC reads its fields so). Nested elements of the same name are
+        /// counted. Returns false when there is none.
         /// </summary>
         private static bool XmlFind(string a_szXml, string a_szTag, int a_iFrom, out int a_iOpen, out int a_iContent, out int a_iContentEnd, out int a_iEnd)
         {
@@ -28,16 +29,6 @@ namespace drvletcore
             int i = a_iFrom;
             while ((i = a_szXml.IndexOf('<', i)) >= 0)
             {
-                if (string.CompareOrdinal(a_szXml, i, CdataBegin, 0, CdataBegin.Length) == 0)
-                {
-                    int iCdataEnd = a_szXml.IndexOf(CdataEnd, i, StringComparison.Ordinal);
-                    if (iCdataEnd < 0)
-                    {
-                        return false;
-                    }
-                    i = iCdataEnd + CdataEnd.Length;
-                    continue;
-                }
                 bool blClose = (i + 1 < a_szXml.Length) && a_szXml[i + 1] == '/';
                 int iName = i + (blClose ? 2 : 1);
                 int iGt = a_szXml.IndexOf('>', iName);

@@ -154,6 +154,7 @@ namespace drvletcore
                     Set(CfgDrvlet.cfgmgr1, szLocation);
                     Set(CfgDrvlet.DrvBrand, Path.GetDirectoryName(process.MainModule?.FileName ?? szLocation) ?? "");
                     Set(CfgDrvlet.convert, DataPath("convert"));
+                    Directory.CreateDirectory(CfgGetDrvlet(CfgDrvlet.convert));
 
                     // Values the data root's settings give (drvlet.ini, section [drvlet]), such as
                     // brand, pathdriverdll or IxtaDexExeName.
@@ -294,6 +295,8 @@ namespace drvletcore
             {
                 ms_blInterfaceopen = false;
                 StopProcessMonitorThread();
+                ms_monitorModeldirs?.Dispose();
+                ms_monitorModeldirs = null;
                 LogDebug("interfaceclose");
             }
         }

@@ -66,28 +66,30 @@ namespace ixtadex
         }
 
         /// <summary>
-        /// Starts the tray unless one runs, and waits up to WaitForStart seconds for it.
+        /// Starts the tray unless one runs, and waits up to WaitForStart seconds for it; a tray
+        /// that ends at once (one that is stopping still holds the single-instance lock) is started
+        /// again.
         /// </summary>
         public static bool StartApp()
         {
-            if (Ipc.IsAnyRunning())
-            {
-                return true;
-            }
-            try
-            {
-                Process.Start(new ProcessStartInfo(ProgramFile()) { UseShellExecute = false })?.Dispose();
-            }
-            catch (Exception exception) when (exception is System.ComponentModel.Win32Exception || exception is InvalidOperationException)
-            {
-                Oslib.LogError("start - unable to run " + ProgramFile() + ": " + exception.Message);
-                return false;
-            }
+            Process process = null;
             for (int iWaited = 0; iWaited <= WaitForStart * 1000; iWaited += 250)
             {
                 if (Ipc.IsAnyRunning())
                 {
                     return true;
+                }
+                if (process == null || process.HasExited)
+                {
+                    try
+                    {
+                        process = Process.Start(new ProcessStartInfo(ProgramFile()) { UseShellExecute = false });
+                    }
+                    catch (Exception exception) when (exception is System.ComponentModel.Win32Exception || exception is InvalidOperationException)
+                    {
+                        Oslib.LogError("start - unable to run " + ProgramFile() + ": " + exception.Message);
+                        return false;
+                    }
                 }
                 Thread.Sleep(250);
             }

@@ -1,0 +1,165 @@
+using System.Diagnostics;
+using drvletcore;
+using Xunit;
+
+namespace Suite.Tests;
+
+/// <summary>
+/// ixtadex (005): each command-line action run as the program, against the stand-ins.
+/// </summary>
+public sealed class IxtadexProgramTests : IDisposable
+{
+    private readonly DataRoot m_dataroot = new DataRoot();
+    private readonly string m_szConfig;
+
+    public IxtadexProgramTests()
+    {
+        m_szConfig = Path.Combine(m_dataroot.Path, "config");
+        Directory.CreateDirectory(m_szConfig);
+    }
+
+    public void Dispose()
+    {
+        Run("-ox");
+        m_dataroot.Dispose();
+    }
+
+    private ProcessStartInfo StartInfo(string a_szArguments)
+    {
+        ProcessStartInfo processstartinfo = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ixtadex.exe") + "\" " + a_szArguments)
+        {
+            UseShellExecute = false
+        };
+        processstartinfo.EnvironmentVariables[Oslib.DataRootVariable] = m_dataroot.Path;
+        processstartinfo.EnvironmentVariables["XDG_CONFIG_HOME"] = m_szConfig;
+        processstartinfo.EnvironmentVariables["GARTEDOR_SHOWMESSAGEDISABLED"] = "1";
+        return processstartinfo;
+    }
+
+    /// <summary>
+    /// Runs ixtadex with the arguments; its exit code.
+    /// </summary>
+    private int Run(string a_szArguments)
+    {
+        using Process process = Process.Start(StartInfo(a_szArguments));
+        Assert.True(process.WaitForExit(60000), a_szArguments);
+        return process.ExitCode;
+    }
+
+    /// <summary>
+    /// Starts the tray and waits until it takes messages.
+    /// </summary>
+    private Process StartTray()
+    {
+        Process process = Process.Start(StartInfo(""));
+        string szLog = Path.Combine(m_dataroot.Path, "logs", "ixtadex.log");
+        for (int i = 0; i < 300 && !(File.Exists(szLog) && File.ReadAllText(szLog).Contains("ipc is ready")); i++)
+        {
+            Thread.Sleep(100);
+        }
+        Assert.False(process.HasExited);
+        return process;
+    }
+
+    private void DebugLevel()
+    {
+        File.WriteAllText(Path.Combine(m_dataroot.Path, "drvlet_debug.ini"), "[dbgdrvlets]\nDebugLevel=1\n");
+    }
+
+    [Fact]
+    public void TrayRunsOnceAndStops()
+    {
+        DebugLevel();
+        using Process process = StartTray();
+        Assert.Equal(0, Run(""));
+        Assert.False(process.HasExited);
+        Assert.Equal(0, Run("-ox"));
+        Assert.True(process.WaitForExit(20000));
+    }
+
+    [Fact]
+    public void MessageEndsWithTheButtonPressed()
+    {
+        // Without a window the default button answers.
+        Assert.Equal((int)DialogResult.No, Run("-sm \"<label>MenuExitPrompt</label><arg1>x</arg1><buttons>YesNo</buttons><defaultbutton>Button2</defaultbutton>\""));
+        Assert.Equal((int)DialogResult.OK, Run("-smb64 " + OslibConvert.StringToBase64("<label>ErrorUnexpected</label>")));
+    }
+
+    [Fact]
+    public void BadOptionsEndWithBadParameters()
+    {
+        Assert.Equal((int)ixtadex.ExitCode.BadParameters, Run("-nosuchoption"));
+        Assert.Equal((int)ixtadex.ExitCode.BadParameters, Run("-l -md"));
+        Assert.Equal((int)ixtadex.ExitCode.BadParameters, Run("-l -md kds_s3000 -bn 0"));
+        Assert.Equal((int)ixtadex.ExitCode.ErrorUnexpected, Run("-ox -os"));
+    }
+
+    [Fact]
+    public void ScannerIsExportedAndImported()
+    {
+        string szFolder = Path.Combine(m_dataroot.Path, "export");
+        Directory.CreateDirectory(szFolder);
+        Assert.Equal(0, Run("-expc -md kds_s3000 -d \"" + szFolder + "\""));
+        string szExport = Directory.GetFiles(szFolder, "kds_s3000-*.demcfg").Single();
+        Assert.Equal((int)ixtadex.ExitCode.NotExist, Run("-expc -md kds_s3000 -d \"" + szFolder + "/none\""));
+        Assert.Equal(0, Run("-imp -f \"" + szExport + "\""));
+        File.WriteAllText(szExport, File.ReadAllText(szExport).Replace("kds_s3000", "kds_gone"));
+        Assert.Equal((int)ixtadex.ExitCode.ErrorImportNotExist, Run("-imp -f \"" + szExport + "\""));
+    }
+
+    [Fact]
+    public void AdminModeIsSet()
+    {
+        Assert.Equal(0, Run("-admin on"));
+        Assert.Equal("on", File.ReadAllText(Path.Combine(m_dataroot.Path, "adminmode")));
+        Assert.Equal(0, Run("-admin disabled"));
+        Assert.Equal("disabled", File.ReadAllText(Path.Combine(m_dataroot.Path, "adminmode")));
+    }
+
+    [Fact]
+    public void DebugFlagsAreSetAndReadThroughTheTray()
+    {
+        using Process process = StartTray();
+        Assert.Equal(0, Run("-dbgset 9"));
+        Assert.Equal((int)ixtadex.ExitCode.OkDebug + 9, Run("-dbgget"));
+        Assert.Equal(0, Run("-dbgset 0"));
+        Assert.Equal((int)ixtadex.ExitCode.OkDebug, Run("-dbgget"));
+    }
+
+    [Fact]
+    public void ButtonLaunchesItsConfiguration()
+    {
+        Assert.True(Oslib.Initialize(null, typeof(IxtadexProgramTests).Assembly, Oslib.DrvletType.none));
+        string szMarker = Path.Combine(m_dataroot.Path, "launched");
+        CfgmgrData cfgmgrdata = new CfgmgrData();
+        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.Open("")));
+        string szKey = Oslib.XmlGetContent(cfgmgrdata.RegisterProgram("/usr/bin/touch"), "key");
+        CfgmgrDataConfig cfgmgrdataconfig = new CfgmgrDataConfig("", "", "Touch", "", 1, "", CfgmgrDataConfig.ConfigType.Program, szKey, "", szMarker, CfgmgrDataConfig.ConfigType.None);
+        Assert.Equal(Core.Status.Success, cfgmgrdataconfig.Add(cfgmgrdata, "kds_s3000", "s3000"));
+        cfgmgrdata.Close();
+
+        Assert.Equal(0, Run("-l -md kds_s3000 -bn 1"));
+        for (int i = 0; i < 50 && !File.Exists(szMarker); i++)
+        {
+            Thread.Sleep(100);
+        }
+        Assert.True(File.Exists(szMarker));
+        Assert.Equal((int)ixtadex.ExitCode.ErrorCfgMgr, Run("-l -md kds_s3000 -bn 2"));
+    }
+
+    [Fact]
+    public void InstallStartsAndUninstallRemovesTheTray()
+    {
+        Assert.Equal(0, Run("-i"));
+        string szAutostart = Path.Combine(m_szConfig, "autostart", "ixtadex.desktop");
+        Assert.True(File.Exists(szAutostart));
+        Assert.Single(Oslib.GetProcessesByName("ixtadex"));
+        Assert.Equal(0, Run("-u"));
+        Assert.False(File.Exists(szAutostart));
+        for (int i = 0; i < 50 && Oslib.GetProcessesByName("ixtadex").Length > 0; i++)
+        {
+            Thread.Sleep(100);
+        }
+        Assert.Empty(Oslib.GetProcessesByName("ixtadex"));
+    }
+}
