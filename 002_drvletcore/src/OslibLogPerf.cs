@@ -54,7 +54,7 @@ namespace drvletcore
 			{
 				Enabled = true;
 				EnabledStart = (iDebugLevel & 1) != 0;
-				EnabledEachStep = (iDebugLevel & 2049) != 0;
+				EnabledEachStep = (iDebugLevel & 0xa01) != 0;
 				return Enabled;
 			}
 
