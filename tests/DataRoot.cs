@@ -15,6 +15,15 @@ public sealed class DataRoot : IDisposable
         Environment.SetEnvironmentVariable(Oslib.DataRootVariable, Path);
     }
 
+    /// <summary>
+    /// Points the drvlets' driver at the stand-in driver beside the tests.
+    /// </summary>
+    public static void UseStandInDriver(string a_szDataRoot)
+    {
+        string szDriver = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubdriver.dll");
+        File.WriteAllText(System.IO.Path.Combine(a_szDataRoot, "drvlet.ini"), "[drvlet]\npathdriverdll=" + szDriver + "\npathdriverextdll=" + szDriver + "\n");
+    }
+
     public void Dispose()
     {
         Environment.SetEnvironmentVariable(Oslib.DataRootVariable, null);

@@ -1,7 +1,8 @@
 namespace drvlet
 {
     /// <summary>
-    /// Has no overrides, so all application behaviour comes from drvletcore.App.
+    /// The application behaviour comes from drvletcore.App, with this drvlet's UI and driver
+    /// interface.
     /// </summary>
     public class App : drvletcore.App
     {
@@ -11,6 +12,10 @@ namespace drvlet
         public App()
         {
         }
+
+        protected override drvletcore.AppDriverInterface CreateDriverInterface() => new AppDriverInterface();
+
+        protected override drvletcore.BaseForm CreateUi() => new AppUi(this);
     }
 
 }

@@ -514,9 +514,10 @@ namespace drvletcore
                         LogError("entry not found: " + a_szEntry + " in " + a_szDll);
                         return XmlTaskGenerateReportStatus("fail", "entrynotfound");
                     }
-                    // XML entries take and give a string pointer; a probe such as GpuSupportedEntry
-                    // takes nothing and gives an int.
-                    Type typeDelegate = (methodinfo.GetParameters().Length == 0) ? typeof(DelegateIntEntry) : typeof(DelegateOslibEntry);
+                    // XML entries take and give a string pointer (the core's DriverEntry type: a
+                    // pointer of a managed delegate turns back into that delegate); a probe such
+                    // as GpuSupportedEntry takes nothing and gives an int.
+                    Type typeDelegate = (methodinfo.GetParameters().Length == 0) ? typeof(DelegateIntEntry) : typeof(AppDriverInterface.DelegateDriverEntry);
                     Delegate delegateEntry = Delegate.CreateDelegate(typeDelegate, methodinfo);
                     a_intptrEntry = Marshal.GetFunctionPointerForDelegate(delegateEntry);
                     objectKeep = delegateEntry;

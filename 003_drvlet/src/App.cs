@@ -5,9 +5,13 @@ using drvlet.Properties;
 namespace drvlet
 {
     /// <summary>
-    /// Adds nothing; all application behavior comes from drvletcore.App.
+    /// The application behavior comes from drvletcore.App, with this drvlet's UI and driver
+    /// interface.
     /// </summary>
     public class App : drvletcore.App
     {
+        protected override drvletcore.AppDriverInterface CreateDriverInterface() => new AppDriverInterface();
+
+        protected override drvletcore.BaseForm CreateUi() => new AppUi(this);
     }
 }
