@@ -192,6 +192,13 @@ namespace drvletcore
                     }
                     const int iBytes = 1024 * 1024;
                     IntPtr intptrData = Oslib.AllocIntptr(iBytes);
+                    // The reply is waited for as long as the caller's timeout says.
+                    Connection connection = null;
+                    lock (ms_dictionaryObjects)
+                    {
+                        connection = ms_dictionaryObjects[drvlet.Writer] as Connection;
+                    }
+                    connection.TcpClient.ReceiveTimeout = int.TryParse(Oslib.XmlGetContent(szArgs, "timeout"), out int iTimeout) ? iTimeout : 0;
                     szStatus = SocketCall("<args><action>readtask</action>" + ObjectPtr(drvlet.Writer) + "<dataptr>" + intptrData.ToString("X") + "</dataptr><bytes>" + iBytes + "</bytes></args>");
                     string szReply = Oslib.XmlIsStatusSuccess(szStatus) ? Oslib.GetStringFromIntptr(ref intptrData) : szStatus;
                     Oslib.FreeIntptr(ref intptrData);

@@ -43,6 +43,13 @@ public class MessageModaless : FormCore
     {
         if (ms_thread != null)
         {
+            // A notice asked to close before its form is up would be shown after the close and
+            // never end, so the close waits until the form is shown.
+            while (ms_thread.IsAlive && (ms_formmessage == null || !ms_formmessage.IsHandleCreated || !ms_formmessage.Visible))
+            {
+                System.Threading.Thread.Sleep(10);
+            }
+
             // Marshalled to the form's thread; Invoke returns after Close has run there.
             ms_formmessage?.Invoke((System.Windows.Forms.MethodInvoker)delegate { ms_formmessage.Close(); });
 

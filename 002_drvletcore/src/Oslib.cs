@@ -393,7 +393,7 @@ namespace drvletcore
         /// </summary>
         public static bool ShowUiAllowed(bool a_bl)
         {
-            return a_bl && Environment.GetEnvironmentVariable("GARTEDOR_DRVLETSUPPRESSUI") != "1";
+            return a_bl && Environment.GetEnvironmentVariable("GARTEDOR_DRVLETSUPPRESSUI") != "true";
         }
 
         private static string ProcessesFolder(string a_szName)

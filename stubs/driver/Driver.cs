@@ -18,17 +18,14 @@ namespace stubdriver
 {
     public static class Driver
     {
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private delegate IntPtr DelegateEntry(IntPtr a_intptrTask);
-
         /// <summary>
         /// The serial number of the stand-in scanner.
         /// </summary>
         public const string SerialNumber = "12345678";
 
         private static readonly object ms_objectLock = new object();
-        private static readonly DelegateEntry ms_delegateDevicemanager = DevicemanagerEntry;
-        private static DelegateEntry ms_delegateHookAdf;
+        private static readonly drvletcore.IDriverext.DelegateDrvletDevicemanagerEntry ms_delegateDevicemanager = DevicemanagerEntry;
+        private static drvletcore.IDriverext.DelegateDrvletDevicemanagerEntry ms_delegateHookAdf;
         private static IntPtr ms_intptrReply = IntPtr.Zero;
         private static IntPtr ms_intptrDeviceReply = IntPtr.Zero;
         private static readonly List<string> ms_lszPages = new List<string>();
@@ -173,7 +170,7 @@ namespace stubdriver
                         && long.TryParse(szHook.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out long lHook) && lHook != 0)
                     {
                         // The hook learns the device manager from its first task.
-                        ms_delegateHookAdf = (DelegateEntry)Marshal.GetDelegateForFunctionPointer(new IntPtr(lHook), typeof(DelegateEntry));
+                        ms_delegateHookAdf = (drvletcore.IDriverext.DelegateDrvletDevicemanagerEntry)Marshal.GetDelegateForFunctionPointer(new IntPtr(lHook), typeof(drvletcore.IDriverext.DelegateDrvletDevicemanagerEntry));
                         ToDevice(Task("\t<devicemanagerentryadf>0x" + Marshal.GetFunctionPointerForDelegate(ms_delegateDevicemanager).ToString("x") + "</devicemanagerentryadf>\n"));
                     }
                     return Status("success");
