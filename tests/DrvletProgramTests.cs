@@ -39,6 +39,20 @@ public class DrvletProgramTests
         Assert.NotEqual("", Oslib.XmlGetContent(Oslib.XmlGetListItems(szAbout, "languages", "language")[0], "value"));
     }
 
+    [Fact]
+    public void AboutDialogStaysUntilTheTrayEnds()
+    {
+        using DataRoot dataroot = new DataRoot();
+        using Process processTray = Process.Start(new ProcessStartInfo("sleep", "3") { UseShellExecute = false });
+        string szArgs = OslibConvert.StringToBase64("<args><parenthandle></parenthandle><pidixtadex>" + processTray.Id + "</pidixtadex></args>");
+        Stopwatch stopwatch = Stopwatch.StartNew();
+        Assert.Equal(0, Run(dataroot.Path, "drvletfadgi.exe", "--mode=about --showdialogb64=" + szArgs, out string szOutput));
+        // The dialog, not the record, and it closed when the tray's process ended.
+        Assert.Equal("", szOutput.Trim());
+        Assert.True(processTray.HasExited);
+        Assert.True(stopwatch.ElapsedMilliseconds >= 2500);
+    }
+
     [Theory]
     [InlineData("drvletfadgi.exe")]
     [InlineData("drvletlzw.exe")]
