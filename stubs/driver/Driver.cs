@@ -12,7 +12,6 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Text;
 
 namespace stubdriver
 {
@@ -40,57 +39,22 @@ namespace stubdriver
 
         private static string Read(IntPtr a_intptr)
         {
-            if (a_intptr == IntPtr.Zero)
-            {
-                return "";
-            }
-            int iLength = 0;
-            while (Marshal.ReadByte(a_intptr, iLength) != 0)
-            {
-                iLength++;
-            }
-            byte[] abData = new byte[iLength];
-            Marshal.Copy(a_intptr, abData, 0, iLength);
-            return Encoding.UTF8.GetString(abData);
+            return drvletcore.Oslib.GetStringFromIntptr(ref a_intptr);
         }
 
         private static IntPtr Alloc(string a_sz)
         {
-            byte[] abData = Encoding.UTF8.GetBytes(a_sz);
-            IntPtr intptr = Marshal.AllocHGlobal(abData.Length + 1);
-            Marshal.Copy(abData, 0, intptr, abData.Length);
-            Marshal.WriteByte(intptr, abData.Length, 0);
-            return intptr;
+            return drvletcore.Oslib.GetIntPtrFromString(a_sz);
         }
 
-        /// <summary>
-        /// The content of the first element, "" when there is none.
-        /// </summary>
         private static string Get(string a_szXml, string a_szTag)
         {
-            int iOpen = a_szXml.IndexOf("<" + a_szTag + ">", StringComparison.Ordinal);
-            if (iOpen < 0)
-            {
-                return "";
-            }
-            int iStart = iOpen + a_szTag.Length + 2;
-            int iEnd = a_szXml.IndexOf("</" + a_szTag + ">", iStart, StringComparison.Ordinal);
-            return (iEnd < 0) ? "" : a_szXml.Substring(iStart, iEnd - iStart).Trim();
+            return drvletcore.Oslib.XmlGetContent(a_szXml, a_szTag).Trim();
         }
 
-        /// <summary>
-        /// The command of a task: its first element.
-        /// </summary>
         private static string Command(string a_szTask)
         {
-            int iTask = a_szTask.IndexOf("<task", StringComparison.Ordinal);
-            int iStart = a_szTask.IndexOf('<', a_szTask.IndexOf('>', Math.Max(iTask, 0)) + 1) + 1;
-            int iEnd = iStart;
-            while (iEnd < a_szTask.Length && (char.IsLetterOrDigit(a_szTask[iEnd]) || a_szTask[iEnd] == '_'))
-            {
-                iEnd++;
-            }
-            return a_szTask.Substring(iStart, iEnd - iStart);
+            return drvletcore.Oslib.XmlTaskGetCommand(a_szTask);
         }
 
         private static string Task(string a_szBody)
@@ -115,10 +79,7 @@ namespace stubdriver
             lock (ms_objectLock)
             {
                 string szReply = Driver.Reply(Read(a_intptrTask));
-                if (ms_intptrReply != IntPtr.Zero)
-                {
-                    Marshal.FreeHGlobal(ms_intptrReply);
-                }
+                drvletcore.Oslib.FreeIntptr(ref ms_intptrReply);
                 ms_intptrReply = Alloc(szReply);
                 return ms_intptrReply;
             }
@@ -130,10 +91,7 @@ namespace stubdriver
         private static IntPtr DevicemanagerEntry(IntPtr a_intptrTask)
         {
             string szReply = Device(Read(a_intptrTask));
-            if (ms_intptrDeviceReply != IntPtr.Zero)
-            {
-                Marshal.FreeHGlobal(ms_intptrDeviceReply);
-            }
+            drvletcore.Oslib.FreeIntptr(ref ms_intptrDeviceReply);
             ms_intptrDeviceReply = Alloc(szReply);
             return ms_intptrDeviceReply;
         }
