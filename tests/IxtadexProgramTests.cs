@@ -78,6 +78,22 @@ public sealed class IxtadexProgramTests : IDisposable
     }
 
     [Fact]
+    public void ShowConfigOpensTheEditorInTheTray()
+    {
+        DebugLevel();
+        using Process process = StartTray();
+        Assert.Equal(0, Run("-sc -md kds_s3000"));
+        string szLog = Path.Combine(m_dataroot.Path, "logs", "ixtadex.log");
+        for (int i = 0; i < 100 && !File.ReadAllText(szLog).Contains("formcore - shown: FormMain"); i++)
+        {
+            Thread.Sleep(100);
+        }
+        Assert.Contains("formcore - shown: FormMain", File.ReadAllText(szLog));
+        Assert.Equal(0, Run("-ox"));
+        Assert.True(process.WaitForExit(20000));
+    }
+
+    [Fact]
     public void MessageEndsWithTheButtonPressed()
     {
         // Without a window the default button answers.
