@@ -74,4 +74,51 @@ public class LexexeTests
             oslibrundrvlet.Stop();
         }
     }
+
+    [Fact]
+    public void FadgiLexexeMakesTheFadgiImageThroughTheLibrary()
+    {
+        using DataRoot dataroot = new DataRoot();
+        // The library, the ICC profile and the package of the scanner, under the drvlet's folders.
+        string szHost = Path.Combine(dataroot.Path, "host");
+        Directory.CreateDirectory(Path.Combine(szHost, "files"));
+        Directory.CreateDirectory(Path.Combine(szHost, "packages"));
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "hippo.dll"), Path.Combine(szHost, "files", "hippo.dll"));
+        File.WriteAllText(Path.Combine(szHost, "files", "ProPhoto.icm"), "");
+        File.WriteAllText(Path.Combine(szHost, "packages", "s3000_12345678.sn.ekp"), "");
+        File.WriteAllText(Path.Combine(dataroot.Path, "drvlet.ini"), "[drvlet]\nBase=" + szHost + "\nBaseHost=" + szHost + "\ndrvmodel=kds_s3000\nSerialNumber=12345678\n");
+        Assert.True(Oslib.Initialize(null, typeof(LexexeTests).Assembly, Oslib.DrvletType.none));
+        OslibRundrvlet oslibrundrvlet = new OslibRundrvlet();
+        Assert.True(Oslib.XmlIsStatusSuccess(oslibrundrvlet.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "drvletfadgi.exe"), "lexexe")));
+        try
+        {
+            foreach (string szTask in new[] {
+                "\t<interfaceopen><callername>x</callername></interfaceopen>\n",
+                "\t<querysupport/>\n",
+                "\t<setupbegin><papersource>adf</papersource><illumination></illumination></setupbegin>\n",
+                "\t<createcamera><cameraid>c1</cameraid><cameratype>front</cameratype><illumination></illumination></createcamera>\n",
+                "\t<windowadd><windowid>w1</windowid><cameraid>c1</cameraid><windowtype>color</windowtype><imageresolutionx>200_dpi</imageresolutionx><compressionmode>none</compressionmode></windowadd>\n",
+                "\t<setupend/>\n" })
+            {
+                string szReply = oslibrundrvlet.SendTask(Task(szTask), 10000);
+                Assert.True(Oslib.XmlIsStatusSuccess(szReply), szTask + szReply);
+            }
+            string szPage = Page(dataroot.Path, "page1.bmp");
+            Assert.True(Oslib.XmlIsStatusSuccess(oslibrundrvlet.SendTask(Task("\t<setinput><windowid>w1</windowid><imagefilename>" + szPage + "</imagefilename><imageformat>rgb_24</imageformat></setinput>\n"), 10000)));
+            string szOutput = oslibrundrvlet.SendTask(Task("\t<getoutput/>\n"), 10000);
+            Assert.True(Oslib.XmlIsStatusSuccess(szOutput), szOutput);
+            string szReport = Oslib.XmlGetContent(szOutput, "reportimage");
+            Assert.EndsWith("ProPhoto.icm", Oslib.XmlGetContent(szReport, "iccprofilefilename"));
+            Assert.NotEqual("", Oslib.XmlGetContent(szReport, "imagedatetime"));
+            using (Bitmap bitmap = new Bitmap(Oslib.XmlGetContent(szReport, "imagefilename")))
+            {
+                Assert.Equal(ImageFormat.Tiff.Guid, bitmap.RawFormat.Guid);
+            }
+            Assert.True(Oslib.XmlIsStatusSuccess(oslibrundrvlet.SendTask(Task("\t<interfaceclose/>\n"), 10000)));
+        }
+        finally
+        {
+            oslibrundrvlet.Stop();
+        }
+    }
 }

@@ -916,7 +916,7 @@ namespace drvlet
                     // A trailing "//" comment is cut off only after whole-line comments were
                     // skipped, so a line holding nothing but a comment never reaches the section
                     // or cell checks.
-                    szLine = szLine.Split("//", 0)[0].TrimEnd();
+                    szLine = szLine.Split("//", StringSplitOptions.None)[0].TrimEnd();
                     if (szLine.StartsWith('[') && szLine.EndsWith(']'))
                     {
                         switch (szLine)
