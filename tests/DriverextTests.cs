@@ -47,6 +47,47 @@ public class DriverextTests
     }
 
     [Fact]
+    public void FadgiDrvletMakesTheDeviceScanTheFadgiWindow()
+    {
+        using DataRoot dataroot = new DataRoot();
+        string szHost = Path.Combine(dataroot.Path, "host");
+        Directory.CreateDirectory(Path.Combine(szHost, "packages"));
+        File.WriteAllText(Path.Combine(szHost, "packages", "s3000_" + stubdriver.Driver.SerialNumber + ".sn.ekp"), "");
+        string szDriver = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubdriver.dll");
+        File.WriteAllText(Path.Combine(dataroot.Path, "drvlet.ini"), "[drvlet]\npathdriverdll=" + szDriver + "\nBase=" + szHost + "\nBaseHost=" + szHost + "\ndrvmodel=kds_s3000\n");
+        Assert.True(Oslib.Initialize(null, typeof(DriverextTests).Assembly, Oslib.DrvletType.none));
+        Environment.SetEnvironmentVariable("GARTEDOR_DRVLETSUPPRESSUI", "true");
+        OslibRundrvlet oslibrundrvlet = new OslibRundrvlet();
+        Assert.True(Oslib.XmlIsStatusSuccess(oslibrundrvlet.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "drvletfadgi.exe"), "driverext")));
+        try
+        {
+            foreach (string szTask in new[] {
+                "\t<interfaceopen>\n\t\t<cfgmgrdata><driverext><settings></settings></driverext></cfgmgrdata>\n\t</interfaceopen>\n",
+                "\t<sessionbegin/>\n",
+                "\t<querysupport/>\n",
+                "\t<setupbegin><papersource>adf</papersource></setupbegin>\n",
+                "\t<createcamera><cameraid>c1</cameraid><cameratype>front</cameratype></createcamera>\n",
+                "\t<windowadd><windowid>w1</windowid><cameraid>c1</cameraid><windowtype>color</windowtype><imageresolutionx>200_dpi</imageresolutionx><compressionmode>jpeg</compressionmode></windowadd>\n",
+                "\t<setupend/>\n",
+                "\t<scanbegin/>\n" })
+            {
+                string szReply = oslibrundrvlet.SendTask(Task(szTask), 10000);
+                Assert.True(Oslib.XmlIsStatusSuccess(szReply), szTask + szReply);
+            }
+            string szOutput = oslibrundrvlet.SendTask(Task("\t<getoutput/>\n"), 10000);
+            Assert.True(Oslib.XmlIsStatusSuccess(szOutput), szOutput);
+            // The drvlet's hook made the window the FADGI window, at the FADGI resolution.
+            Assert.Equal("300_dpi", Oslib.XmlGetContent(szOutput, "imageresolutionx"));
+            Assert.True(Oslib.XmlIsStatusSuccess(oslibrundrvlet.SendTask(Task("\t<interfaceclose/>\n"), 10000)));
+        }
+        finally
+        {
+            oslibrundrvlet.Stop();
+            Environment.SetEnvironmentVariable("GARTEDOR_DRVLETSUPPRESSUI", null);
+        }
+    }
+
+    [Fact]
     public void LzwAppScansAndReportsTheImages()
     {
         using DataRoot dataroot = new DataRoot();

@@ -245,6 +245,7 @@ namespace stubdriver
                 "\t\t<imagefilename>" + szPage + "</imagefilename>\n" +
                 "\t\t<imageformat>" + ((szFormat == "") ? "rgb_24" : szFormat) + "</imageformat>\n" +
                 "\t\t<compressionmode>" + ((Get(ms_szWindow, "compressionmode") == "") ? "none" : Get(ms_szWindow, "compressionmode")) + "</compressionmode>\n" +
+                "\t\t<imageresolutionx>" + Get(ms_szWindow, "imageresolutionx") + "</imageresolutionx>\n" +
                 "\t\t<imagesize>" + new FileInfo(szPage).Length + "</imagesize>\n" +
                 "\t\t<imagefileext>bmp</imagefileext>\n" +
                 "\t</reportimage>\n");
