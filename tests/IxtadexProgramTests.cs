@@ -93,6 +93,28 @@ public sealed class IxtadexProgramTests : IDisposable
         Assert.True(process.WaitForExit(20000));
     }
 
+    [Theory]
+    [InlineData("import", "FormImport")]
+    [InlineData("export", "FormExport")]
+    [InlineData("admin", "FormAdmin")]
+    [InlineData("diag", "FormDiag")]
+    [InlineData("about", "FormAbout")]
+    public void MenuItemsOpenTheirScreens(string a_szItem, string a_szForm)
+    {
+        DebugLevel();
+        using Process process = StartTray();
+        // -sc finds any item of the tray's menu by its name.
+        Assert.Equal(0, Run("-sc -md " + a_szItem));
+        string szLog = Path.Combine(m_dataroot.Path, "logs", "ixtadex.log");
+        for (int i = 0; i < 100 && !File.ReadAllText(szLog).Contains("formcore - shown: " + a_szForm); i++)
+        {
+            Thread.Sleep(100);
+        }
+        Assert.Contains("formcore - shown: " + a_szForm, File.ReadAllText(szLog));
+        Assert.Equal(0, Run("-ox"));
+        Assert.True(process.WaitForExit(20000));
+    }
+
     [Fact]
     public void MessageEndsWithTheButtonPressed()
     {
@@ -177,5 +199,13 @@ public sealed class IxtadexProgramTests : IDisposable
             Thread.Sleep(100);
         }
         Assert.Empty(Oslib.GetProcessesByName("ixtadex"));
+
+        // Uninstall once a file is gone (here it never was), and by force.
+        Assert.Equal(0, Run("-i"));
+        Assert.Equal(0, Run("-uw -f \"" + Path.Combine(m_dataroot.Path, "setup.lock") + "\""));
+        Assert.False(File.Exists(szAutostart));
+        Assert.Equal(0, Run("-os"));
+        Assert.Equal(0, Run("-uf"));
+        Assert.False(File.Exists(szAutostart));
     }
 }
