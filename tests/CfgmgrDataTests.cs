@@ -84,4 +84,21 @@ public class CfgmgrDataTests
         Assert.Equal("scannernotfound", Oslib.XmlGetStatusInfo(cfgmgrdata.ImportScanner(true, szExport)));
         cfgmgrdata.Close();
     }
+
+    [Fact]
+    public void InstalledDrvletsAreAskedForTheirRecords()
+    {
+        using DataRoot dataroot = new DataRoot();
+        string szFolder = Path.Combine(dataroot.Path, "drvlets", "lzw");
+        Directory.CreateDirectory(szFolder);
+        foreach (string szFile in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll").Append(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "drvletlzw.exe")))
+        {
+            File.Copy(szFile, Path.Combine(szFolder, Path.GetFileName(szFile)));
+        }
+        Assert.True(Oslib.Initialize(null, typeof(CfgmgrDataTests).Assembly, Oslib.DrvletType.none));
+        string szDrvlet = Oslib.GetDrvlets("", true).Single();
+        Assert.Equal("drvletlzw", Oslib.XmlGetContent(szDrvlet, "key"));
+        Assert.Equal(Path.Combine(szFolder, "drvletlzw.exe"), new CfgmgrDataDrvlet(szDrvlet, false).Exe);
+        Assert.Empty(Oslib.GetDrvlets("drvletfadgi"));
+    }
 }
