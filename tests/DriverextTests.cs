@@ -9,10 +9,7 @@ namespace Suite.Tests;
 /// </summary>
 public class DriverextTests
 {
-    private static string Task(string a_szBody)
-    {
-        return Oslib.XmlTaskBegin() + a_szBody + Oslib.XmlTaskEnd();
-    }
+    private static string Task(string a_szBody) => LexexeTests.Task(a_szBody);
 
     [Fact]
     public void LzwDrvletMakesTheDeviceScanUncompressed()

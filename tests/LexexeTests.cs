@@ -11,7 +11,7 @@ namespace Suite.Tests;
 /// </summary>
 public class LexexeTests
 {
-    private static string Task(string a_szBody)
+    internal static string Task(string a_szBody)
     {
         return Oslib.XmlTaskBegin() + a_szBody + Oslib.XmlTaskEnd();
     }
