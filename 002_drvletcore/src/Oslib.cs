@@ -82,7 +82,6 @@ namespace drvletcore
         public const string DataRootVariable = "GARTEDOR_DATAROOT";
 
         private static Oslib ms_oslib;
-        private static object ms_objectDrvlet;
         private static Assembly ms_assembly;
         private static DrvletType ms_drvlettype = DrvletType.none;
         private static readonly Dictionary<CfgDrvlet, string> ms_dictionaryCfg = new Dictionary<CfgDrvlet, string>();
@@ -113,7 +112,7 @@ namespace drvletcore
         //==========================================================================================
 
         /// <summary>
-        /// Start of every program: records the drvlet, its assembly and type, fills the
+        /// Start of every program: records the drvlet's assembly and type, fills the
         /// configuration values from the assembly, the process and the command line, and binds
         /// the services library.
         /// </summary>
@@ -123,7 +122,6 @@ namespace drvletcore
             {
                 lock (ms_objectLock)
                 {
-                    ms_objectDrvlet = a_objectThis;
                     ms_assembly = a_assembly ?? Assembly.GetEntryAssembly();
                     ms_drvlettype = a_drvlettype;
 
@@ -353,26 +351,14 @@ namespace drvletcore
         }
 
         /// <summary>
-        /// Follows the driver's tasks: a scanbegin reply marks the drvlet scanning, scanend idle.
+        /// The drvlet state is the services library's own bookkeeping; nothing here reads it.
         /// </summary>
         public static void SetDrvletState(in string a_szTask, in string a_szReply)
         {
-            string szCommand = XmlTaskGetCommand(a_szTask);
-            if (szCommand == "scanbegin" && XmlIsStatusSuccess(a_szReply))
-            {
-                SetDrvletStateScanning();
-            }
-            else if (szCommand == "scanend" || szCommand == "sessionend")
-            {
-                ms_szDrvletState = "idle";
-            }
         }
-
-        private static string ms_szDrvletState = "idle";
 
         public static void SetDrvletStateScanning()
         {
-            ms_szDrvletState = "scanning";
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace ixtadex
         /// <summary>
         /// The autostart entry of the tray.
         /// </summary>
-        public static string AutostartFile()
+        private static string AutostartFile()
         {
             string szFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "autostart");
             return Path.Combine(szFolder, Oslib.CfgGetDrvlet(Oslib.CfgDrvlet.assemblyname) + ".desktop");
