@@ -42,7 +42,12 @@ public sealed class IxtadexProgramTests : IDisposable
     private int Run(string a_szArguments)
     {
         using Process process = Process.Start(StartInfo(a_szArguments));
-        Assert.True(process.WaitForExit(60000), a_szArguments);
+        if (!process.WaitForExit(60000))
+        {
+            process.Kill();
+            string szLog = Path.Combine(m_dataroot.Path, "logs", "ixtadex.log");
+            Assert.Fail(a_szArguments + " did not end; its log:\n" + (File.Exists(szLog) ? string.Join("\n", File.ReadAllLines(szLog).Where(a_sz => a_sz.Contains(" " + process.Id + " "))) : ""));
+        }
         return process.ExitCode;
     }
 
@@ -51,6 +56,8 @@ public sealed class IxtadexProgramTests : IDisposable
     /// </summary>
     private Process StartTray()
     {
+        // The wait below reads a debug line of the log.
+        DebugLevel();
         Process process = Process.Start(StartInfo(""));
         string szLog = Path.Combine(m_dataroot.Path, "logs", "ixtadex.log");
         for (int i = 0; i < 300 && !(File.Exists(szLog) && File.ReadAllText(szLog).Contains("ipc is ready")); i++)
@@ -69,7 +76,6 @@ public sealed class IxtadexProgramTests : IDisposable
     [Fact]
     public void TrayRunsOnceAndStops()
     {
-        DebugLevel();
         using Process process = StartTray();
         Assert.Equal(0, Run(""));
         Assert.False(process.HasExited);
@@ -80,7 +86,6 @@ public sealed class IxtadexProgramTests : IDisposable
     [Fact]
     public void ShowConfigOpensTheEditorInTheTray()
     {
-        DebugLevel();
         using Process process = StartTray();
         Assert.Equal(0, Run("-sc -md kds_s3000"));
         string szLog = Path.Combine(m_dataroot.Path, "logs", "ixtadex.log");
@@ -101,7 +106,6 @@ public sealed class IxtadexProgramTests : IDisposable
     [InlineData("about", "FormAbout")]
     public void MenuItemsOpenTheirScreens(string a_szItem, string a_szForm)
     {
-        DebugLevel();
         using Process process = StartTray();
         // -sc finds any item of the tray's menu by its name.
         Assert.Equal(0, Run("-sc -md " + a_szItem));
