@@ -70,4 +70,31 @@ public class DrvletProgramTests
         Assert.Equal((int)ExitCode.Unexpected & 0xff, Run(dataroot.Path, "drvletfadgi.exe", "--mode=bogus", out _));
         Assert.Equal((int)ExitCode.Unexpected & 0xff, Run(dataroot.Path, "drvletlzw.exe", "--mode", out _));
     }
+
+    [Theory]
+    [InlineData("drvletfadgi.exe")]
+    [InlineData("drvletlzw.exe")]
+    public void SettingsFormOpensAndEndsWithItsSettings(string a_szDrvlet)
+    {
+        using DataRoot dataroot = new DataRoot();
+        DataRoot.UseStandInDriver(dataroot.Path);
+        Assert.True(Oslib.Initialize(null, typeof(DrvletProgramTests).Assembly, Oslib.DrvletType.none));
+        // Started as ixtadex's Plugin screen starts it.
+        OslibRemotedrvlet oslibremotedrvlet = new OslibRemotedrvlet();
+        Assert.True(Oslib.XmlIsStatusSuccess(oslibremotedrvlet.Start("kds_s3000", "", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, a_szDrvlet), "driverext-config", "", null)));
+        try
+        {
+            string szReply = oslibremotedrvlet.Uibegin(IntPtr.Zero, "");
+            Assert.True(Oslib.XmlIsStatusSuccess(szReply), szReply);
+            Assert.NotEqual("0", Oslib.XmlGetContent(szReply, "intptr"));
+            Assert.True(Oslib.XmlIsStatusSuccess(oslibremotedrvlet.Uiend(out string szButton, out string szSettings)));
+            Assert.Equal("cancel", szButton);
+            Assert.Equal(stubdriver.Driver.Profile, Oslib.XmlGetContent(szSettings, "profileid"));
+        }
+        finally
+        {
+            oslibremotedrvlet.Stop();
+        }
+    }
+
 }

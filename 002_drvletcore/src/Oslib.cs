@@ -662,7 +662,9 @@ namespace drvletcore
             }
             else
             {
-                szSettings = XmlGetContent(szXml, "settings", null);
+                // A bare settings XML (as Settings.GetXml gives it) is the settings themselves; a
+                // task that carries none leaves the stored ones as they are.
+                szSettings = XmlGetContent(szXml, "settings", null) ?? (szXml.Contains("<task") ? null : szXml);
             }
             if (szSettings == null)
             {

@@ -1,6 +1,6 @@
 // Stand-in for the scanner driver library and its device (not rebuilt here): the DriverEntry that
 // the drvlets load through Oslib.LexiconDllLoad (CfgDrvlet pathdriverdll, pathdriverextdll), XML
-// task in, XML reply out. It keeps a session, hands the device tasks to the drvlet's
+// task in, XML reply out. It keeps a session and one profile, hands the device tasks to the drvlet's
 // device-manager hook when the drvlet gave one at interfaceopen (<drvletentryadf>), and its
 // device "scans" by writing plain page images (BMP, the size and colour the scan settings give)
 // into a folder of the system's temp folder, announced through the event list and handed out by
@@ -21,6 +21,11 @@ namespace stubdriver
         /// The serial number of the stand-in scanner.
         /// </summary>
         public const string SerialNumber = "12345678";
+
+        /// <summary>
+        /// The one profile (the scanner's settings) that the stand-in driver keeps.
+        /// </summary>
+        public const string Profile = "default";
 
         private static readonly object ms_objectLock = new object();
         private static readonly drvletcore.IDriverext.DelegateDrvletDevicemanagerEntry ms_delegateDevicemanager = DevicemanagerEntry;
@@ -153,9 +158,11 @@ namespace stubdriver
                     }
                     if (Get(a_szTask, "id") == "profilelist")
                     {
-                        return Status("success", "\t<reportprofilelist>\n\t</reportprofilelist>\n");
+                        return Status("success", "\t<reportprofilelist>\n\t\t<profileitem><value>" + Profile + "</value><text>Default</text><profileid>" + Profile + "</profileid><profilestate>current</profilestate></profileitem>\n\t</reportprofilelist>\n");
                     }
                     return Status("fail");
+                case "set":
+                    return Status(Get(a_szTask, "id") != "profile" || Get(a_szTask, "value") == Profile ? "success" : "fail");
                 case "uibegin":
                     return Status("success", "\t<reportuibegin>\n\t</reportuibegin>\n");
                 case "scanend":
