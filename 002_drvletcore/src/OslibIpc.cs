@@ -182,10 +182,11 @@ namespace drvletcore
                 // The delegate is cleared under the lock before the monitor stops, so events still
                 // in flight return early.
                 m_delegateread = null;
-                m_monitor.Stop();
-                m_monitor.Dispose();
                 m_ipctype = IpcType.Unknown;
             }
+            // Outside the lock: the monitor waits for an event in flight, which waits for the lock.
+            m_monitor.Stop();
+            m_monitor.Dispose();
         }
 
         public bool Write(Action a_action, string a_szData, AffectedUser a_affecteduser = AffectedUser.All, int a_iStale = 0, int a_iRetry = -1)
