@@ -212,4 +212,37 @@ public sealed class IxtadexProgramTests : IDisposable
         Assert.Equal(0, Run("-uf"));
         Assert.False(File.Exists(szAutostart));
     }
+
+    [Fact]
+    public void PluginHoldsTheDrvletsSettingsWindowUntilClosed()
+    {
+        DataRoot.UseStandInDriver(m_dataroot.Path);
+        Assert.True(Oslib.Initialize(null, typeof(IxtadexProgramTests).Assembly, Oslib.DrvletType.none));
+        Assert.True(ixtadex.CfgmgrCore.Init(null, false) > 0);
+        CfgmgrDataDrvlet cfgmgrdatadrvlet = new CfgmgrDataDrvlet("<drvletfile>" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "drvletlzw.exe") + "</drvletfile>", false);
+        CfgmgrDataConfig cfgmgrdataconfig = new CfgmgrDataConfig("", "", "Scan", "", 1, "", CfgmgrDataConfig.ConfigType.Drvlet, "", "", "", CfgmgrDataConfig.ConfigType.Drvlet);
+        using FormCore formcore = new Owner();
+        using ixtadex.Plugin plugin = new ixtadex.Plugin();
+        bool blRunning = false;
+        // The timer ticks only in the modal wait, once the drvlet's window is up.
+        using System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 1000 };
+        timer.Tick += (a_object, a_eventargs) =>
+        {
+            timer.Stop();
+            blRunning = Oslib.GetProcessesByName("drvletlzw").Length == 1;
+            plugin.Close();
+        };
+        timer.Start();
+        Assert.True(Oslib.XmlIsStatusSuccess(plugin.Open("kds_s3000", false, cfgmgrdatadrvlet, cfgmgrdataconfig, formcore, (a_cfgmgrdatadrvlet, a_szSettings) => { })));
+        Assert.True(blRunning);
+        Assert.Empty(Oslib.GetProcessesByName("drvletlzw"));
+    }
+
+
+    /// <summary>
+    /// The form that opens the plug-in.
+    /// </summary>
+    private sealed class Owner : FormCore
+    {
+    }
 }
