@@ -54,11 +54,11 @@ public sealed class IxtadexProgramTests : IDisposable
     /// <summary>
     /// Starts the tray and waits until it takes messages.
     /// </summary>
-    private Process StartTray()
+    private Process StartTray(string a_szArguments = "")
     {
         // The wait below reads a debug line of the log.
         DebugLevel();
-        Process process = Process.Start(StartInfo(""));
+        Process process = Process.Start(StartInfo(a_szArguments));
         string szLog = Path.Combine(m_dataroot.Path, "logs", "ixtadex.log");
         for (int i = 0; i < 300 && !(File.Exists(szLog) && File.ReadAllText(szLog).Contains("ipc is ready")); i++)
         {
@@ -66,6 +66,19 @@ public sealed class IxtadexProgramTests : IDisposable
         }
         Assert.False(process.HasExited);
         return process;
+    }
+
+    /// <summary>
+    /// Waits until the tray's log says that the form was shown.
+    /// </summary>
+    private bool Shown(string a_szForm)
+    {
+        string szLog = Path.Combine(m_dataroot.Path, "logs", "ixtadex.log");
+        for (int i = 0; i < 100 && !File.ReadAllText(szLog).Contains("formcore - shown: " + a_szForm); i++)
+        {
+            Thread.Sleep(100);
+        }
+        return File.ReadAllText(szLog).Contains("formcore - shown: " + a_szForm);
     }
 
     private void DebugLevel()
@@ -109,14 +122,16 @@ public sealed class IxtadexProgramTests : IDisposable
         using Process process = StartTray();
         // -sc finds any item of the tray's menu by its name.
         Assert.Equal(0, Run("-sc -md " + a_szItem));
-        string szLog = Path.Combine(m_dataroot.Path, "logs", "ixtadex.log");
-        for (int i = 0; i < 100 && !File.ReadAllText(szLog).Contains("formcore - shown: " + a_szForm); i++)
-        {
-            Thread.Sleep(100);
-        }
-        Assert.Contains("formcore - shown: " + a_szForm, File.ReadAllText(szLog));
+        Assert.True(Shown(a_szForm));
         Assert.Equal(0, Run("-ox"));
         Assert.True(process.WaitForExit(20000));
+    }
+
+    [Fact]
+    public void AdminOptionOpensTheAdminScreenOnStart()
+    {
+        using Process process = StartTray("-sa");
+        Assert.True(Shown("FormAdmin"));
     }
 
     [Fact]
@@ -210,6 +225,19 @@ public sealed class IxtadexProgramTests : IDisposable
         Assert.False(File.Exists(szAutostart));
         Assert.Equal(0, Run("-os"));
         Assert.Equal(0, Run("-uf"));
+        Assert.False(File.Exists(szAutostart));
+
+        // Stop, and uninstall from a relaunched copy once the file is gone.
+        Assert.Equal(0, Run("-i"));
+        string szLock = Path.Combine(m_dataroot.Path, "setup.lock");
+        File.WriteAllText(szLock, "");
+        Assert.Equal(0, Run("-uxrw -f \"" + szLock + "\""));
+        Assert.True(File.Exists(szAutostart));
+        File.Delete(szLock);
+        for (int i = 0; i < 100 && File.Exists(szAutostart); i++)
+        {
+            Thread.Sleep(100);
+        }
         Assert.False(File.Exists(szAutostart));
     }
 
