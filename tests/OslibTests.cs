@@ -127,4 +127,23 @@ public class OslibTests
         Assert.Equal("1", Oslib.CfgGetIni("drvlet_debug.ini", "dbgdrvlets", "DebugLevel"));
         Oslib.SetDebugLevel(0, false, out _);
     }
+
+    [Fact]
+    public void IpcMessageReachesALaterReaderOnlyWithinItsStaleWindowAndForItsUsers()
+    {
+        using DataRoot dataroot = new DataRoot();
+        Assert.True(Oslib.Initialize(null, typeof(OslibTests).Assembly, Oslib.DrvletType.none));
+        List<string> lszRead = new List<string>();
+        foreach ((string szData, OslibIpc.AffectedUser affecteduser, int iStale) in new[] {
+            ("never", OslibIpc.AffectedUser.All, 0),
+            ("recent", OslibIpc.AffectedUser.All, 60000),
+            ("others", OslibIpc.AffectedUser.AllButUs, 60000) })
+        {
+            Assert.True(OslibIpc.Send(OslibIpc.Action.Custom, szData, affecteduser, iStale));
+            // A reader that starts after the message was sent.
+            using OslibIpc oslibipc = new OslibIpc();
+            Assert.True(oslibipc.StartReader((a_action, a_szXml) => lszRead.Add(a_action + ":" + Oslib.XmlGetContent(a_szXml, "data"))));
+        }
+        Assert.Equal(new[] { "Custom:recent" }, lszRead);
+    }
 }
