@@ -479,7 +479,7 @@ namespace drvletcore
             List<string> lszAbout = new List<string>();
             foreach (string szExe in Directory.GetFiles(szFolder, "*.exe", SearchOption.AllDirectories).OrderBy(sz => sz, StringComparer.Ordinal))
             {
-                Process process = StartAbout(szExe);
+                Process process = StartProgram(szExe, "--mode=about", true);
                 string szOutput = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 string szAbout = Oslib.XmlGetContent(szOutput, "about", null);
@@ -492,16 +492,6 @@ namespace drvletcore
             }
             File.WriteAllText(szFile, "<drvlets>" + string.Concat(lszAbout.Select(sz => "<about>" + sz + "</about>")) + "</drvlets>");
             return lszAbout;
-        }
-
-        private static Process StartAbout(string a_szExe)
-        {
-            ProcessStartInfo processstartinfo = Oslib.OsIsWindows()
-                ? new ProcessStartInfo(a_szExe, "--mode=about")
-                : new ProcessStartInfo("mono", "\"" + a_szExe + "\" --mode=about");
-            processstartinfo.UseShellExecute = false;
-            processstartinfo.RedirectStandardOutput = true;
-            return Process.Start(processstartinfo);
         }
 
         private static List<string> Programs()

@@ -96,13 +96,15 @@ namespace drvletcore
 
         /// <summary>
         /// Starts a drvlet program; a .NET program runs under Mono where Windows is not the host.
+        /// With a_blReadOutput the caller reads what it prints.
         /// </summary>
-        private static Process StartProgram(string a_szProgram, string a_szArguments)
+        private static Process StartProgram(string a_szProgram, string a_szArguments, bool a_blReadOutput = false)
         {
             ProcessStartInfo processstartinfo = Oslib.OsIsWindows() || !a_szProgram.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)
                 ? new ProcessStartInfo(a_szProgram, a_szArguments)
                 : new ProcessStartInfo("mono", "\"" + a_szProgram + "\" " + a_szArguments);
             processstartinfo.UseShellExecute = false;
+            processstartinfo.RedirectStandardOutput = a_blReadOutput;
             processstartinfo.WorkingDirectory = Path.GetDirectoryName(Path.GetFullPath(a_szProgram));
             return Process.Start(processstartinfo);
         }

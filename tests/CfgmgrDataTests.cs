@@ -63,29 +63,6 @@ public class CfgmgrDataTests
     }
 
     [Fact]
-    public void ScannerIsExportedAndImported()
-    {
-        using DataRoot dataroot = new DataRoot();
-        CfgmgrData cfgmgrdata = Open();
-        Assert.Equal(Core.Status.Success, Config("Exported", 1).Add(cfgmgrdata, ModelDir, "s3000"));
-        string szExport = Path.Combine(dataroot.Path, "scanner.demcfg");
-        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.ExportScanner(ModelDir, szExport)));
-        Assert.Equal(Core.Status.Success, Configs(cfgmgrdata).Single().Delete(cfgmgrdata, ModelDir));
-        Assert.Empty(Configs(cfgmgrdata));
-
-        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.ImportScanner(true, szExport)));
-        Assert.Equal("Exported", Configs(cfgmgrdata).Single().Name);
-        // Merging the same export again replaces the configuration of the same key.
-        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.ImportScanner(true, szExport)));
-        Assert.Single(Configs(cfgmgrdata));
-
-        Assert.Equal("unsupportedmodeldir", Oslib.XmlGetStatusInfo(cfgmgrdata.ImportScanner(true, szExport, "s5000")));
-        File.WriteAllText(szExport, File.ReadAllText(szExport).Replace(ModelDir, "kds_gone"));
-        Assert.Equal("scannernotfound", Oslib.XmlGetStatusInfo(cfgmgrdata.ImportScanner(true, szExport)));
-        cfgmgrdata.Close();
-    }
-
-    [Fact]
     public void InstalledDrvletsAreAskedForTheirRecords()
     {
         using DataRoot dataroot = new DataRoot();

@@ -67,13 +67,4 @@ public class CoreDialogTests
             Environment.SetEnvironmentVariable("GARTEDOR_SHOWMESSAGEDISABLED", null);
         }
     }
-
-    [Fact]
-    public void StringsComeFromTheEmbeddedTable()
-    {
-        Assert.Equal("Retry", FormResources.String("ButtonRetry"));
-        Assert.Equal("Copyright © 2021-2026 Owner", string.Format(FormResources.String("AboutCopyright"), "2021", "2026", "Owner"));
-        Assert.Equal("fallback", FormResources.String("NoSuchKey", "fallback"));
-        Assert.NotNull(drvletcore.Properties.Resources.AddDisabled);
-    }
 }

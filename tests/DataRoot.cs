@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using drvletcore;
+using Xunit;
 
 namespace Suite.Tests;
 
@@ -22,6 +24,33 @@ public sealed class DataRoot : IDisposable
     {
         string szDriver = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubdriver.dll");
         File.WriteAllText(System.IO.Path.Combine(a_szDataRoot, "drvlet.ini"), "[drvlet]\npathdriverdll=" + szDriver + "\npathdriverextdll=" + szDriver + "\n");
+    }
+
+    /// <summary>
+    /// A program beside the tests with the arguments, to be started under Mono with the data root.
+    /// </summary>
+    public static ProcessStartInfo StartInfo(string a_szDataRoot, string a_szProgram, string a_szArguments)
+    {
+        ProcessStartInfo processstartinfo = new ProcessStartInfo("mono", "\"" + System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, a_szProgram) + "\" " + a_szArguments)
+        {
+            UseShellExecute = false
+        };
+        processstartinfo.EnvironmentVariables[Oslib.DataRootVariable] = a_szDataRoot;
+        return processstartinfo;
+    }
+
+    /// <summary>
+    /// Runs a program beside the tests with the arguments and the data root: its exit code and
+    /// what it printed.
+    /// </summary>
+    public static int Run(string a_szDataRoot, string a_szProgram, string a_szArguments, out string a_szOutput)
+    {
+        ProcessStartInfo processstartinfo = StartInfo(a_szDataRoot, a_szProgram, a_szArguments);
+        processstartinfo.RedirectStandardOutput = true;
+        using Process process = Process.Start(processstartinfo);
+        a_szOutput = process.StandardOutput.ReadToEnd();
+        Assert.True(process.WaitForExit(60000));
+        return process.ExitCode;
     }
 
     public void Dispose()

@@ -93,7 +93,7 @@ public class DriverextTests
         Environment.SetEnvironmentVariable("GARTEDOR_DRVLETSUPPRESSUI", "true");
         try
         {
-            Assert.Equal(0, DrvletProgramTests.Run(dataroot.Path, "drvletlzw.exe", "--mode=app --identity={identity}{mode}app{/mode}{modeldir}kds_s3000{/modeldir}{/identity}", out _));
+            Assert.Equal(0, DataRoot.Run(dataroot.Path, "drvletlzw.exe", "--mode=app --identity={identity}{mode}app{/mode}{modeldir}kds_s3000{/modeldir}{/identity}", out _));
         }
         finally
         {

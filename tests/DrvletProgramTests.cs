@@ -9,30 +9,13 @@ namespace Suite.Tests;
 /// </summary>
 public class DrvletProgramTests
 {
-    /// <summary>
-    /// Runs a drvlet beside the tests with the arguments: its exit code and what it printed.
-    /// </summary>
-    public static int Run(string a_szDataRoot, string a_szDrvlet, string a_szArguments, out string a_szOutput)
-    {
-        ProcessStartInfo processstartinfo = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, a_szDrvlet) + "\" " + a_szArguments)
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true
-        };
-        processstartinfo.EnvironmentVariables[Oslib.DataRootVariable] = a_szDataRoot;
-        using Process process = Process.Start(processstartinfo);
-        a_szOutput = process.StandardOutput.ReadToEnd();
-        Assert.True(process.WaitForExit(60000));
-        return process.ExitCode;
-    }
-
     [Theory]
     [InlineData("drvletfadgi.exe", "drvletfadgi")]
     [InlineData("drvletlzw.exe", "drvletlzw")]
     public void AboutPrintsTheDrvletsRecord(string a_szDrvlet, string a_szKey)
     {
         using DataRoot dataroot = new DataRoot();
-        Assert.Equal(0, Run(dataroot.Path, a_szDrvlet, "--mode=about", out string szOutput));
+        Assert.Equal(0, DataRoot.Run(dataroot.Path, a_szDrvlet, "--mode=about", out string szOutput));
         string szAbout = Oslib.XmlGetContent(szOutput, "about");
         Assert.Equal(a_szKey, Oslib.XmlGetContent(szAbout, "key"));
         Assert.Contains("lexexe", Oslib.XmlGetListItems(szAbout, "modes", "mode").Select(sz => Oslib.XmlGetContent(sz, "id")));
@@ -46,7 +29,7 @@ public class DrvletProgramTests
         using Process processTray = Process.Start(new ProcessStartInfo("sleep", "3") { UseShellExecute = false });
         string szArgs = OslibConvert.StringToBase64("<args><parenthandle></parenthandle><pidixtadex>" + processTray.Id + "</pidixtadex></args>");
         Stopwatch stopwatch = Stopwatch.StartNew();
-        Assert.Equal(0, Run(dataroot.Path, "drvletfadgi.exe", "--mode=about --showdialogb64=" + szArgs, out string szOutput));
+        Assert.Equal(0, DataRoot.Run(dataroot.Path, "drvletfadgi.exe", "--mode=about --showdialogb64=" + szArgs, out string szOutput));
         // The dialog, not the record, and it closed when the tray's process ended.
         Assert.Equal("", szOutput.Trim());
         Assert.True(processTray.HasExited);
@@ -59,16 +42,16 @@ public class DrvletProgramTests
     public void InstallAndUninstallEndWithoutError(string a_szDrvlet)
     {
         using DataRoot dataroot = new DataRoot();
-        Assert.Equal(0, Run(dataroot.Path, a_szDrvlet, "--mode=install --silent", out _));
-        Assert.Equal(0, Run(dataroot.Path, a_szDrvlet, "--mode=uninstall", out _));
+        Assert.Equal(0, DataRoot.Run(dataroot.Path, a_szDrvlet, "--mode=install --silent", out _));
+        Assert.Equal(0, DataRoot.Run(dataroot.Path, a_szDrvlet, "--mode=uninstall", out _));
     }
 
     [Fact]
     public void MissingOrUnknownModeEndsUnexpected()
     {
         using DataRoot dataroot = new DataRoot();
-        Assert.Equal((int)ExitCode.Unexpected & 0xff, Run(dataroot.Path, "drvletfadgi.exe", "--mode=bogus", out _));
-        Assert.Equal((int)ExitCode.Unexpected & 0xff, Run(dataroot.Path, "drvletlzw.exe", "--mode", out _));
+        Assert.Equal((int)ExitCode.Unexpected & 0xff, DataRoot.Run(dataroot.Path, "drvletfadgi.exe", "--mode=bogus", out _));
+        Assert.Equal((int)ExitCode.Unexpected & 0xff, DataRoot.Run(dataroot.Path, "drvletlzw.exe", "--mode", out _));
     }
 
     [Theory]

@@ -26,11 +26,7 @@ public sealed class IxtadexProgramTests : IDisposable
 
     private ProcessStartInfo StartInfo(string a_szArguments)
     {
-        ProcessStartInfo processstartinfo = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ixtadex.exe") + "\" " + a_szArguments)
-        {
-            UseShellExecute = false
-        };
-        processstartinfo.EnvironmentVariables[Oslib.DataRootVariable] = m_dataroot.Path;
+        ProcessStartInfo processstartinfo = DataRoot.StartInfo(m_dataroot.Path, "ixtadex.exe", a_szArguments);
         processstartinfo.EnvironmentVariables["XDG_CONFIG_HOME"] = m_szConfig;
         processstartinfo.EnvironmentVariables["GARTEDOR_SHOWMESSAGEDISABLED"] = "1";
         return processstartinfo;

@@ -63,8 +63,7 @@ public class OslibTests
     {
         using DataRoot dataroot = new DataRoot();
         string szIdentity = "<identity><mode>driverext-stack-config</mode><modeldir>kds_s3000</modeldir><configkey>k1</configkey><pidapp>77</pidapp><debug>1</debug></identity>";
-        string szOutput = Peer.Run(dataroot.Path, "cfg", "modeldir", "configkey", "callerpidapp", "isconfigmode", "isconfigmodestack", "processname",
-            "--identityb64=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(szIdentity)));
+        DataRoot.Run(dataroot.Path, "Suite.Tests.exe", "cfg modeldir configkey callerpidapp isconfigmode isconfigmodestack processname --identityb64=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(szIdentity)), out string szOutput);
         Assert.Contains("modeldir=kds_s3000", szOutput);
         Assert.Contains("configkey=k1", szOutput);
         Assert.Contains("callerpidapp=77", szOutput);
@@ -73,7 +72,7 @@ public class OslibTests
         Assert.Contains("processname=Suite.Tests", szOutput);
 
         // Braces stand for angle brackets in --identity; --mode alone decides the config modes.
-        szOutput = Peer.Run(dataroot.Path, "cfg", "modeldir", "isconfigmode", "--mode=driverext", "--identity={identity}{modeldir}m2{/modeldir}{/identity}");
+        DataRoot.Run(dataroot.Path, "Suite.Tests.exe", "cfg modeldir isconfigmode --mode=driverext --identity={identity}{modeldir}m2{/modeldir}{/identity}", out szOutput);
         Assert.Contains("modeldir=m2", szOutput);
         Assert.Contains("isconfigmode=false", szOutput);
     }
@@ -98,7 +97,7 @@ public class OslibTests
         Assert.True(Oslib.XmlIsStatusSuccess(oslibevent.Create(szName)));
         Assert.Equal("timeout", Oslib.XmlGetStatus(oslibevent.Wait(20)));
 
-        Peer.Run(dataroot.Path, "event-set", szName);
+        DataRoot.Run(dataroot.Path, "Suite.Tests.exe", "event-set " + szName, out _);
         Assert.True(Oslib.XmlIsStatusSuccess(oslibevent.Wait(5000)));
         Assert.Equal("timeout", Oslib.XmlGetStatus(oslibevent.Wait(20)));
         Assert.False(Oslib.XmlIsStatusSuccess(new OslibEvent().Open("noevent")));

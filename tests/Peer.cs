@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using drvletcore;
 
 namespace Suite.Tests;
@@ -25,22 +24,5 @@ public static class Peer
                 return 0;
         }
         return 2;
-    }
-
-    /// <summary>
-    /// Runs the test assembly under Mono with the arguments and the data root; the output.
-    /// </summary>
-    public static string Run(string a_szDataRoot, params string[] a_aszArgs)
-    {
-        ProcessStartInfo processstartinfo = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Suite.Tests.exe") + "\" " + string.Join(" ", a_aszArgs.Select(sz => "\"" + sz + "\"")))
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true
-        };
-        processstartinfo.EnvironmentVariables[Oslib.DataRootVariable] = a_szDataRoot;
-        using Process process = Process.Start(processstartinfo);
-        string szOutput = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-        return szOutput;
     }
 }

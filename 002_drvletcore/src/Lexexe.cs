@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Windows.Forms;
 
 namespace drvletcore
@@ -54,35 +53,15 @@ namespace drvletcore
             m_settingsConfig = a_settingsConfig;
             m_settingsDriverext = a_settingsDriverext;
 
-            string szIdentity = "";
-            foreach (string szArg in a_aszArgs)
-            {
-                string[] aszArg = szArg.Split(new[] { '=' }, 2);
-                if (aszArg.Length < 2)
-                {
-                    continue;
-                }
-                if (aszArg[0] == "--identity")
-                {
-                    szIdentity = aszArg[1].Replace('{', '<').Replace('}', '>');
-                }
-                else if (aszArg[0] == "--identityb64")
-                {
-                    szIdentity = Encoding.UTF8.GetString(Convert.FromBase64String(aszArg[1]));
-                }
-            }
-            if (szIdentity.Contains("<identity>"))
-            {
-                m_szSocketAddr = Oslib.XmlGetContent(szIdentity, "addr");
-                m_szSocketPort = Oslib.XmlGetContent(szIdentity, "port");
-                IsFlatbed = Oslib.XmlGetContent(szIdentity, "source") == "flatbed";
-            }
-
             Assembly assembly = Assembly.GetEntryAssembly();
             if (assembly == null || !Oslib.Initialize(this, assembly, Oslib.DrvletType.lexexe))
             {
                 return ExitCode.OslibFailed;
             }
+            string szIdentity = Oslib.GetIdentity();
+            m_szSocketAddr = Oslib.XmlGetContent(szIdentity, "addr");
+            m_szSocketPort = Oslib.XmlGetContent(szIdentity, "port");
+            IsFlatbed = Oslib.XmlGetContent(szIdentity, "source") == "flatbed";
             if (!Oslib.XmlIsStatusSuccess(Oslib.Interfaceopen()))
             {
                 return ExitCode.OslibFailed;

@@ -25,7 +25,7 @@ namespace drvletcore
         public enum CfgDrvlet
         {
             AfmClearDisabled, AfmClearError, Base, BaseHost, CfgDrvletType, DebugImagesApp, DebugImagesDev,
-            DrvBrand, DrvletModelDir, DrvletSerial, Graphics, IxtaDexExeName, ModelName, PATH_APP, PackagesDir,
+            DrvBrand, DrvletModelDir, DrvletSerial, Graphics, IxtaDexExeName, PATH_APP,
             ProcessIdIxtaDex, SerialNumber, THISAPP,
             approles, appsave, assemblylocation, assemblyname, assemblytitle, assemblyversion, brand, callerapp,
             callername, callerpidapp, callerpiddriverext, callerversion, cfgmgr1, cfgmgrdata, cfgmgrs, configkey,
@@ -90,6 +90,7 @@ namespace drvletcore
         private static List<string> ms_lszDrvletsCached;
         private static List<string> ms_lszProgramsCached;
         private static string ms_szLanguage = "";
+        private static string ms_szIdentity = "";
         private static bool ms_blInterfaceopen;
         private static readonly Dictionary<IntPtr, object> ms_dictionaryLexicon = new Dictionary<IntPtr, object>();
         private static OslibFile.Monitor ms_monitorModeldirs;
@@ -145,7 +146,6 @@ namespace drvletcore
                     Set(CfgDrvlet.CfgDrvletType, a_drvlettype.ToString());
                     Set(CfgDrvlet.isconfigmode, "false");
                     Set(CfgDrvlet.isconfigmodestack, "false");
-                    Set(CfgDrvlet.PackagesDir, DataPath("packages"));
                     // The configuration manager program (ixtadex) is this program unless the
                     // settings name another, and the brand's programs run from the folder of the
                     // program that runs this process.
@@ -216,6 +216,7 @@ namespace drvletcore
             {
                 return;
             }
+            ms_szIdentity = szIdentity;
 
             string szMode = XmlGetContent(szIdentity, "mode");
             if (szMode != "")
@@ -236,6 +237,15 @@ namespace drvletcore
             {
                 ms_iDebugLevel = iDebug;
             }
+        }
+
+        /// <summary>
+        /// The identity that the caller gave on the command line (--identity or --identityb64),
+        /// or "" when none was given.
+        /// </summary>
+        public static string GetIdentity()
+        {
+            return ms_szIdentity;
         }
 
         private static void SetMode(string a_szMode)
@@ -604,7 +614,6 @@ namespace drvletcore
                 case CfgDrvlet.DrvletSerial:
                 case CfgDrvlet.SerialNumber: return CfgDrvlet.serialnumber;
                 case CfgDrvlet.DrvletModelDir: return CfgDrvlet.modeldir;
-                case CfgDrvlet.ModelName: return CfgDrvlet.model;
                 case CfgDrvlet.THISAPP:
                 case CfgDrvlet.PATH_APP: return CfgDrvlet.drvletexe;
                 case CfgDrvlet.ProcessIdIxtaDex: return CfgDrvlet.processid;
