@@ -4,7 +4,8 @@
 // scannertxt file an open names), the registered programs in cfgmgr/programs.xml, and the
 // installed drvlets, found in the data root's drvlets folder and asked for their about record
 // with --mode=about, in cfgmgr/drvlets.xml. A scanner is loaded into the open session, changed
-// there and written back by savescanner(s).
+// there and written back by savescanner(s); the steps of adding or updating a configuration wait
+// for that save, while a delete, a move and the scanner's read-only switch are written at once.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -254,6 +255,7 @@ namespace drvletcore
                     return Reply("success");
                 case "setscannerreadonly":
                     scanner.ReadOnly = Oslib.XmlGetContent(a_szArgs, "readonly") == "true";
+                    WriteScanners(a_session, a_session.File, scanner);
                     return Reply("success");
                 case "setscannerbuttons":
                     NumberButtons(scanner);
@@ -291,6 +293,7 @@ namespace drvletcore
                         scanner.Configs.RemoveAt(iFrom);
                         scanner.Configs.Insert(iTo, szMoved);
                         NumberButtons(scanner);
+                        WriteScanners(a_session, a_session.File, scanner);
                     }
                     return Reply("success");
             }
@@ -329,6 +332,7 @@ namespace drvletcore
                 case "deletescannerconfig":
                     scanner.Configs.RemoveAt(iConfig);
                     NumberButtons(scanner);
+                    WriteScanners(a_session, a_session.File, scanner);
                     return Reply("success");
                 case "setscannerconfigreadonly":
                     scanner.Configs[iConfig] = Oslib.XmlUpdateContent(szConfig, "readonly", Oslib.XmlGetContent(a_szArgs, "readonly") == "true" ? "true" : "false");
@@ -506,8 +510,8 @@ namespace drvletcore
         }
 
         /// <summary>
-        /// Registers a program by its path; its key is its file name. A program registered before
-        /// keeps its key.
+        /// Registers a program by its path; its key is "program-" and its file name. A program
+        /// registered before keeps its key.
         /// </summary>
         private static IntPtr RegisterProgram(string a_szPath)
         {
@@ -516,7 +520,7 @@ namespace drvletcore
                 return Reply("fail", "filenotfound");
             }
             List<string> lszPrograms = Programs();
-            string szKey = Path.GetFileName(a_szPath).ToLowerInvariant();
+            string szKey = "program-" + Path.GetFileName(a_szPath).ToLowerInvariant();
             if (!lszPrograms.Any(sz => Oslib.XmlGetContent(sz, "key") == szKey))
             {
                 lszPrograms.Add("<key>" + szKey + "</key><description><![CDATA[" + Path.GetFileNameWithoutExtension(a_szPath) + "]]></description><path><![CDATA[" + a_szPath + "]]></path>");

@@ -43,8 +43,8 @@ public class CfgmgrDataTests
         cfgmgrdataconfig.CfgSettings = "<resolution>300</resolution>";
         Assert.Equal(Core.Status.Success, cfgmgrdataconfig.Update(cfgmgrdata, ModelDir, "s3000"));
         Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.MoveScannerConfig(ModelDir, "2", "0")));
+        // A move and a delete are kept without a save of their own.
         Assert.Equal(Core.Status.Success, Configs(cfgmgrdata).Single(c => c.Name == "Scan to mail").Delete(cfgmgrdata, ModelDir));
-        Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.SaveScanner(ModelDir, "", "")));
         cfgmgrdata.Close();
 
         cfgmgrdata = Open();
@@ -56,8 +56,10 @@ public class CfgmgrDataTests
         Assert.False(Oslib.XmlIsStatusSuccess(cfgmgrdata.MoveScannerConfig(ModelDir, "0", "5")));
         Assert.Equal("scannernotfound", Oslib.XmlGetStatusInfo(cfgmgrdata.LoadScanner("nosuchscanner")));
 
-        // A read-only scanner refuses changes.
+        // A read-only scanner refuses changes, also once opened again.
         Assert.True(Oslib.XmlIsStatusSuccess(cfgmgrdata.SetScannerReadonly(ModelDir, true)));
+        cfgmgrdata.Close();
+        cfgmgrdata = Open();
         Assert.Equal(Core.Status.Failure, Config("Refused", 0).Add(cfgmgrdata, ModelDir, "s3000"));
         cfgmgrdata.Close();
     }
@@ -66,16 +68,11 @@ public class CfgmgrDataTests
     public void InstalledDrvletsAreAskedForTheirRecords()
     {
         using DataRoot dataroot = new DataRoot();
-        string szFolder = Path.Combine(dataroot.Path, "drvlets", "lzw");
-        Directory.CreateDirectory(szFolder);
-        foreach (string szFile in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll").Append(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "drvletlzw.exe")))
-        {
-            File.Copy(szFile, Path.Combine(szFolder, Path.GetFileName(szFile)));
-        }
+        string szExe = DataRoot.InstallDrvlet(dataroot.Path, "drvletlzw.exe");
         Assert.True(Oslib.Initialize(null, typeof(CfgmgrDataTests).Assembly, Oslib.DrvletType.none));
         string szDrvlet = Oslib.GetDrvlets("", true).Single();
-        Assert.Equal("drvletlzw", Oslib.XmlGetContent(szDrvlet, "key"));
-        Assert.Equal(Path.Combine(szFolder, "drvletlzw.exe"), new CfgmgrDataDrvlet(szDrvlet, false).Exe);
-        Assert.Empty(Oslib.GetDrvlets("drvletfadgi"));
+        Assert.Equal("drvlet-18112EAC-E14D-4DF9-8B3A-9272DD691365", Oslib.XmlGetContent(szDrvlet, "key"));
+        Assert.Equal(szExe, new CfgmgrDataDrvlet(szDrvlet, false).Exe);
+        Assert.Empty(Oslib.GetDrvlets("drvlet-91A0F026-BE4E-49D6-9532-97FDB2AA85D7"));
     }
 }

@@ -27,6 +27,21 @@ public sealed class DataRoot : IDisposable
     }
 
     /// <summary>
+    /// Installs a drvlet beside the tests, with the libraries it needs, in the data root's
+    /// drvlets folder, where the configuration store finds it.
+    /// </summary>
+    public static string InstallDrvlet(string a_szDataRoot, string a_szDrvlet)
+    {
+        string szFolder = System.IO.Path.Combine(a_szDataRoot, "drvlets", System.IO.Path.GetFileNameWithoutExtension(a_szDrvlet));
+        Directory.CreateDirectory(szFolder);
+        foreach (string szFile in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll").Append(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, a_szDrvlet)))
+        {
+            File.Copy(szFile, System.IO.Path.Combine(szFolder, System.IO.Path.GetFileName(szFile)));
+        }
+        return System.IO.Path.Combine(szFolder, a_szDrvlet);
+    }
+
+    /// <summary>
     /// A program beside the tests with the arguments, to be started under Mono with the data root.
     /// </summary>
     public static ProcessStartInfo StartInfo(string a_szDataRoot, string a_szProgram, string a_szArguments)

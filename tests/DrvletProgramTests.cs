@@ -10,8 +10,8 @@ namespace Suite.Tests;
 public class DrvletProgramTests
 {
     [Theory]
-    [InlineData("drvletfadgi.exe", "drvletfadgi")]
-    [InlineData("drvletlzw.exe", "drvletlzw")]
+    [InlineData("drvletfadgi.exe", "drvlet-91A0F026-BE4E-49D6-9532-97FDB2AA85D7")]
+    [InlineData("drvletlzw.exe", "drvlet-18112EAC-E14D-4DF9-8B3A-9272DD691365")]
     public void AboutPrintsTheDrvletsRecord(string a_szDrvlet, string a_szKey)
     {
         using DataRoot dataroot = new DataRoot();

@@ -189,7 +189,6 @@ public sealed class IxtadexProgramTests : IDisposable
         string szKey = Oslib.XmlGetContent(cfgmgrdata.RegisterProgram("/usr/bin/touch"), "key");
         CfgmgrDataConfig cfgmgrdataconfig = new CfgmgrDataConfig("", "", "Touch", "", 1, "", CfgmgrDataConfig.ConfigType.Program, szKey, "", szMarker, CfgmgrDataConfig.ConfigType.None);
         Assert.Equal(Core.Status.Success, cfgmgrdataconfig.Add(cfgmgrdata, "kds_s3000", "s3000"));
-        cfgmgrdata.Close();
 
         Assert.Equal(0, Run("-l -md kds_s3000 -bn 1"));
         for (int i = 0; i < 50 && !File.Exists(szMarker); i++)
@@ -197,7 +196,11 @@ public sealed class IxtadexProgramTests : IDisposable
             Thread.Sleep(100);
         }
         Assert.True(File.Exists(szMarker));
-        Assert.Equal((int)ixtadex.ExitCode.ErrorCfgMgr, Run("-l -md kds_s3000 -bn 2"));
+
+        // A deleted configuration is gone from the store: its button has none.
+        Assert.Equal(Core.Status.Success, cfgmgrdataconfig.Delete(cfgmgrdata, "kds_s3000"));
+        cfgmgrdata.Close();
+        Assert.Equal((int)ixtadex.ExitCode.ErrorCfgMgr, Run("-l -md kds_s3000 -bn 1"));
     }
 
     [Fact]
@@ -238,30 +241,55 @@ public sealed class IxtadexProgramTests : IDisposable
     }
 
     [Fact]
-    public void PluginHoldsTheDrvletsSettingsWindowUntilClosed()
+    public void DrvletIsOfferedAndConfiguredThroughTheConfigurationsPlugin()
     {
         DataRoot.UseStandInDriver(m_dataroot.Path);
+        DataRoot.InstallDrvlet(m_dataroot.Path, "drvletlzw.exe");
         Assert.True(Oslib.Initialize(null, typeof(IxtadexProgramTests).Assembly, Oslib.DrvletType.none));
         Assert.True(ixtadex.CfgmgrCore.Init(null, false) > 0);
-        CfgmgrDataDrvlet cfgmgrdatadrvlet = new CfgmgrDataDrvlet("<drvletfile>" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "drvletlzw.exe") + "</drvletfile>", false);
-        CfgmgrDataConfig cfgmgrdataconfig = new CfgmgrDataConfig("", "", "Scan", "", 1, "", CfgmgrDataConfig.ConfigType.Drvlet, "", "", "", CfgmgrDataConfig.ConfigType.Drvlet);
+        Assert.NotNull(ixtadex.CfgmgrCore.ScannerFill("kds_s3000"));
+        Assert.True(ixtadex.CfgmgrCore.ProgramRegister("/usr/bin/touch", out string szProgram));
+        // The image processing drvlet is offered for the program, as the editor offers it.
+        CfgmgrDataDrvlet cfgmgrdatadrvlet = ixtadex.CfgmgrCore.ScannerDrvlets("kds_s3000").Single(a_cfgmgrdatadrvlet => a_cfgmgrdatadrvlet.Ip);
+        Assert.Contains(cfgmgrdatadrvlet.Key, About.GetCompatiblesDriverextKeys(szProgram));
+        CfgmgrDataConfig cfgmgrdataconfig = new CfgmgrDataConfig("", "", "Scan", "", 1, "", CfgmgrDataConfig.ConfigType.Program, szProgram, "", "", CfgmgrDataConfig.ConfigType.Drvlet, cfgmgrdatadrvlet.Key, "");
+        Assert.Equal(Core.Status.Success, ixtadex.CfgmgrCore.ScannerConfigAdd("kds_s3000", cfgmgrdataconfig));
+
         using FormCore formcore = new Owner();
         using ixtadex.Plugin plugin = new ixtadex.Plugin();
         bool blRunning = false;
-        // The timer ticks only in the modal wait, once the drvlet's window is up.
-        using System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 1000 };
+        bool blConfigured = false;
+        // The timer ticks only in the modal wait: once the drvlet's window is up, its OK is pressed.
+        using System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 500 };
         timer.Tick += (a_object, a_eventargs) =>
         {
-            timer.Stop();
-            blRunning = Oslib.GetProcessesByName("drvletlzw").Length == 1;
-            plugin.Close();
+            using Process processSearch = Process.Start(new ProcessStartInfo("xdotool", "search --name ^OK$") { UseShellExecute = false, RedirectStandardOutput = true });
+            string szWindow = processSearch.StandardOutput.ReadToEnd().Split('\n')[0].Trim();
+            if (szWindow != "")
+            {
+                blRunning = Oslib.GetProcessesByName("drvletlzw").Length == 1;
+                Process.Start(new ProcessStartInfo("xdotool", "mousemove --window " + szWindow + " 3 3 sleep 0.3 click 1") { UseShellExecute = false }).WaitForExit();
+            }
         };
         timer.Start();
-        Assert.True(Oslib.XmlIsStatusSuccess(plugin.Open("kds_s3000", false, cfgmgrdatadrvlet, cfgmgrdataconfig, formcore, (a_cfgmgrdatadrvlet, a_szSettings) => { })));
+        Assert.True(Oslib.XmlIsStatusSuccess(plugin.Open("kds_s3000", false, ixtadex.CfgmgrCore.ScannerDrvletGet("kds_s3000", cfgmgrdatadrvlet.Key), cfgmgrdataconfig, formcore, (a_cfgmgrdatadrvlet, a_szSettings) =>
+        {
+            cfgmgrdataconfig.IpSettings = a_szSettings;
+            blConfigured = ixtadex.CfgmgrCore.ScannerConfigUpdate("kds_s3000", cfgmgrdataconfig);
+        })));
+        // The settings come back on the form's thread once the modal wait has ended.
+        for (int i = 0; i < 100 && !blConfigured; i++)
+        {
+            Application.DoEvents();
+            Thread.Sleep(100);
+        }
+        Assert.True(blConfigured);
         Assert.True(blRunning);
         Assert.Empty(Oslib.GetProcessesByName("drvletlzw"));
+        ixtadex.CfgmgrCore.Close();
+        string szScanners = File.ReadAllText(Path.Combine(m_dataroot.Path, "cfgmgr", "scanners.xml"));
+        Assert.True(szScanners.Contains("<profileid><![CDATA[" + stubdriver.Driver.Profile + "]]></profileid>"), szScanners);
     }
-
 
     /// <summary>
     /// The form that opens the plug-in.

@@ -138,7 +138,10 @@ namespace drvletcore
                     Set(CfgDrvlet.drvletdir, Path.GetDirectoryName(szLocation) ?? "");
                     Set(CfgDrvlet.Base, Path.GetDirectoryName(szLocation) ?? "");
                     Set(CfgDrvlet.BaseHost, Path.GetDirectoryName(szLocation) ?? "");
-                    Set(CfgDrvlet.drvletkey, assemblyname.Name);
+                    // The drvlet key is "drvlet-" and the assembly's GUID; a program without one
+                    // has no drvlet key.
+                    string szGuid = ms_assembly.GetCustomAttribute<GuidAttribute>()?.Value ?? "";
+                    Set(CfgDrvlet.drvletkey, (szGuid != "") ? "drvlet-" + szGuid.ToUpperInvariant() : "");
                     Set(CfgDrvlet.processname, assemblyname.Name);
                     Set(CfgDrvlet.processid, process.Id.ToString());
                     Set(CfgDrvlet.processsessionid, process.SessionId.ToString());
