@@ -150,12 +150,19 @@ public sealed class IxtadexProgramTests : IDisposable
     [Fact]
     public void ScannerIsExportedAndImported()
     {
+        using Process process = StartTray();
         string szFolder = Path.Combine(m_dataroot.Path, "export");
         Directory.CreateDirectory(szFolder);
         Assert.Equal(0, Run("-expc -md kds_s3000 -d \"" + szFolder + "\""));
         string szExport = Directory.GetFiles(szFolder, "kds_s3000-*.demcfg").Single();
         Assert.Equal((int)ixtadex.ExitCode.NotExist, Run("-expc -md kds_s3000 -d \"" + szFolder + "/none\""));
-        Assert.Equal(0, Run("-imp -f \"" + szExport + "\""));
+        // An import restarts the tray: one runs after each.
+        for (int i = 0; i < 4; i++)
+        {
+            Assert.Equal(0, Run("-imp -f \"" + szExport + "\""));
+            Thread.Sleep(1000);
+            Assert.Single(Oslib.GetProcessesByName("ixtadex"));
+        }
         File.WriteAllText(szExport, File.ReadAllText(szExport).Replace("kds_s3000", "kds_gone"));
         Assert.Equal((int)ixtadex.ExitCode.ErrorImportNotExist, Run("-imp -f \"" + szExport + "\""));
     }
@@ -170,13 +177,18 @@ public sealed class IxtadexProgramTests : IDisposable
     }
 
     [Fact]
-    public void DebugFlagsAreSetAndReadThroughTheTray()
+    public void DebugFlagsAreSetAndReadThroughTheTrayAndKept()
     {
-        using Process process = StartTray();
+        DebugLevel();
+        // -dbgget starts the tray, which then holds the single instance: one tray answers.
+        Assert.Equal((int)ixtadex.ExitCode.OkDebug + 1, Run("-dbgget"));
+        Assert.Equal(0, Run(""));
+        Assert.Single(Oslib.GetProcessesByName("ixtadex"));
         Assert.Equal(0, Run("-dbgset 9"));
         Assert.Equal((int)ixtadex.ExitCode.OkDebug + 9, Run("-dbgget"));
-        Assert.Equal(0, Run("-dbgset 0"));
-        Assert.Equal((int)ixtadex.ExitCode.OkDebug, Run("-dbgget"));
+        Assert.Equal(0, Run("-ox"));
+        Assert.Equal(0, Run("-os"));
+        Assert.Equal((int)ixtadex.ExitCode.OkDebug + 9, Run("-dbgget"));
     }
 
     [Fact]

@@ -168,6 +168,11 @@ namespace drvletcore
                         }
                     }
 
+                    foreach (CfgDrvlet cfgdrvlet in new[] { CfgDrvlet.DebugImagesApp, CfgDrvlet.DebugImagesDev })
+                    {
+                        Set(cfgdrvlet, CfgGetIni("drvlet_debug.ini", "dbgdrvlets", cfgdrvlet.ToString(), CfgGetDrvlet(cfgdrvlet)));
+                    }
+
                     if (CfgGetDrvlet(CfgDrvlet.IxtaDexExeName) == "")
                     {
                         Set(CfgDrvlet.IxtaDexExeName, Path.GetFileNameWithoutExtension(CfgGetDrvlet(CfgDrvlet.cfgmgr1)));
@@ -432,7 +437,7 @@ namespace drvletcore
                     process = Process.GetProcessById(int.Parse(Path.GetFileName(szFile)));
                     // The start time tells a reused pid apart; the system gives it only to about a
                     // second.
-                    if (process.HasExited || Math.Abs(process.StartTime.Ticks - long.Parse(File.ReadAllText(szFile).Trim())) > TimeSpan.TicksPerSecond * 2)
+                    if (!IsRunning(process) || Math.Abs(process.StartTime.Ticks - long.Parse(File.ReadAllText(szFile).Trim())) > TimeSpan.TicksPerSecond * 2)
                     {
                         process = null;
                     }
@@ -451,6 +456,30 @@ namespace drvletcore
                 }
             }
             return lprocess.ToArray();
+        }
+
+        /// <summary>
+        /// True while the process runs and is not ending. Where Windows is not the host, the system
+        /// reports a process that is ending as not exited until it is reaped: its state (the
+        /// third field of /proc/&lt;pid&gt;/stat) is then Z, or its memory (the virtual size, the
+        /// 23rd field) is already given up.
+        /// </summary>
+        public static bool IsRunning(Process a_process)
+        {
+            if (a_process.HasExited || OsIsWindows())
+            {
+                return !a_process.HasExited;
+            }
+            try
+            {
+                string szStat = File.ReadAllText("/proc/" + a_process.Id + "/stat");
+                string[] aszField = szStat.Substring(szStat.LastIndexOf(')') + 2).Split(' ');
+                return aszField[0] != "Z" && aszField[20] != "0";
+            }
+            catch (IOException)
+            {
+                return false;
+            }
         }
 
         public static bool OsIsWindows()
@@ -641,6 +670,11 @@ namespace drvletcore
         public static void CfgSetDrvlet(in CfgDrvlet a_cfgdrvlet, in string a_szValue)
         {
             Set(a_cfgdrvlet, a_szValue);
+            if (a_cfgdrvlet == CfgDrvlet.DebugImagesApp || a_cfgdrvlet == CfgDrvlet.DebugImagesDev)
+            {
+                // The debug image flags are kept where the debug level is.
+                IniWrite(DataPath("drvlet_debug.ini"), "dbgdrvlets", a_cfgdrvlet.ToString(), a_szValue);
+            }
         }
 
         private static string PartTag(DrvletType a_drvlettype)

@@ -8,12 +8,13 @@ namespace drvletcore
     /// <summary>
     /// A named auto-reset event that programs share. The event is a folder under the data root's
     /// events folder; Set leaves a signal file in it and a Wait takes that file, so one Set wakes
-    /// one Wait, in whichever process.
+    /// one Wait, in whichever process. Like a named event it lives while a program that created or
+    /// opened it runs.
     /// </summary>
     public class OslibEvent : IDisposable
     {
         private string m_szFolder;
-        private bool m_blCreated;
+        private string m_szHolder;
 
         /// <summary>
         /// The event's folder; characters a file name can't hold become '_'.
@@ -34,8 +35,8 @@ namespace drvletcore
         }
 
         /// <summary>
-        /// Makes a new event of that name; while the program that made one runs, another Create of
-        /// the name fails with alreadyexists (and the event is opened).
+        /// Makes a new event of that name. While another program holds one (it created or opened
+        /// it, and runs), Create fails with alreadyexists, and the event is opened.
         /// </summary>
         public string Create(in string a_szName)
         {
@@ -44,25 +45,76 @@ namespace drvletcore
                 return Oslib.XmlTaskGenerateReportStatus("fail", "badname");
             }
             m_szFolder = Folder(a_szName);
-            string szOwner = Path.Combine(m_szFolder, "owner");
-            if (File.Exists(szOwner) && int.TryParse(File.ReadAllText(szOwner), out int iOwner) && iOwner != Environment.ProcessId && Running(iOwner))
+            Hold();
+            if (Held(true))
             {
                 return Oslib.XmlTaskGenerateReportStatus("fail", "alreadyexists");
             }
-            Directory.CreateDirectory(m_szFolder);
             File.Delete(Signal());
-            File.WriteAllText(szOwner, Environment.ProcessId.ToString());
-            m_blCreated = true;
             return Oslib.XmlTaskGenerateReportStatus("success");
+        }
+
+        /// <summary>
+        /// Records this handle of the event: a file holder.&lt;pid&gt;.&lt;id&gt; in its folder.
+        /// </summary>
+        private void Hold()
+        {
+            m_szHolder = Path.Combine(m_szFolder, "holder." + Environment.ProcessId + "." + Guid.NewGuid().ToString("N"));
+            while (true)
+            {
+                Directory.CreateDirectory(m_szFolder);
+                try
+                {
+                    File.WriteAllText(m_szHolder, "");
+                    return;
+                }
+                catch (DirectoryNotFoundException)
+                {
+                    // the last holder removed the folder meanwhile
+                }
+            }
+        }
+
+        /// <summary>
+        /// True while a running program holds the event through another handle (with
+        /// a_blOtherProgram, another program); the holders that no longer run are removed.
+        /// </summary>
+        private bool Held(bool a_blOtherProgram)
+        {
+            bool blHeld = false;
+            try
+            {
+                foreach (string szFile in Directory.GetFiles(m_szFolder, "holder.*"))
+                {
+                    string[] aszPart = Path.GetFileName(szFile).Split('.');
+                    if (szFile == m_szHolder || aszPart.Length != 3 || !int.TryParse(aszPart[1], out int iPid) || (a_blOtherProgram && iPid == Environment.ProcessId))
+                    {
+                        continue;
+                    }
+                    if (Running(iPid))
+                    {
+                        blHeld = true;
+                    }
+                    else
+                    {
+                        File.Delete(szFile);
+                    }
+                }
+            }
+            catch (IOException)
+            {
+                // the folder is gone
+            }
+            return blHeld;
         }
 
         private static bool Running(int a_iPid)
         {
             try
             {
-                return !System.Diagnostics.Process.GetProcessById(a_iPid).HasExited;
+                return Oslib.IsRunning(System.Diagnostics.Process.GetProcessById(a_iPid));
             }
-            catch (ArgumentException)
+            catch (Exception exception) when (exception is ArgumentException || exception is InvalidOperationException)
             {
                 return false;
             }
@@ -78,6 +130,7 @@ namespace drvletcore
                 return Oslib.XmlTaskGenerateReportStatus("fail", "notfound");
             }
             m_szFolder = Folder(a_szName);
+            Hold();
             return Oslib.XmlTaskGenerateReportStatus("success");
         }
 
@@ -131,22 +184,28 @@ namespace drvletcore
         }
 
         /// <summary>
-        /// Closes the event; the program that created it removes it.
+        /// Closes this handle; the last holder removes the event.
         /// </summary>
         public void Close()
         {
-            if (m_blCreated && m_szFolder != null)
+            if (m_szHolder != null)
             {
-                try
+                File.Delete(m_szHolder);
+                if (!Held(false))
                 {
-                    Directory.Delete(m_szFolder, true);
-                }
-                catch (IOException)
-                {
+                    try
+                    {
+                        File.Delete(Signal());
+                        // not when a new holder came meanwhile
+                        Directory.Delete(m_szFolder, false);
+                    }
+                    catch (IOException)
+                    {
+                    }
                 }
             }
             m_szFolder = null;
-            m_blCreated = false;
+            m_szHolder = null;
         }
 
         public void Dispose()
