@@ -2,7 +2,10 @@
 // m_delegateoslibrundrvlet, m_delegateoslibremotedrvlet). Start runs the drvlet program with
 // --mode and --identityb64, the identity given plus the loopback address and the ports it is to
 // connect back to, and accepts its connections; tasks then go over those sockets (the socket
-// stand-in's read, readtask and write). Stop ends the program.
+// stand-in's read, readtask and write). Stop ends the program. A drvlet in driverext-stack-config
+// mode sits on a driver stack: this side wraps the caller's tasks in stackredirect messages,
+// answers the drvlet's own driver calls through the driver (CfgDrvlet pathdriverdll) and hands
+// the caller the unwrapped replies.
 using System;
 using System.Diagnostics;
 using System.Net;
@@ -25,6 +28,8 @@ namespace drvletcore
             public long Reader;
             public long Writer;
             public OslibEvent OslibEvent;
+            public bool Stack;
+            public IntPtr DriverEntry;
         }
 
         /// <summary>
@@ -73,7 +78,7 @@ namespace drvletcore
             bool blTwoPorts = szMode == "driverext" || szMode == "driverext-stack-config";
             TcpListener tcplistenerReader = Listen();
             TcpListener tcplistenerWriter = blTwoPorts ? Listen() : null;
-            Drvlet drvlet = new Drvlet();
+            Drvlet drvlet = new Drvlet { Stack = szMode == "driverext-stack-config" };
             try
             {
                 string szEventName = "";
@@ -135,6 +140,7 @@ namespace drvletcore
                 }
             }
             a_drvlet.OslibEvent?.Close();
+            Oslib.LexiconDllFree(a_drvlet.DriverEntry);
             if (a_drvlet.Process != null && !a_drvlet.Process.WaitForExit(5000))
             {
                 a_drvlet.Process.Kill();
@@ -169,6 +175,73 @@ namespace drvletcore
             return szReply;
         }
 
+        /// <summary>
+        /// Writes a task to the drvlet over one of its connections: the status.
+        /// </summary>
+        private static string WriteTask(long a_lConnection, string a_szTask)
+        {
+            IntPtr intptrTask = Oslib.GetIntPtrFromString(a_szTask);
+            string szStatus = SocketCall("<args><action>write</action>" + ObjectPtr(a_lConnection) + "<dataptr>" + intptrTask.ToString("X") + "</dataptr></args>");
+            Oslib.FreeIntptr(ref intptrTask);
+            return szStatus;
+        }
+
+        /// <summary>
+        /// A write or readtask of the caller to a drvlet on a driver stack. The task goes out
+        /// wrapped; a read answers the drvlet's driver calls (plain tasks on its write connection)
+        /// through the driver until a wrapped reply comes, which the caller gets unwrapped.
+        /// </summary>
+        private static IntPtr StackCall(Drvlet a_drvlet, string a_szArgs)
+        {
+            IntPtr intptrData = (IntPtr)Hex(Oslib.XmlGetContent(a_szArgs, "dataptr"));
+            if (Oslib.XmlGetContent(a_szArgs, "action") == "write")
+            {
+                return Oslib.GetIntPtrFromString(WriteTask(a_drvlet.Reader, DriverextStack.CreateTask(Oslib.GetStringFromIntptr(ref intptrData), "task")));
+            }
+            while (true)
+            {
+                string szStatus = SocketCall(a_szArgs.Replace(ObjectPtr(a_drvlet.Reader), ObjectPtr(a_drvlet.Writer)));
+                if (!Oslib.XmlIsStatusSuccess(szStatus))
+                {
+                    return Oslib.GetIntPtrFromString(szStatus);
+                }
+                string szTask = Oslib.GetStringFromIntptr(ref intptrData);
+                if (Oslib.XmlTaskGetCommand(szTask) == "stackredirect")
+                {
+                    DriverextStack.GetTaskInfo(szTask, out string szReply, out _);
+                    byte[] abReply = Encoding.UTF8.GetBytes(szReply + "\0");
+                    System.Runtime.InteropServices.Marshal.Copy(abReply, 0, intptrData, abReply.Length);
+                    return Oslib.GetIntPtrFromString(szStatus);
+                }
+                szStatus = WriteTask(a_drvlet.Reader, DriverextStack.CreateTask(CallDriver(a_drvlet, szTask), "driverentry"));
+                if (!Oslib.XmlIsStatusSuccess(szStatus))
+                {
+                    return Oslib.GetIntPtrFromString(szStatus);
+                }
+            }
+        }
+
+        /// <summary>
+        /// One call of the driver, loaded at the drvlet's first call: its reply.
+        /// </summary>
+        private static string CallDriver(Drvlet a_drvlet, string a_szTask)
+        {
+            if (a_drvlet.DriverEntry == IntPtr.Zero)
+            {
+                Oslib.LexiconDllLoad(Oslib.CfgGetDrvlet(Oslib.CfgDrvlet.pathdriverdll), "DriverEntry", out a_drvlet.DriverEntry);
+                if (a_drvlet.DriverEntry == IntPtr.Zero)
+                {
+                    return Oslib.XmlTaskGenerateReportStatus("fail", "nodriver");
+                }
+            }
+            AppDriverInterface.DelegateDriverEntry delegatedriverentry = (AppDriverInterface.DelegateDriverEntry)System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(a_drvlet.DriverEntry, typeof(AppDriverInterface.DelegateDriverEntry));
+            IntPtr intptrTask = Oslib.GetIntPtrFromString(a_szTask);
+            IntPtr intptrReply = delegatedriverentry(intptrTask);
+            Oslib.FreeIntptr(ref intptrTask);
+            // the driver keeps its reply
+            return Oslib.GetStringFromIntptr(ref intptrReply);
+        }
+
         private static IntPtr Rundrvlet(IntPtr a_intptrArgs)
         {
             string szArgs = Args(a_intptrArgs);
@@ -183,9 +256,7 @@ namespace drvletcore
                     {
                         return Reply("fail", "badobject");
                     }
-                    IntPtr intptrTask = Oslib.GetIntPtrFromString(Oslib.XmlGetContent(szArgs, "sendtask"));
-                    string szStatus = SocketCall("<args><action>write</action>" + ObjectPtr(drvlet.Reader) + "<dataptr>" + intptrTask.ToString("X") + "</dataptr></args>");
-                    Oslib.FreeIntptr(ref intptrTask);
+                    string szStatus = WriteTask(drvlet.Reader, Oslib.XmlGetContent(szArgs, "sendtask"));
                     if (!Oslib.XmlIsStatusSuccess(szStatus))
                     {
                         return Oslib.GetIntPtrFromString(szStatus);
@@ -225,7 +296,8 @@ namespace drvletcore
                     return StartDrvlet(szArgs, true);
                 case "write":
                 case "readtask":
-                    return Socket(a_intptrArgs);
+                    Drvlet drvletStack = DrvletOfConnection(Hex(Oslib.XmlGetContent(szArgs, "objectptr")));
+                    return (drvletStack != null && drvletStack.Stack) ? StackCall(drvletStack, szArgs) : Socket(a_intptrArgs);
                 case "stop":
                     Drvlet drvlet = DrvletOfConnection(Hex(Oslib.XmlGetContent(szArgs, "objectptr")));
                     if (drvlet != null)

@@ -70,10 +70,7 @@ namespace drvletcore
                             Reportimage = Oslib.XmlGetContent(szArgs, "reportimage"),
                             Temporary = Oslib.XmlGetContent(szArgs, "temporaryfile") == "true"
                         };
-                        using (System.Drawing.Image image = System.Drawing.Image.FromFile(Oslib.XmlGetContent(imagefile.Reportimage, "imagefilename")))
-                        {
-                            image.Save(imagefile.Filename, FileFormat(Oslib.XmlGetContent(szArgs, "imagefileformat"), imagefile.Filename));
-                        }
+                        SaveImage(Oslib.XmlGetContent(imagefile.Reportimage, "imagefilename"), imagefile.Filename, FileFormat(Oslib.XmlGetContent(szArgs, "imagefileformat"), imagefile.Filename));
                         return Reply("success", "", ObjectPtr(Add(imagefile)));
                     case "open":
                         imagefile = new ImageFile { Filename = Oslib.XmlGetContent(szArgs, "filename") };
@@ -124,10 +121,7 @@ namespace drvletcore
                         return Reply("success");
                     case "save":
                         string szFilename = Oslib.XmlGetContent(szArgs, "filename");
-                        using (System.Drawing.Image image = System.Drawing.Image.FromFile(Oslib.XmlGetContent(Oslib.XmlGetContent(szArgs, "reportimage"), "imagefilename")))
-                        {
-                            image.Save(szFilename, FileFormat("", szFilename));
-                        }
+                        SaveImage(Oslib.XmlGetContent(Oslib.XmlGetContent(szArgs, "reportimage"), "imagefilename"), szFilename, FileFormat("", szFilename));
                         return Reply("success");
                     case "convertreportimagetotiff":
                         return Oslib.GetIntPtrFromString(ConvertReportimageToTiff(Oslib.XmlGetContent(szArgs, "reportimagedata")));
@@ -139,6 +133,30 @@ namespace drvletcore
             {
                 Oslib.LogError("image: " + exception.Message);
                 return Reply("fail", "image");
+            }
+        }
+
+        /// <summary>
+        /// Writes an image file in the format. libgdiplus writes no indexed (1-bit or palette)
+        /// TIFF: such a page is written as 24-bit colour, with the same pixels.
+        /// </summary>
+        private static void SaveImage(string a_szSource, string a_szTarget, ImageFormat a_imageformat)
+        {
+            using (Bitmap bitmap = new Bitmap(a_szSource))
+            {
+                if (a_imageformat.Guid != ImageFormat.Tiff.Guid || (bitmap.PixelFormat & PixelFormat.Indexed) == 0)
+                {
+                    bitmap.Save(a_szTarget, a_imageformat);
+                    return;
+                }
+                using (Bitmap bitmapRgb = new Bitmap(bitmap.Width, bitmap.Height, PixelFormat.Format24bppRgb))
+                {
+                    using (Graphics graphics = Graphics.FromImage(bitmapRgb))
+                    {
+                        graphics.DrawImage(bitmap, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
+                    }
+                    bitmapRgb.Save(a_szTarget, a_imageformat);
+                }
             }
         }
 
@@ -181,10 +199,7 @@ namespace drvletcore
             string szTiff = Path.ChangeExtension(szFilename, ".tif");
             if (szTiff != szFilename)
             {
-                using (System.Drawing.Image image = System.Drawing.Image.FromFile(szFilename))
-                {
-                    image.Save(szTiff, ImageFormat.Tiff);
-                }
+                SaveImage(szFilename, szTiff, ImageFormat.Tiff);
             }
             string szReply = Oslib.XmlUpdateContent(a_szReply, "imagefilename", szTiff, "reportimage");
             szReply = Oslib.XmlUpdateContent(szReply, "imagefileext", "tif", "reportimage");

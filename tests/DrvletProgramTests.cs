@@ -55,16 +55,19 @@ public class DrvletProgramTests
     }
 
     [Theory]
-    [InlineData("drvletfadgi.exe")]
-    [InlineData("drvletlzw.exe")]
-    public void SettingsFormOpensAndEndsWithItsSettings(string a_szDrvlet)
+    [InlineData("drvletfadgi.exe", "driverext-config", stubdriver.Driver.Profile)]
+    [InlineData("drvletlzw.exe", "driverext-config", stubdriver.Driver.Profile)]
+    // On a driver stack the drvlet's driver calls (interfaceopen, the profile list) are answered
+    // through the caller, and a cancelled form gives back the drvlet's own settings.
+    [InlineData("drvletlzw.exe", "driverext-stack-config", "Color Perfect Page Document")]
+    public void SettingsFormOpensAndEndsWithItsSettings(string a_szDrvlet, string a_szMode, string a_szProfile)
     {
         using DataRoot dataroot = new DataRoot();
         DataRoot.UseStandInDriver(dataroot.Path);
         Assert.True(Oslib.Initialize(null, typeof(DrvletProgramTests).Assembly, Oslib.DrvletType.none));
         // Started as ixtadex's Plugin screen starts it.
         OslibRemotedrvlet oslibremotedrvlet = new OslibRemotedrvlet();
-        Assert.True(Oslib.XmlIsStatusSuccess(oslibremotedrvlet.Start("kds_s3000", "", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, a_szDrvlet), "driverext-config", "", null)));
+        Assert.True(Oslib.XmlIsStatusSuccess(oslibremotedrvlet.Start("kds_s3000", "", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, a_szDrvlet), a_szMode, "", null)));
         try
         {
             string szReply = oslibremotedrvlet.Uibegin(IntPtr.Zero, "");
@@ -72,7 +75,7 @@ public class DrvletProgramTests
             Assert.NotEqual("0", Oslib.XmlGetContent(szReply, "intptr"));
             Assert.True(Oslib.XmlIsStatusSuccess(oslibremotedrvlet.Uiend(out string szButton, out string szSettings)));
             Assert.Equal("cancel", szButton);
-            Assert.Equal(stubdriver.Driver.Profile, Oslib.XmlGetContent(szSettings, "profileid"));
+            Assert.Equal(a_szProfile, Oslib.XmlGetContent(szSettings, "profileid"));
         }
         finally
         {

@@ -60,6 +60,26 @@ public class LexexeTests
             }
             Assert.Equal("endofoutput", Oslib.XmlGetStatus(oslibrundrvlet.SendTask(Task("\t<getoutput/>\n"))));
 
+            // A 1-bit page keeps its pixels: white rows above black ones.
+            string szPageBw = Path.Combine(dataroot.Path, "page2.bmp");
+            using (Bitmap bitmap = new Bitmap(40, 20, PixelFormat.Format1bppIndexed))
+            {
+                BitmapData bitmapdata = bitmap.LockBits(new Rectangle(0, 0, 40, 10), ImageLockMode.WriteOnly, PixelFormat.Format1bppIndexed);
+                System.Runtime.InteropServices.Marshal.Copy(Enumerable.Repeat((byte)0xFF, bitmapdata.Stride * 10).ToArray(), 0, bitmapdata.Scan0, bitmapdata.Stride * 10);
+                bitmap.UnlockBits(bitmapdata);
+                bitmap.Save(szPageBw, ImageFormat.Bmp);
+            }
+            Assert.True(Oslib.XmlIsStatusSuccess(oslibrundrvlet.SendTask(Task("\t<setinput>" + szSetinput.Replace(szPage, szPageBw).Replace("rgb_24", "bw") + "</setinput>\n"))));
+            szReply = oslibrundrvlet.SendTask(Task("\t<getoutput/>\n"));
+            Assert.True(Oslib.XmlIsStatusSuccess(szReply), szReply);
+            using (Bitmap bitmap = new Bitmap(Oslib.XmlGetContent(Oslib.XmlGetContent(szReply, "reportimage"), "imagefilename")))
+            {
+                Assert.Equal(ImageFormat.Tiff.Guid, bitmap.RawFormat.Guid);
+                Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(5, 2).ToArgb());
+                Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(5, 15).ToArgb());
+            }
+            Assert.Equal("endofoutput", Oslib.XmlGetStatus(oslibrundrvlet.SendTask(Task("\t<getoutput/>\n"))));
+
             // Only uncompressed input is re-encoded.
             Assert.True(Oslib.XmlIsStatusSuccess(oslibrundrvlet.SendTask(Task("\t<setinput>" + szSetinput.Replace("<compressionmode>none", "<compressionmode>jpeg") + "</setinput>\n"))));
             Assert.Equal("lzwnotuncompressed", Oslib.XmlGetStatusInfo(oslibrundrvlet.SendTask(Task("\t<getoutput/>\n"))));

@@ -1396,6 +1396,14 @@ namespace drvletcore
                         }
 
                         string szCommand = Oslib.XmlTaskGetCommand(szTask);
+                        if (szCommand == "stackredirect" && Oslib.XmlGetContent(szTask, "type") == "driverentry")
+                        {
+                            // The reply to a driver call goes straight to the stack: the process
+                            // thread is the one waiting for it in DriverextStack.DriverEntry.
+                            m_idriverext.GetTask(ref szTask, out _);
+                            szTask = "";
+                            continue;
+                        }
                         if (szCommand == "interfaceclose")
                         {
                             // The driver side is closed before the interfaceclose task is queued.
