@@ -82,5 +82,4 @@ public class DrvletProgramTests
             oslibremotedrvlet.Stop();
         }
     }
-
 }
