@@ -3,14 +3,16 @@
 // --mode and --identityb64, the identity given plus the loopback address and the ports it is to
 // connect back to, and accepts its connections; tasks then go over those sockets (the socket
 // stand-in's read, readtask and write). Stop ends the program. A drvlet in driverext-stack-config
-// mode sits on a driver stack: this side wraps the caller's tasks in stackredirect messages,
-// answers the drvlet's own driver calls through the driver (CfgDrvlet pathdriverdll) and hands
-// the caller the unwrapped replies.
+// mode sits on a driver stack: this side wraps the caller's tasks in stackredirect messages, and
+// a reader answers the drvlet's own driver calls through the driver (CfgDrvlet pathdriverdll) as
+// they come and keeps the unwrapped replies for the caller.
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 
 namespace drvletcore
 {
@@ -20,7 +22,8 @@ namespace drvletcore
 
         /// <summary>
         /// A started drvlet: its process, the connection it reads tasks from and the one it
-        /// writes replies to (the same one but in driverext mode), and the event it signals.
+        /// writes replies to (the same one but in driverext mode), and the event it signals; on a
+        /// driver stack, the reader of its write connection and the replies it keeps.
         /// </summary>
         private sealed class Drvlet
         {
@@ -30,6 +33,8 @@ namespace drvletcore
             public OslibEvent OslibEvent;
             public bool Stack;
             public IntPtr DriverEntry;
+            public Thread StackReader;
+            public readonly BlockingCollection<string> StackReplies = new BlockingCollection<string>();
         }
 
         /// <summary>
@@ -106,6 +111,11 @@ namespace drvletcore
                     return Reply("fail", "noconnection");
                 }
                 long lDrvlet = Add(drvlet);
+                if (drvlet.Stack)
+                {
+                    drvlet.StackReader = new Thread(() => StackRead(drvlet)) { IsBackground = true };
+                    drvlet.StackReader.Start();
+                }
                 // A remote drvlet is driven through its connection, a background one through itself.
                 return Reply("success", "", ObjectPtr(a_blRemote ? drvlet.Reader : lDrvlet) + ObjectPtr(drvlet.Reader, "objectptrreader") + ObjectPtr(drvlet.Writer, "objectptrwriter") +
                     "<pid>" + drvlet.Process.Id + "</pid><drvletevent>" + szEventName + "</drvletevent>");
@@ -139,6 +149,7 @@ namespace drvletcore
                     }
                 }
             }
+            a_drvlet.StackReader?.Join();
             a_drvlet.OslibEvent?.Close();
             Oslib.LexiconDllFree(a_drvlet.DriverEntry);
             if (a_drvlet.Process != null && !a_drvlet.Process.WaitForExit(5000))
@@ -188,37 +199,56 @@ namespace drvletcore
 
         /// <summary>
         /// A write or readtask of the caller to a drvlet on a driver stack. The task goes out
-        /// wrapped; a read answers the drvlet's driver calls (plain tasks on its write connection)
-        /// through the driver until a wrapped reply comes, which the caller gets unwrapped.
+        /// wrapped; a read takes the next reply the stack's reader has unwrapped.
         /// </summary>
         private static IntPtr StackCall(Drvlet a_drvlet, string a_szArgs)
         {
             IntPtr intptrData = (IntPtr)Hex(Oslib.XmlGetContent(a_szArgs, "dataptr"));
             if (Oslib.XmlGetContent(a_szArgs, "action") == "write")
             {
-                return Oslib.GetIntPtrFromString(WriteTask(a_drvlet.Reader, DriverextStack.CreateTask(Oslib.GetStringFromIntptr(ref intptrData), "task")));
-            }
-            while (true)
-            {
-                string szStatus = SocketCall(a_szArgs.Replace(ObjectPtr(a_drvlet.Reader), ObjectPtr(a_drvlet.Writer)));
-                if (!Oslib.XmlIsStatusSuccess(szStatus))
+                lock (a_drvlet)
                 {
-                    return Oslib.GetIntPtrFromString(szStatus);
+                    return Oslib.GetIntPtrFromString(WriteTask(a_drvlet.Reader, DriverextStack.CreateTask(Oslib.GetStringFromIntptr(ref intptrData), "task")));
                 }
+            }
+            if (!a_drvlet.StackReplies.TryTake(out string szReply, Timeout.Infinite))
+            {
+                return Reply("fail", "closed");
+            }
+            byte[] abReply = Encoding.UTF8.GetBytes(szReply + "\0");
+            System.Runtime.InteropServices.Marshal.Copy(abReply, 0, intptrData, abReply.Length);
+            return Reply("success");
+        }
+
+        /// <summary>
+        /// The reader of a stack drvlet's write connection, for as long as it runs: its driver
+        /// calls (plain tasks) are answered through the driver at once, the wrapped replies to the
+        /// caller's tasks kept unwrapped for the caller's reads.
+        /// </summary>
+        private static void StackRead(Drvlet a_drvlet)
+        {
+            const int iBytes = 1024 * 1024;
+            IntPtr intptrData = Oslib.AllocIntptr(iBytes);
+            while (Oslib.XmlIsStatusSuccess(SocketCall("<args><action>readtask</action>" + ObjectPtr(a_drvlet.Writer) + "<dataptr>" + intptrData.ToString("X") + "</dataptr><bytes>" + iBytes + "</bytes></args>")))
+            {
                 string szTask = Oslib.GetStringFromIntptr(ref intptrData);
                 if (Oslib.XmlTaskGetCommand(szTask) == "stackredirect")
                 {
                     DriverextStack.GetTaskInfo(szTask, out string szReply, out _);
-                    byte[] abReply = Encoding.UTF8.GetBytes(szReply + "\0");
-                    System.Runtime.InteropServices.Marshal.Copy(abReply, 0, intptrData, abReply.Length);
-                    return Oslib.GetIntPtrFromString(szStatus);
+                    a_drvlet.StackReplies.Add(szReply);
+                    continue;
                 }
-                szStatus = WriteTask(a_drvlet.Reader, DriverextStack.CreateTask(CallDriver(a_drvlet, szTask), "driverentry"));
-                if (!Oslib.XmlIsStatusSuccess(szStatus))
+                string szDriverReply = CallDriver(a_drvlet, szTask);
+                lock (a_drvlet)
                 {
-                    return Oslib.GetIntPtrFromString(szStatus);
+                    if (!Oslib.XmlIsStatusSuccess(WriteTask(a_drvlet.Reader, DriverextStack.CreateTask(szDriverReply, "driverentry"))))
+                    {
+                        break;
+                    }
                 }
             }
+            a_drvlet.StackReplies.CompleteAdding();
+            Oslib.FreeIntptr(ref intptrData);
         }
 
         /// <summary>

@@ -68,6 +68,15 @@ public sealed class DataRoot : IDisposable
         return process.ExitCode;
     }
 
+    /// <summary>
+    /// The first window on the screen whose name matches, or "" (xdotool).
+    /// </summary>
+    public static string FindWindow(string a_szName)
+    {
+        using Process process = Process.Start(new ProcessStartInfo("xdotool", "search --onlyvisible --name " + a_szName) { UseShellExecute = false, RedirectStandardOutput = true });
+        return process.StandardOutput.ReadToEnd().Split('\n')[0].Trim();
+    }
+
     public void Dispose()
     {
         Environment.SetEnvironmentVariable(Oslib.DataRootVariable, null);

@@ -58,7 +58,8 @@ public class DrvletProgramTests
     [InlineData("drvletfadgi.exe", "driverext-config", stubdriver.Driver.Profile)]
     [InlineData("drvletlzw.exe", "driverext-config", stubdriver.Driver.Profile)]
     // On a driver stack the drvlet's driver calls (interfaceopen, the profile list) are answered
-    // through the caller, and a cancelled form gives back the drvlet's own settings.
+    // by the stack as they come, and a cancelled form gives back the drvlet's own settings.
+    [InlineData("drvletfadgi.exe", "driverext-stack-config", "Color Perfect Page Document")]
     [InlineData("drvletlzw.exe", "driverext-stack-config", "Color Perfect Page Document")]
     public void SettingsFormOpensAndEndsWithItsSettings(string a_szDrvlet, string a_szMode, string a_szProfile)
     {
@@ -73,6 +74,12 @@ public class DrvletProgramTests
             string szReply = oslibremotedrvlet.Uibegin(IntPtr.Zero, "");
             Assert.True(Oslib.XmlIsStatusSuccess(szReply), szReply);
             Assert.NotEqual("0", Oslib.XmlGetContent(szReply, "intptr"));
+            // The caller waits, as a person would, until the form is on the screen.
+            for (int i = 0; i < 100 && DataRoot.FindWindow("^OK$") == ""; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.NotEqual("", DataRoot.FindWindow("^OK$"));
             Assert.True(Oslib.XmlIsStatusSuccess(oslibremotedrvlet.Uiend(out string szButton, out string szSettings)));
             Assert.Equal("cancel", szButton);
             Assert.Equal(a_szProfile, Oslib.XmlGetContent(szSettings, "profileid"));

@@ -275,8 +275,7 @@ public sealed class IxtadexProgramTests : IDisposable
         using System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 500 };
         timer.Tick += (a_object, a_eventargs) =>
         {
-            using Process processSearch = Process.Start(new ProcessStartInfo("xdotool", "search --name ^OK$") { UseShellExecute = false, RedirectStandardOutput = true });
-            string szWindow = processSearch.StandardOutput.ReadToEnd().Split('\n')[0].Trim();
+            string szWindow = DataRoot.FindWindow("^OK$");
             if (szWindow != "")
             {
                 blRunning = Oslib.GetProcessesByName("drvletlzw").Length == 1;
