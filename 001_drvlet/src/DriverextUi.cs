@@ -103,7 +103,7 @@ namespace drvlet
 
             m_corecontrolcomboboxImagesPerSide.Sorted = false;
             m_corecontrolcomboboxImagesPerSide.DisplayMember = "Text";
-            m_corecontrolcomboboxImagesPerSide.ValueMember = "SettingsConfig.ImagesPerSide";
+            m_corecontrolcomboboxImagesPerSide.ValueMember = "ImagesPerSide";
             // The same list instance is rebound on each load. Assigning the same reference again
             // does not refresh the combo, so it is nulled first to force a rebind.
             m_corecontrolcomboboxImagesPerSide.DataSource = null;
