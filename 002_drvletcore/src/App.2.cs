@@ -419,7 +419,7 @@ namespace drvletcore
             int nTaskEnd = szTaskCaller.IndexOf(Oslib.XmlTaskEnd());
             if (nTaskEnd < 0)
             {
-              szEvents += szTaskCaller;
+              szEvents = szTaskCaller;
               break;
             }
             // The +1 lets one trailing character, such as a newline, follow the end marker and
