@@ -407,7 +407,7 @@ namespace drvletcore
 						int iTaskEndOffset = szTask.IndexOf(Oslib.XmlTaskEnd());
 						if (iTaskEndOffset < 0)
 						{
-							szUnprocessed += szTask;
+							szUnprocessed = szTask;
 							break;
 						}
 
