@@ -140,7 +140,7 @@ namespace drvletcore
                         // dispatched until the next read.
                         if (iEnd < 0)
                         {
-                            szTaskAccum += szTask;
+                            szTaskAccum = szTask;
                             break;
                         }
 
@@ -287,6 +287,7 @@ namespace drvletcore
                     string szEvent = DrvletEventListPop(true);
                     if (!string.IsNullOrEmpty(szEvent))
                     {
+                        szReply = szEvent;
                         Oslib.XmlTaskReplyUpdateAttributes(a_szTask, ref szReply);
                         if (m_eventDriverDll == null)
                         {
@@ -1347,11 +1348,17 @@ namespace drvletcore
             }
             m_blProcessReady = false;
             m_threadProcess.Start();
-            // The loop spins until ProcessThread has connected the write socket, so tasks are only
-            // queued once replies can be written.
-            while (m_blProcessReady == false)
+            // The loop spins until ProcessThread has connected the write socket (or has ended), so
+            // tasks are only queued once replies can be written.
+            while (m_blProcessReady == false && m_threadProcess.IsAlive)
             {
                 Thread.Sleep(0);
+            }
+            if (m_blProcessReady == false)
+            {
+                Oslib.LogError("process thread did not start");
+                m_socketReadFromCaller.Close();
+                return ExitCode.Unexpected;
             }
 
             while (m_blIsRunning)
@@ -1381,7 +1388,7 @@ namespace drvletcore
                         int iEnd = szTask.IndexOf(Oslib.XmlTaskEnd());
                         if (iEnd < 0)
                         {
-                            szTaskAccum += szTask;
+                            szTaskAccum = szTask;
                             break;
                         }
 
