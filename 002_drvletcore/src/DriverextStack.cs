@@ -222,9 +222,9 @@ namespace drvletcore {
             Oslib.FreeIntptr(ref intptrTask2);
             Oslib.FreeIntptr(ref intptrReply);
             if (!string.IsNullOrEmpty(szReply) && m_delegatewritetocaller != null) {
-                // a_szDriverTask is passed in as the stored wrapper, so GetReply wraps the reply
-                // using the data element as if it were the task.
-                if (GetReply(ref szReply, a_szDriverTask)) {
+                // a_szStackerTask is passed in as the stored wrapper, so GetReply wraps the reply
+                // using the type and reply attributes of the request.
+                if (GetReply(ref szReply, a_szStackerTask)) {
                     m_delegatewritetocaller.Invoke(szReply);
                 }
             }
