@@ -9,7 +9,7 @@ namespace drvletcore
 	/// <summary>
 	/// handle driver install steps
 	/// </summary>
-	public class Install : IDisposable
+	public partial class Install : IDisposable
 		{
 		/// <summary>
 		/// Set from --silent and passed to Initialize and DoInstall.
