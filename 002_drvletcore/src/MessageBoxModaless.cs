@@ -15,6 +15,7 @@ public class MessageBoxModaless
     static private          MessageBoxForm                   ms_messageboxform;
     static private          DialogResult                     ms_dialogresult;
     static private          DelegateButtonPressed            ms_buttonpressed;
+    static private readonly System.Threading.ManualResetEvent ms_manualreseteventShown = new(false);
 
     public delegate void DelegateButtonPressed(DialogResult a_dialogresult);
 
@@ -56,6 +57,8 @@ public class MessageBoxModaless
     {
         if (ms_thread != null)
         {
+            // Waits until the box is on screen, so its form and handle exist before Close.
+            ms_manualreseteventShown.WaitOne();
             // Cleared before closing so a box closed here reports nothing. UiThread reads this
             // field after ShowDialog returns, and by then it is null.
             ms_buttonpressed    = null;
@@ -111,6 +114,7 @@ public class MessageBoxModaless
 
         // Show returns at once, and the callback later runs on this new thread, not on the
         // caller's.
+        ms_manualreseteventShown.Reset();
         ms_thread       = new System.Threading.Thread(UiThread!);
         ms_thread.Start(formdata);
     }
@@ -151,6 +155,7 @@ public class MessageBoxModaless
             ms_dialogresult = MessageBoxForm.DefaultDialogResult(formdata.Buttons, formdata.DefaultButton);
             Oslib.LogDebug($"messagebox - disabled: ({ms_dialogresult.ToString()}) {formdata.Text}" );
             ms_thread       = null;
+            ms_manualreseteventShown.Set();
             return;
         }
         else
@@ -159,6 +164,7 @@ public class MessageBoxModaless
             ms_messageboxform    = new  MessageBoxForm(formdata.Text, formdata.Caption, 
                                                 formdata.Buttons,
                                                 formdata.Icon, formdata.DefaultButton, formdata.Parent, null, false);
+            ms_messageboxform.Shown += (sender, args) => ms_manualreseteventShown.Set();
 
 
             // Blocks this thread in the dialog's message loop until a button is pressed or Hide
@@ -170,7 +176,8 @@ public class MessageBoxModaless
             ms_thread               = null;
         }
 
-        ms_buttonpressed?.Invoke(ms_dialogresult);
+        var buttonpressed    = ms_buttonpressed;
         ms_buttonpressed     = null;
+        buttonpressed?.Invoke(ms_dialogresult);
     }
 }
