@@ -1105,14 +1105,15 @@ public class OslibFile
 
         // find out where the path split is
         int iPos = szPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
-        // When there is no separator the whole normalized string is returned as the base, so a
-        // bare file name yields itself rather than an empty path.
+        // When there is no separator the base is the current directory, so a bare file name
+        // yields ".\" rather than itself; an empty path stays empty.
         if (iPos >= 0)
-            szPath = szPath.Remove(iPos);
+            szPath = szPath.Remove(iPos + 1);
+        else if (szPath.Length > 0)
+            szPath = "." + System.IO.Path.DirectorySeparatorChar;
 
-        // Removing at the last separator already drops that separator, so the trailing slash can
-        // only remain when the input ended with two levels of separators collapsed; this path
-        // trims it as well.
+        // Removing after the last separator keeps that separator; it is trimmed only when the
+        // caller does not want the trailing path split character.
         if (!a_blKeepTrailing)
             return PathRemoveTrailingSlash(szPath);
 
