@@ -6,11 +6,6 @@ using System.Runtime.InteropServices;
 
 namespace drvletcore
 {
-    internal static class NativeConstants
-    {
-        public const int WM_CLOSE = 0x0010;
-    }
-
     internal static class NativeMethods
     {
         public enum WM : uint

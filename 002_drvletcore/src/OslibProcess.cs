@@ -118,7 +118,7 @@ namespace drvletcore
 					// if no window ever appears.
 					m_thread = new(ExeThread);
 					m_thread.SetApartmentState(ApartmentState.STA);
-					m_thread.Start();
+					m_thread.Start(m_process);
 
 					m_process.WaitForInputIdle(1000);
 					m_process.Refresh();
@@ -180,7 +180,7 @@ namespace drvletcore
 					try
 					{
 						Oslib.LogDebug("tell process to close: " + m_process.Id);
-						NativeMethods.SendMessage(m_process.MainWindowHandle, NativeConstants.WM_CLOSE,0,0);
+						m_process.CloseMainWindow();
 						exited = m_process.WaitForExit(1000);
 						Oslib.LogDebug("process ended: " + exited);
 					}
@@ -206,13 +206,18 @@ namespace drvletcore
 		{
 			EventHandler? eventhandler;
 			Form? formMessage;
+			Process? process = a_object as Process;
 			Oslib.LogDebug("waiting for exe to close");
-			m_process?.WaitForExit();
+			process?.WaitForExit();
 			Oslib.LogDebug("exe has been closed");
 
 			// Form and handler are copied under the lock because StopWithUiNoLock clears them.
 			lock (m_objLock)
 			{
+				if (!ReferenceEquals(process, m_process))
+				{
+					return;
+				}
 				formMessage = m_form;
 				eventhandler = m_eventhandler;
 				StopWithUiNoLock();
