@@ -26,6 +26,7 @@ namespace drvletcore
         private volatile bool m_blIsRunning;
         private DelegateProcessEvents m_delegateprocessevents; //set if we wish to receive events via a callback
         private volatile int mv_iPluginPid;//pid of the Process that contains the plugin
+        private readonly object m_objectSocketLock = new object();//one write/read pair on the socket at a time
 
         //static  
         private static string ms_szUiendReply;//used to allow dialog to be different when closing
@@ -204,23 +205,33 @@ namespace drvletcore
             // Write also inserts the drvletevent element into interfaceopen, so the event name
             // must be known before this call.
             string lszCopy = Oslib.UpdateInterfaceopen(lszInterfaceopen);
-            lszTask = this.Write(lszCopy);
-            if (!Oslib.XmlIsStatusSuccess(lszTask))
+            string lszReport = "";
+            bool lblWritten;
+            lock (m_objectSocketLock)
+                {
+                lszTask = this.Write(lszCopy);
+                lblWritten = Oslib.XmlIsStatusSuccess(lszTask);
+                // Each written task is answered by a separate read; the read status tells whether the
+                // transport worked, and the report holds the plug-in's answer.
+                if (lblWritten)
+                    {
+                    lszTask = this.ReadTask(out lszReport);
+                    }
+                }
+            if (!lblWritten)
                 {
                 Oslib.LogError("interfaceopen failed..." + lszTask);
                 Oslib.FreeIntptr(ref lszPostptr);
                 Oslib.MemFree(lszReply);
+                Stop();
                 return lszTask;
                 }
-            string lszReport;
-            // Each written task is answered by a separate read; the read status tells whether the
-            // transport worked, and the report holds the plug-in's answer.
-            lszTask = this.ReadTask(out lszReport);
             if (!Oslib.XmlIsStatusSuccess(lszTask))
                 {
                 Oslib.LogError("interfaceopen failed..." + lszTask);
                 Oslib.FreeIntptr(ref lszPostptr);
                 Oslib.MemFree(lszReply);
+                Stop();
                 // An empty status means nothing came back, so a generated failure report is
                 // returned in its place.
                 if (string.IsNullOrEmpty(lszTask))//if empty use dummy message
@@ -288,27 +299,30 @@ namespace drvletcore
         public void Stop()
             {
             //interfaceclose
-            string lszTask = this.Write(Oslib.XmlTaskBegin()
-                + "	<interfaceclose>\n"
-                + "	</interfaceclose>\n"
-                + Oslib.XmlTaskEnd());
-            // A failed write is logged, and the read is skipped, because no reply is expected for
-            // a task that was not delivered.
-            if (!Oslib.XmlIsStatusSuccess(lszTask))
+            lock (m_objectSocketLock)
                 {
-                Oslib.LogError("interfaceclose failed..." + lszTask);
-                }
-            string lszReport;
-            if (Oslib.XmlIsStatusSuccess(lszTask)) 
-                {
-                lszTask = this.ReadTask(out lszReport);
+                string lszTask = this.Write(Oslib.XmlTaskBegin()
+                    + "	<interfaceclose>\n"
+                    + "	</interfaceclose>\n"
+                    + Oslib.XmlTaskEnd());
+                // A failed write is logged, and the read is skipped, because no reply is expected for
+                // a task that was not delivered.
                 if (!Oslib.XmlIsStatusSuccess(lszTask))
                     {
                     Oslib.LogError("interfaceclose failed..." + lszTask);
                     }
-                else if (!Oslib.XmlIsStatusSuccess(lszReport))
+                string lszReport;
+                if (Oslib.XmlIsStatusSuccess(lszTask)) 
                     {
-                    Oslib.LogError("interfaceclose failed..." + lszReport);
+                    lszTask = this.ReadTask(out lszReport);
+                    if (!Oslib.XmlIsStatusSuccess(lszTask))
+                        {
+                        Oslib.LogError("interfaceclose failed..." + lszTask);
+                        }
+                    else if (!Oslib.XmlIsStatusSuccess(lszReport))
+                        {
+                        Oslib.LogError("interfaceclose failed..." + lszReport);
+                        }
                     }
                 }
             // The order matters. The flag is cleared first, then the event is set to wake the
@@ -406,27 +420,30 @@ namespace drvletcore
 
             // The handle is written in decimal here, which is the form UibeginGetValues parses
             // back.
-            lszStatus = this.Write(Oslib.XmlTaskBegin()
-                + "<uibegin>" 
-                + "<intptrapp>" + a_intptrApp.ToString() + "</intptrapp>"
-                + szSettings
-                + "</uibegin>" 
-                + Oslib.XmlTaskEnd());
-            // Write sets m_blIsUiUp only when uibegin succeeds, and Uiend depends on that flag.
-            if (!Oslib.XmlIsStatusSuccess(lszStatus))
-                { 
-                Oslib.LogError("uibegin failed..." + lszStatus);
-                return lszStatus;
-                }
-            string lszReport;
-            lszStatus = this.ReadTask(out lszReport);
-            if (!Oslib.XmlIsStatusSuccess(lszStatus))
-                { 
-                Oslib.LogError("uibegin failed..." + lszStatus);
-                return lszStatus;
-                }
+            lock (m_objectSocketLock)
+                {
+                lszStatus = this.Write(Oslib.XmlTaskBegin()
+                    + "<uibegin>" 
+                    + "<intptrapp>" + a_intptrApp.ToString() + "</intptrapp>"
+                    + szSettings
+                    + "</uibegin>" 
+                    + Oslib.XmlTaskEnd());
+                // Write sets m_blIsUiUp only when uibegin succeeds, and Uiend depends on that flag.
+                if (!Oslib.XmlIsStatusSuccess(lszStatus))
+                    { 
+                    Oslib.LogError("uibegin failed..." + lszStatus);
+                    return lszStatus;
+                    }
+                string lszReport;
+                lszStatus = this.ReadTask(out lszReport);
+                if (!Oslib.XmlIsStatusSuccess(lszStatus))
+                    { 
+                    Oslib.LogError("uibegin failed..." + lszStatus);
+                    return lszStatus;
+                    }
 
-            return lszReport;
+                return lszReport;
+                }
             }
         //==================================================
         public static void UibeginGetValues(in string a_szTask,out IntPtr a_intptrApp, out string a_szSettings)
@@ -497,29 +514,33 @@ namespace drvletcore
                 return Oslib.XmlTaskGenerateReportStatus("success");//drvlet called uiend() even though we no longer need/want a Ui 
                 }
 
-            string lszStatus = this.Write(Oslib.XmlTaskBegin()
-                +"	<uiend>\n"
-                +"	</uiend>\n"                
-                +Oslib.XmlTaskEnd());
-
-            // An empty status is logged but reported as success, so the caller carries on closing
-            // the dialog.
-            if (string.IsNullOrEmpty(lszStatus)) 
-                {
-                Oslib.LogError("uiend returned empty...");
-                return Oslib.XmlTaskGenerateReportStatus("success");//not an error
-                }
-            if (!Oslib.XmlIsStatusSuccess(lszStatus))
-                { 
-                Oslib.LogError("uiend failed..." + lszStatus);
-                return lszStatus;
-                }
+            string lszStatus;
             string lszReport;
-            lszStatus = this.ReadTask(out lszReport);
-            if (!Oslib.XmlIsStatusSuccess(lszStatus))
-                { 
-                Oslib.LogError("uiend failed..." + lszStatus);
-                return lszStatus;
+            lock (m_objectSocketLock)
+                {
+                lszStatus = this.Write(Oslib.XmlTaskBegin()
+                    +"	<uiend>\n"
+                    +"	</uiend>\n"
+                    +Oslib.XmlTaskEnd());
+
+                // An empty status is logged but reported as success, so the caller carries on closing
+                // the dialog.
+                if (string.IsNullOrEmpty(lszStatus))
+                    {
+                    Oslib.LogError("uiend returned empty...");
+                    return Oslib.XmlTaskGenerateReportStatus("success");//not an error
+                    }
+                if (!Oslib.XmlIsStatusSuccess(lszStatus))
+                    {
+                    Oslib.LogError("uiend failed..." + lszStatus);
+                    return lszStatus;
+                    }
+                lszStatus = this.ReadTask(out lszReport);
+                if (!Oslib.XmlIsStatusSuccess(lszStatus))
+                    {
+                    Oslib.LogError("uiend failed..." + lszStatus);
+                    return lszStatus;
+                    }
                 }
 
             // The ini values are updated from the report before the button and settings are pulled
@@ -710,9 +731,9 @@ namespace drvletcore
                             // block this thread or the join in Stop.
                             Task.Run(() =>
                                 {
-                                // Each line of the synthetic report becomes one list item, not one
-                                // entry per eventitem as in the normal path.
-                                m_delegateprocessevents?.Invoke([.. szEvent.Split('\n', StringSplitOptions.None)]);
+                                // The synthetic report is passed as one entry per eventitem, as in
+                                // the normal path.
+                                m_delegateprocessevents?.Invoke(Oslib.XmlGetListItems(szEvent, "reporteventlist", "eventitem"));
                                 });
                             }
                         return;
@@ -721,26 +742,30 @@ namespace drvletcore
 
                 if (!blTimeout) 
                     {
-                    lszstatus = Write (Oslib.XmlTaskBegin()
-                        +"	<get>\n"
-                        +"		<id>eventlist</id>\n"
-                        +"	</get>\n"
-                        +Oslib.XmlTaskEnd());
+                    lock (m_objectSocketLock)
+                        {
+                        lszstatus = Write (Oslib.XmlTaskBegin()
+                            +"	<get>\n"
+                            +"		<id>eventlist</id>\n"
+                            +"	</get>\n"
+                            +Oslib.XmlTaskEnd());
 
-                    if(Oslib.XmlIsStatusSuccess(lszstatus)) 
-                        { 
-                        lszstatus = ReadTask(out string lszReport);
-                        if(Oslib.XmlIsStatusSuccess(lszstatus)) 
-                            { 
-                            // Only eventitem entries inside reporteventlist are passed on, and an
-                            // empty list does not invoke the callback.
-                            lszEvents = Oslib.XmlGetListItems(lszReport, "reporteventlist", "eventitem");
-                            if(m_delegateprocessevents != null && lszEvents.Count > 0) 
+                        if(Oslib.XmlIsStatusSuccess(lszstatus))
+                            {
+                            lszstatus = ReadTask(out string lszReport);
+                            if(Oslib.XmlIsStatusSuccess(lszstatus))
                                 {
-                                Task.Run(() =>
+                                // Only eventitem entries inside reporteventlist are passed on, and an
+                                // empty list does not invoke the callback.
+                                lszEvents = Oslib.XmlGetListItems(lszReport, "reporteventlist", "eventitem");
+                                List<string> lszEventsToSend = lszEvents;
+                                if(m_delegateprocessevents != null && lszEventsToSend.Count > 0)
                                     {
-                                    m_delegateprocessevents?.Invoke(lszEvents);
-                                    });
+                                    Task.Run(() =>
+                                        {
+                                        m_delegateprocessevents?.Invoke(lszEventsToSend);
+                                        });
+                                    }
                                 }
                             }
                         }
