@@ -21,6 +21,7 @@ namespace drvletcore
         private static List<string>             ms_aszEdresResourceName = null;
         private static List<string>             ms_aszResourceNamesReal = null;
         private static List<string>             ms_aszResourceNamesSrch = null;
+        private static Assembly                 ms_assemblyInit = null;
 
         /// <summary>
         /// Specifies the ResourceType look up
@@ -134,10 +135,14 @@ namespace drvletcore
         {
             lock (ms_objectLock)
             {
-                // The scan runs only once per process. Later calls, even with a different
-                // assembly, reuse the lists built from whichever assembly reached this point
-                // first.
-                if (!ms_blInit)
+                if (a_assembly == null)
+                {
+                    a_assembly = Oslib.GetAssembly();
+                }
+
+                // The scan runs again whenever a different assembly is passed. Later calls with
+                // the same assembly reuse the lists built from it.
+                if (!ms_blInit || ms_assemblyInit != a_assembly)
                 {
                     //
                     // initialize
@@ -215,6 +220,7 @@ namespace drvletcore
                     // The flag is set from the list count, not from whether any bundle was found.
                     // A bundle that holds no usable entries counts as no resources.
                     ms_blAnyResources = ms_aszResourceNamesReal.Count > 0;
+                    ms_assemblyInit   = a_assembly;
                     ms_blInit         = true;
                 }
 
@@ -346,7 +352,17 @@ namespace drvletcore
             }
 
             int iIndex;
-            if ((iIndex = IndexOf(in a_szName, a_assembly)) < 0)
+            string szEdresName = null;
+            string szRealName = null;
+            lock (ms_objectLock)
+            {
+                if ((iIndex = IndexOf(in a_szName, a_assembly)) >= 0)
+                {
+                    szEdresName = ms_aszEdresResourceName[iIndex];
+                    szRealName = ms_aszResourceNamesReal[iIndex];
+                }
+            }
+            if (iIndex < 0)
             {
                 string szMessage = "Resource does not exist: " + a_szName;
                 string szPath = @"U:\P4Build\sw-host_w_dev\drvlet\drvletcore\drvletcore\source\Oslib\OslibResource.cs";
@@ -367,7 +383,7 @@ namespace drvletcore
                     }
                     // The bundle is reopened on every lookup rather than cached. Each call reads
                     // the named entry fresh from the manifest stream.
-                    using (Stream res = a_assembly.GetManifestResourceStream(ms_aszEdresResourceName[iIndex]))
+                    using (Stream res = a_assembly.GetManifestResourceStream(szEdresName))
                     {
                         if (res == null)
                         {
@@ -382,7 +398,7 @@ namespace drvletcore
                             // GetResourceData gives the stored type name and the raw serialized
                             // bytes. Each Lookup* helper decodes those bytes according to the type
                             // name.
-                            resourceReader.GetResourceData(ms_aszResourceNamesReal[iIndex], out string szResourceType, out byte[] aiResourceData);
+                            resourceReader.GetResourceData(szRealName, out string szResourceType, out byte[] aiResourceData);
                             switch (a_lookuptype)
                             {
                                 default:
@@ -480,15 +496,17 @@ namespace drvletcore
                     // bytes 4 to 1003.
                     int iDataLen = BitConverter.ToInt32(a_abData, 0);
                     using (MemoryStream sm = new MemoryStream(a_abData, 4, iDataLen))
+                    using (Bitmap bmp = new Bitmap(sm))
                     {
-                        return new Bitmap(sm);
+                        return new Bitmap(bmp);
                     }
                 }
                 else if (a_szType.StartsWith("System.Drawing.Bitmap"))
                 {
                     using (MemoryStream sm = new MemoryStream(a_abData))
+                    using (Bitmap bmp = new Bitmap(sm))
                     {
-                        return new Bitmap(sm);
+                        return new Bitmap(bmp);
                     }
                 }
 
