@@ -263,11 +263,11 @@ namespace drvletcore
             // start the new string with the valid characters only
             for (int i = 0; i < a_szText.Length; i++)
             {
-                // Replacement characters are appended without a length check, so with a
-                // replacement the result can exceed the maximum.
+                // Replacement characters are appended only while the result is below the
+                // maximum.
                 if (a_acInvalidChars.Contains(a_szText[i]))
                 {
-                    if (a_cReplace != null)
+                    if ((a_cReplace != null) && (szNewText.Length < a_iMaxChars))
                     {
                         szNewText = szNewText + a_cReplace.ToString();
                     }
