@@ -174,9 +174,10 @@ namespace drvletcore
 		public void Cancel()
 			{
 			// no notifications about the revert
+			DelegateProfileChanged delegateTemp = m_delegateprofilechanged;
 			m_delegateprofilechanged = null;
 			// Captured before Revert so the check below still sees a pending change. The delegate
-			// cleared above is never restored, so this object sends no notifications after Cancel.
+			// cleared above is restored once the revert is done.
 			bool blChanged = m_settingtypestringProfileId.Changed;
 			m_settingtypestringProfileId.Revert();
 
@@ -200,6 +201,9 @@ namespace drvletcore
 						}
 					}
 				}
+
+			// reconnect the delegate
+			m_delegateprofilechanged = delegateTemp;
 			}
 		#endregion
 
