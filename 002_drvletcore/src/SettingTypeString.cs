@@ -126,7 +126,7 @@ public class SettingTypeString : ISettingType
   {
     get
     {
-      return !string.Equals(this.Value, m_szValueOriginal);
+      return !string.Equals(this.Value, OslibFile.ReplacePlaceholder(m_szValueOriginal ?? ""));
     }
   }
 
