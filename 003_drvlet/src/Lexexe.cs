@@ -395,6 +395,11 @@ Oslib.LogDebug (ref(szInfo), ref(szModule), ref(iLine));
 					return Oslib.XmlTaskGenerateReportStatus (ref szStatus, ref szStatuscode, ref szStatuscodetext);
 				}
 
+				finally
+				{
+					bitmap.Dispose ();
+				}
+
 // free original image - before writing output file
 // this to avoid well hidden bug in driver interface
 				nhfullimage.Free();
