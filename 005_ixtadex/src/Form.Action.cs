@@ -451,6 +451,10 @@ public class FormMain : drvletcore.FormCore
             m_corecontroltoggleButton.Enabled =
                 m_corecontroltoggleButton.Checked;
             }
+         else
+            {
+            m_corecontroltoggleButton.Enabled = !m_blReadOnly;
+            }
         
         // Application.
         m_appprogramchoices.Set(m_actioninfoCur.Config);
