@@ -140,7 +140,7 @@ public class FormAbout : FormCore
     // fill more than one row, copy from/to local values
     foreach (CfgmgrDataDrvlet cdata in m_lcfgmgrdatadrvlet)
     {
-      object imagedrvlet = "";
+      object imagedrvlet = null;
       Image image = cdata.GraphicImage;
       if (image != null)
       {
