@@ -177,6 +177,7 @@ namespace ixtadex
         if (Oslib.AdminModeUpdate(m_blAdminModeOn ? Oslib.AdminModeSetting.on : Oslib.AdminModeSetting.off)==false)
           {
           Oslib.LogError("Admin not saved: "+m_blAdminModeOn.ToString());
+          m_blAdminModeOn=!m_blAdminModeOn;
           drvletcore.MessageBox.ShowErrorUi(string.Format(Strings.ErrorAdminSave,Strings.AdminModeLabel));
           return;
           }
