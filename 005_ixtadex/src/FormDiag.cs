@@ -361,8 +361,8 @@ namespace ixtadex
 		static bool UpdateSettings( bool a_blDebugOn, bool a_blImagesDev, bool a_blImagesApp )
 		{
 			// Only values that differ from the cached statics are written, and each static is
-			// updated before its write. A failed debug-level save still leaves m_blDebugOn
-			// changed, so a retry with the same value writes nothing.
+			// updated before its write. A failed debug-level save restores m_blDebugOn, so a
+			// retry with the same value writes again.
 			bool blSuccess = true;
 
 			if ( a_blImagesDev != m_blImagesDev )
@@ -403,6 +403,7 @@ namespace ixtadex
 					string szError = "Debug not saved: " + m_blDebugOn.ToString();
 					Oslib.LogError( ref szError );
 
+					m_blDebugOn = !a_blDebugOn;
 					blSuccess = false;
 				}
 			}
