@@ -474,7 +474,16 @@ namespace ixtadex
             // make sure it is an exe of our brand
             string szName = Oslib.CfgGetDrvlet(Oslib.CfgDrvlet.DrvBrand);
             szName = OslibFile.PathSplit(szName, true);
-            string szLeaf = OslibFile.PathBase(a_process.MainModule?.FileName ?? "", true).Replace("/", "\\");
+            string szFileName = "";
+            try
+            {
+                szFileName = a_process.MainModule?.FileName ?? "";
+            }
+            catch (Exception)
+            {
+                szFileName = "";
+            }
+            string szLeaf = OslibFile.PathBase(szFileName, true).Replace("/", "\\");
             if (String.IsNullOrEmpty(szLeaf))
             {
                 if (a_blLogDetails)
