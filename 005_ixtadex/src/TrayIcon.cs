@@ -899,9 +899,12 @@ namespace ixtadex
 				{
 					// The menu is open, so it is rebuilt in full on the menu's UI thread while the
 					// user keeps it open.
-					m_notifyicon.ContextMenuStrip.Invoke(new MethodInvoker(() =>
+					m_notifyicon.ContextMenuStrip.BeginInvoke(new MethodInvoker(() =>
 					{
-						ContextMenuFill(false);
+						lock (m_objectLockMenu)
+						{
+							ContextMenuFill(false);
+						}
 					}));
 					return;
 				}
