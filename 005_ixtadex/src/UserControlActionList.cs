@@ -301,7 +301,7 @@ public class UserControlActionList : UserControl
         // maybe simple
         if (keyData == Keys.Up)
         {
-          if (m_iSelected > 0)
+          if (m_iSelected > 0 && (m_clickalloweddelegate == null || m_clickalloweddelegate(m_lusercontrolaction[m_iSelected - 1].ActionInfo)))
           {
             UpdateSelection(m_iSelected - 1);
           }
@@ -309,7 +309,7 @@ public class UserControlActionList : UserControl
         }
         if (keyData == Keys.Down)
         {
-          if (m_iSelected < Count - 1)
+          if (m_iSelected < Count - 1 && (m_clickalloweddelegate == null || m_clickalloweddelegate(m_lusercontrolaction[m_iSelected + 1].ActionInfo)))
           {
             UpdateSelection(m_iSelected + 1);
           }
