@@ -56,6 +56,7 @@ namespace drvletcore
 				ButtonPressed = a_delegatebuttonpressed
 			};
 
+			ms_manualreseteventShown.Reset();
 			ms_thread = new Thread(UiThread);
 			ms_thread.Start(w_formdata);
 		}
@@ -76,6 +77,8 @@ namespace drvletcore
 		{
 			if (ms_thread != null)
 			{
+				// Waits until the box is on screen, so its form and handle exist before Close.
+				ms_manualreseteventShown.WaitOne();
 				// Cleared before closing so a box replaced by a newer one does not report its
 				// result through the old callback.
 				ms_buttonpressed = null;
@@ -97,6 +100,7 @@ namespace drvletcore
 		private static MessageBoxForm ms_messageboxform = null;
 		private static DialogResult ms_dialogresult = DialogResult.None;
 		private static DelegateButtonPressed ms_buttonpressed = null;
+		private static readonly ManualResetEvent ms_manualreseteventShown = new ManualResetEvent(false);
 
         #endregion // vars
 		
@@ -114,10 +118,12 @@ namespace drvletcore
 
 				Oslib.LogDebug($"messagebox - disabled: ({ms_dialogresult.ToString()}) {w_formdata?.Text ?? ""}");
 				ms_thread = null;
+				ms_manualreseteventShown.Set();
 				return;
 			}
 			ms_buttonpressed = w_formdata.ButtonPressed;
 			ms_messageboxform = new MessageBoxForm(w_formdata.Text, w_formdata.Caption, w_formdata.Buttons, w_formdata.Icon, w_formdata.DefaultButton, w_formdata.Parent, null, false);
+			ms_messageboxform.Shown += (sender, args) => ms_manualreseteventShown.Set();
 			ms_dialogresult = ms_messageboxform.ShowDialog();
 
 			ms_messageboxform.Dispose();
@@ -128,8 +134,9 @@ namespace drvletcore
 
 			// Runs on the box's own thread, not the caller's, so handlers that touch other forms
 			// must marshal to them.
-			if (ms_buttonpressed != null) { ms_buttonpressed(ms_dialogresult); }
+			DelegateButtonPressed w_buttonpressed = ms_buttonpressed;
 			ms_buttonpressed = null;
+			if (w_buttonpressed != null) { w_buttonpressed(ms_dialogresult); }
 		}
 	}
 }

@@ -133,8 +133,9 @@ namespace drvletcore
 
     public void Cancel()
     {
-      // The callback is dropped for good, so reselecting the reverted item below, and any later
-      // selection, no longer notifies.
+      // The callback is held back, so reselecting the reverted item below does not notify; it is
+      // restored afterwards.
+      DelegateProfileChanged delegateprofilechanged = m_delegateprofilechanged;
       m_delegateprofilechanged = null;
 
       // Changed must be read before Revert, which would otherwise leave nothing to compare.
@@ -158,6 +159,7 @@ namespace drvletcore
           }
         }
       }
+      m_delegateprofilechanged = delegateprofilechanged;
     }
 
     /// <summary>

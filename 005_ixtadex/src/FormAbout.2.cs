@@ -91,7 +91,7 @@ namespace ixtadex
       }
       foreach (CfgmgrDataDrvlet cfgmgrdatadrvlet in m_lcfgmgrdatadrvlet)
       {
-        object graphic = "";
+        object graphic = null;
         if (cfgmgrdatadrvlet.GraphicImage is Image)
         {
           graphic = cfgmgrdatadrvlet.GraphicImage;
