@@ -76,7 +76,7 @@ public class FormMain : drvletcore.FormCore
     private readonly bool m_blReadOnly;
     
     // True if the scanner was not connected when this form was opened.
-    private readonly bool m_blIsConnected;
+    private readonly bool m_blNotConnectedAtOpen;
     
 
     //--------------------------------------------------------------------------
@@ -94,10 +94,9 @@ public class FormMain : drvletcore.FormCore
         m_iGraphicHeight = a_cfgmgrcoremodel.OcpGraphicHeight;
 
         m_blReadOnly = a_blReadOnly;
-        // This holds true when the scanner was not connected at construction, despite the field's
-        // name; ConnectionChanged then ignores every later connect or disconnect for the life of
-        // the form.
-        m_blIsConnected = !a_cfgmgrcoremodel.Connected;
+        // When the scanner was not connected at construction, ConnectionChanged ignores every later
+        // connect or disconnect for the life of the form.
+        m_blNotConnectedAtOpen = !a_cfgmgrcoremodel.Connected;
         
         // Create the UI.
         InitializeComponent();
@@ -226,7 +225,7 @@ public class FormMain : drvletcore.FormCore
                 }
         
         // If the scanner was not connected when this dialog was opened, do nothing.
-        if (m_blIsConnected == true)
+        if (m_blNotConnectedAtOpen == true)
             {
             // The state was already read and logged above. Only the reaction is skipped.
             Oslib.LogInfo("ignoring connection change because scanner " +
