@@ -638,8 +638,8 @@ namespace drvletcore
     {
       // Holds the reply text, which is parsed before the native buffer is released.
       string szXmlData;
-      // Holds identity entries despite its name. It is empty rather than null on failure.
-      List<string> colConfigs;
+      // It is empty rather than null on failure.
+      List<string> colIdentities;
 
       // Turn the XML parameters into a pointer
       string szParams = "<args><action>getscanneridentities</action><objectptr>" + m_intptrCfgmgrdata.ToString("X") + "</objectptr>" +
@@ -668,15 +668,15 @@ namespace drvletcore
       }
 
       // Each item is read from an "identity" entry under "scanners".
-      colConfigs = Oslib.XmlGetListItems(szXmlData, "scanners", "identity");
+      colIdentities = Oslib.XmlGetListItems(szXmlData, "scanners", "identity");
 
       // Decorate results
-      for (int nIndex = 0; nIndex < colConfigs.Count; nIndex++)
+      for (int nIndex = 0; nIndex < colIdentities.Count; nIndex++)
       {
         // Each item gets the same two-tab indent and trailing newline as the config items.
-        string szConfig = "\t\t<identity>\n" + colConfigs[nIndex] + "</identity>\n";
+        string szIdentity = "\t\t<identity>\n" + colIdentities[nIndex] + "</identity>\n";
         // Replaced in place, so the count and order match the parsed items.
-        colConfigs[nIndex] = szConfig;
+        colIdentities[nIndex] = szIdentity;
       }
 
       // Free up the params we sent
@@ -686,7 +686,7 @@ namespace drvletcore
       Oslib.MemFree(intptrRetData, "U:\\P4Build\\sw-host_w_dev\\drvlet\\drvletcore\\drvletcore\\source\\CfgmgrData.cs", 798);
 
       // Return whatever the actions are
-      return colConfigs;
+      return colIdentities;
     }
 
     // Import a scanner
