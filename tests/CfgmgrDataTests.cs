@@ -4,7 +4,7 @@ using Xunit;
 namespace Suite.Tests;
 
 /// <summary>
-/// 002's configuration data (CfgmgrData, CfgmgrDataConfig) against the configuration store.
+/// drvletcore's configuration data (CfgmgrData, CfgmgrDataConfig) against the configuration store.
 /// </summary>
 public class CfgmgrDataTests
 {

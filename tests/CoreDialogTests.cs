@@ -6,7 +6,7 @@ using MessageBox = drvletcore.MessageBox;
 namespace Suite.Tests;
 
 /// <summary>
-/// 002: the core's dialogs and its string table.
+/// drvletcore: the core's dialogs and its string table.
 /// </summary>
 public class CoreDialogTests
 {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Suite.Tests;
 
 /// <summary>
-/// The drvlet programs (001 drvletfadgi, 003 drvletlzw), each mode run as the program itself.
+/// The drvlet programs (drvletfadgi, drvletlzw), each mode run as the program itself.
 /// </summary>
 public class DrvletProgramTests
 {

@@ -6,8 +6,8 @@ using Xunit;
 namespace Suite.Tests;
 
 /// <summary>
-/// 004: every class of the library is there for COM clients, which create it by its
-/// public parameterless constructor.
+/// Velneto.LorsaTix.EdresResource: every class of the library is there for COM clients, which
+/// create it by its public parameterless constructor.
 /// </summary>
 public class EdresResourceTests
 {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Suite.Tests;
 
 /// <summary>
-/// ixtadex (005): each command-line action run as the program, against the stand-ins.
+/// ixtadex: each command-line action run as the program, against the stand-ins.
 /// </summary>
 public sealed class IxtadexProgramTests : IDisposable
 {

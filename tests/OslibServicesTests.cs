@@ -7,7 +7,7 @@ using Xunit;
 namespace Suite.Tests;
 
 /// <summary>
-/// 002's wrappers of the services library's socket and image entries, bound by Oslib.Initialize.
+/// drvletcore's wrappers of the services library's socket and image entries, bound by Oslib.Initialize.
 /// </summary>
 public class OslibServicesTests
 {

@@ -7,7 +7,7 @@ using Xunit;
 namespace Suite.Tests;
 
 /// <summary>
-/// 002 Oslib: the rules that every part rests on.
+/// drvletcore's Oslib: the rules that every part rests on.
 /// </summary>
 public class OslibTests
 {
@@ -23,7 +23,7 @@ public class OslibTests
         Assert.Equal("none", Oslib.XmlGetContent(szTask, "missing", "none"));
         Assert.Equal("none", Oslib.XmlGetContent("<a></a>", "a", "none", true));
 
-        // 003 forces compressionmode inside windowadd; a missing element is added to the parent.
+        // drvletlzw forces compressionmode inside windowadd; a missing element is added to the parent.
         string szNone = Oslib.XmlUpdateContent(szTask, "compressionmode", "none", "windowadd", false, "_EMPTY_");
         Assert.Equal("none", Oslib.XmlGetContent(szNone, "compressionmode"));
         Assert.Equal("lzw", Oslib.XmlGetContent(Oslib.XmlUpdateContent(szTask, "compressionforeign", "lzw", "windowadd"), "compressionforeign", "", false, "windowadd"));
@@ -45,7 +45,7 @@ public class OslibTests
         string szXml = "<list><item><item>inner</item></item><item>b</item></list>";
         Assert.Equal(new[] { "<item>inner</item>", "b" }, Oslib.XmlGetListItems(szXml, "list", "item"));
         Assert.Empty(Oslib.XmlGetListItems(szXml, "nolist", "item"));
-        // 005's IPC payload numbers its fields, and reads them through the CDATA that carries them.
+        // ixtadex's IPC payload numbers its fields, and reads them through the CDATA that carries them.
         Assert.Equal("msg", Oslib.XmlGetContent("<oslibipc><data><![CDATA[<a>sc</a><1>msg</1><10>x</10>]]></data></oslibipc>", "1"));
         Assert.Equal("<a/>x", Oslib.XmlInsertAfterClosingTag("<a/>", "a", "x"));
         Assert.Equal("<a><b>2</b></a>", Oslib.XmlReplaceContent("<a><b>1</b></a>", "b", "2"));

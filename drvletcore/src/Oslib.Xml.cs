@@ -15,8 +15,8 @@ namespace drvletcore
 
         /// <summary>
         /// Finds the first element a_szTag at or after a_iFrom, by its text: a tag inside a CDATA
-        /// section counts too (005's IPC reads its fields so). Nested elements of the same name are
-        /// counted. Returns false when there is none.
+        /// section counts too (ixtadex's IPC reads its fields so). Nested elements of the same name
+        /// are counted. Returns false when there is none.
         /// </summary>
         private static bool XmlFind(string a_szXml, string a_szTag, int a_iFrom, out int a_iOpen, out int a_iContent, out int a_iContentEnd, out int a_iEnd)
         {

@@ -20,7 +20,7 @@ namespace drvletcore
     {
         /// <summary>
         /// The values of the running drvlet. Lower-case names are the core's, the PascalCase ones
-        /// are the names 001 and 005 use; where two names are one value they share it.
+        /// are the names drvletfadgi and ixtadex use; where two names are one value they share it.
         /// </summary>
         public enum CfgDrvlet
         {
