@@ -47,11 +47,9 @@ namespace drvletcore
             IpUi = false;
             IpUiAdmin = false;
 
-            string xml = Xml;
-
-            foreach (string xml1 in Oslib.XmlGetListItems(xml, "modes", "mode"))
+            foreach (string szMode in Oslib.XmlGetListItems(Xml, "modes", "mode"))
             {
-                switch (Oslib.XmlGetContent(xml1, "id", "", true, ""))
+                switch (Oslib.XmlGetContent(szMode, "id", "", true, ""))
                 {
                     case "app":
                         {
@@ -63,7 +61,7 @@ namespace drvletcore
                             AppUi = true;
                             // The admin flag is read only from an "app-config" entry, so
                             // AppUiAdmin stays false when that mode is absent.
-                            AppUiAdmin = Oslib.XmlGetContentBool(xml1, "admin", false);
+                            AppUiAdmin = Oslib.XmlGetContentBool(szMode, "admin", false);
                             break;
                         }
                     case "driverext":
@@ -77,7 +75,7 @@ namespace drvletcore
                             // Both mode ids set the same driver-extension settings flags; if both
                             // appear, the later entry's admin value wins.
                             IpUi = true;
-                            IpUiAdmin = Oslib.XmlGetContentBool(xml1, "admin", false);
+                            IpUiAdmin = Oslib.XmlGetContentBool(szMode, "admin", false);
                             break;
                         }
                 }
@@ -261,11 +259,11 @@ namespace drvletcore
             {
                 // The first "drvlet" entry is returned even if its number is empty; the result is
                 // an empty string when no such entry exists.
-                foreach (string xml1 in Oslib.XmlGetListItems(Xml, "versions", "version"))
+                foreach (string szVersion in Oslib.XmlGetListItems(Xml, "versions", "version"))
                 {
-                    if ((Oslib.XmlGetContent(xml1, "id", "", true, "")) == "drvlet")
+                    if ((Oslib.XmlGetContent(szVersion, "id", "", true, "")) == "drvlet")
                     {
-                        return Oslib.XmlGetContent(xml1, "number", "", true, "");
+                        return Oslib.XmlGetContent(szVersion, "number", "", true, "");
                     }
                 }
                 return "";
@@ -279,11 +277,11 @@ namespace drvletcore
         {
             get
             {
-                foreach (string xml1 in Oslib.XmlGetListItems(Xml, "versions", "version"))
+                foreach (string szVersion in Oslib.XmlGetListItems(Xml, "versions", "version"))
                 {
-                    if ((Oslib.XmlGetContent(xml1, "id", "", true, "")) == "package")
+                    if ((Oslib.XmlGetContent(szVersion, "id", "", true, "")) == "package")
                     {
-                        string szData = Oslib.XmlGetContent(xml1, "number", "", true, "");
+                        string szData = Oslib.XmlGetContent(szVersion, "number", "", true, "");
                         if (!string.IsNullOrEmpty(szData))
                         {
                             return szData;
