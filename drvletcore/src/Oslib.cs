@@ -441,12 +441,6 @@ namespace drvletcore
                     {
                         process = null;
                     }
-                    else
-                    {
-                        // Its main module is read while it runs and kept, so a caller's brand
-                        // check does not fail when the process ends meanwhile.
-                        _ = process.MainModule;
-                    }
                 }
                 catch (Exception exception) when (exception is ArgumentException || exception is FormatException || exception is InvalidOperationException || exception is IOException)
                 {

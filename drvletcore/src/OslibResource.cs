@@ -151,11 +151,6 @@ namespace drvletcore
                     ms_aszResourceNamesReal = new List<string>();
                     ms_aszResourceNamesSrch = new List<string>();
 
-                    if (a_assembly == null)
-                    {
-                        a_assembly = Oslib.GetAssembly();
-                    }
-
                     string[] aszResourceName = a_assembly.GetManifestResourceNames();
                     ms_blAnyResources = false;
 
