@@ -29,6 +29,37 @@ public class RulesTests
     }
 
     [Fact]
+    public void FadgiRowsOfOtherTypesLeaveAScannerWithoutFadgiAlone()
+    {
+        using DataRoot dataroot = new DataRoot();
+        Assert.True(Oslib.Initialize(null, typeof(RulesTests).Assembly, Oslib.DrvletType.none));
+        fadgi::drvlet.SettingsConfig.Initialize();
+        Environment.SetEnvironmentVariable("GARTEDOR_SHOWMESSAGEDISABLED", "1");
+        try
+        {
+            fadgi::drvlet.ImageSettings imagesettings = new fadgi::drvlet.ImageSettings();
+            // The scanner reports no FADGI flag, so the FADGI type stays empty.
+            imagesettings.PostDriverext(LexexeTests.Task("\t<querysupport/>\n"), LexexeTests.Task("\t<reportinquiry><inquiryitem><id>inquirydrvletinqdata</id><value></value></inquiryitem></reportinquiry>\n"), false, false);
+            foreach (string szBody in new[] {
+                "\t<setupbegin><papersource>adf</papersource></setupbegin>\n",
+                "\t<createcamera><cameraid>c1</cameraid><cameratype>front</cameratype></createcamera>\n",
+                "\t<windowadd><windowid>w1</windowid><cameraid>c1</cameraid><windowtype>color</windowtype><multipleimages>on</multipleimages></windowadd>\n" })
+            {
+                string szTask = LexexeTests.Task(szBody);
+                Assert.Equal("", imagesettings.PreDriverext(ref szTask, false, false));
+            }
+            // The multipleimages row is for two or more images per side only: nothing to turn off,
+            // so setupend asks nothing (the prompt's default, No, would fail it).
+            string szSetupend = LexexeTests.Task("\t<setupend/>\n");
+            Assert.Equal("", imagesettings.PreDriverext(ref szSetupend, false, false));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GARTEDOR_SHOWMESSAGEDISABLED", null);
+        }
+    }
+
+    [Fact]
     public void LzwSettingsNeedAProfileWhileEditing()
     {
         using DataRoot dataroot = new DataRoot();

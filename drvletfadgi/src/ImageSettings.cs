@@ -1090,7 +1090,7 @@ namespace drvlet
                 {
                     bNow = true;
                 }
-                else if (mapping.Types.Contains(szFadgiType + ";"))
+                else if (szFadgiType != "" && mapping.Types.Contains(szFadgiType + ";"))
                 {
                     bNow = true;
                 }
